@@ -1,0 +1,6 @@
+/// <summary>
+/// Base type for game-specific stats handed to SetGameSpecificStats.
+/// </summary>
+public abstract class GameSpecificStats
+{
+}

@@ -1,0 +1,87 @@
+using UnityEngine;
+
+/// <summary>
+/// Bends trail meshes around rootTransform's forward axis, by an angle proportional to each
+/// vertex's x position.
+/// </summary>
+public class TrailTwist : MonoBehaviour
+{
+	public GameObject[] twistObjects;
+
+	private Vector3[][] origVertPos;
+
+	private Vector3[][] newVertPos;
+
+	public Transform rootTransform;
+
+	public MeshFilter[] newMeshes;
+
+	public float twistValue;
+
+	private float lastTwistVal;
+
+	private void OnEnable()
+	{
+		// Writing component.mesh makes a per-object mesh copy, so the shared source mesh stays
+		// untouched.
+		origVertPos = new Vector3[twistObjects.Length][];
+		newVertPos = new Vector3[twistObjects.Length][];
+		newMeshes = new MeshFilter[twistObjects.Length];
+		for (int i = 0; i < twistObjects.Length; i++)
+		{
+			MeshFilter component = twistObjects[i].GetComponent<MeshFilter>();
+			if (component != null)
+			{
+				newMeshes[i] = component;
+				Vector3[] vertices = component.sharedMesh.vertices;
+				origVertPos[i] = new Vector3[vertices.Length];
+				newVertPos[i] = new Vector3[vertices.Length];
+				for (int j = 0; j < vertices.Length; j++)
+				{
+					origVertPos[i][j] = vertices[j];
+				}
+				component.mesh.vertices = origVertPos[i];
+			}
+		}
+	}
+
+	private void Update()
+	{
+		// Recomputes only when the value changes and a root exists.
+		if (twistValue != lastTwistVal && (bool)rootTransform)
+		{
+			lastTwistVal = twistValue;
+			SetTwist(twistValue);
+		}
+	}
+
+	private void SetTwist(float twistVal)
+	{
+		for (int i = 0; i < twistObjects.Length; i++)
+		{
+			// Stops at the first object without a mesh filter, leaving later ones untwisted.
+			if (origVertPos[i] == null)
+			{
+				Debug.Log("Couldn't find origVertPos for TrailTwist.origVertPos " + i);
+				break;
+			}
+			MeshFilter meshFilter = newMeshes[i];
+			Transform trailTwistObj = twistObjects[i].transform;
+			float num = meshFilter.mesh.bounds.extents.x * 2f;
+			for (int j = 0; j < origVertPos[i].Length; j++)
+			{
+				Vector3 vector = origVertPos[i][j];
+				// Vertex x divided by the mesh width: a vertex at x = 0.5 on a 2-wide mesh turns
+				// by a quarter of twistVal.
+				float num2 = vector.x / num;
+				// Rotates in root space so all trails twist about one common axis, then converts
+				// back to local space.
+				Vector3 vector2 = rootTransform.InverseTransformPoint(trailTwistObj.TransformPoint(vector));
+				Quaternion quaternion = Quaternion.AngleAxis(twistVal * num2, Vector3.forward);
+				newVertPos[i][j] = quaternion * vector2;
+				newVertPos[i][j] = trailTwistObj.InverseTransformPoint(rootTransform.TransformPoint(newVertPos[i][j]));
+			}
+			meshFilter.mesh.vertices = newVertPos[i];
+		}
+	}
+}
