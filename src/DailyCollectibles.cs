@@ -86,7 +86,7 @@ public class DailyCollectibles
 		int collectedCount = GetCollectibleCountForToday();
 		ScheduleNotification();
 
-        FlippflyAnalytics.SendEvent("daily_collectible_found", "collected_count", collectedCount);
+        CylelinAnalytics.SendEvent("daily_collectible_found", "collected_count", collectedCount);
         Platform.SetStat(PlayerStats.DAILY_CHALLENGE, collectedCount, true);
     }
 

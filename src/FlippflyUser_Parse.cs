@@ -201,7 +201,7 @@ public class FlippflyUser : MonoBehaviour
 
     private void GetScoresQueryParms( int dateCode, int skip_num, int limit, string worldId, string orderBy, out object filter, out string extraParms)
     {
-        filter = new f<string, int>(worldId, dateCode);
+        filter = new { worldId, dateCode };
         // Example: orderBy "score", limit 10, skip 20 gives "order=-score&limit=10&skip=20".
         extraParms = "order=-" + orderBy + "&limit=" + limit + "&skip=" + skip_num;
     }

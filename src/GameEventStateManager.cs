@@ -59,7 +59,7 @@ public class GameEventStateManager : MonoBehaviour
 		mContextIDCounter = 0;
 	}
 
-	public void Reset(WorldDefinition world, bool editMode)
+	public void Reset(WorldDefinition world, bool editMode = false)
 	{
 		if (sharedEventContainer == null)
 		{

@@ -669,7 +669,7 @@ public class GameState : MonoBehaviour
         }
 
 
-        CylelinUser.Instance();
+        FlippflyUser.Instance();
 
         InitWorldObjects();
 
@@ -1288,7 +1288,7 @@ public class GameState : MonoBehaviour
 			CylelinAnalytics.StartRound();
 
 			// Save values for lifetime checkpoint
-			PurchaseInventorySave.SetInt("DemoLives", GameState.Instance().mDemoLives, register: true);
+			PurchaseInventorySave.SetInt("DemoLives", GameState.Instance().mDemoLives, doSave: true);
 			// The tick time stored here starts the refill timer that SetupDemoLives checks against
 			// LIVE_RESET_MINUTES.
 			SaveGame.SetLong("lifeSaveTime", System.DateTime.Now.Ticks);
@@ -2232,8 +2232,8 @@ public class GameState : MonoBehaviour
             int newTriCount = GetTriCount() + value;
             int newLifetimeCount = value + PurchaseInventorySave.GetInt("LifetimeTriCount", 0);
 
-            PurchaseInventorySave.SetInt("TriCount", newTriCount, register: true);
-            PurchaseInventorySave.SetInt("LifetimeTriCount", newLifetimeCount, register: true);
+            PurchaseInventorySave.SetInt("TriCount", newTriCount, doSave: true);
+            PurchaseInventorySave.SetInt("LifetimeTriCount", newLifetimeCount, doSave: true);
 
             CylelinAnalytics.AddedTris(value, newTriCount, source, multiplier, newLifetimeCount);
         }
@@ -2242,14 +2242,14 @@ public class GameState : MonoBehaviour
     public void SpendTris(int value)
     {
         // No lower bound is checked here, so callers must make sure enough tris are owned.
-        PurchaseInventorySave.SetInt("TriCount", GetTriCount() - value, register: true);
+        PurchaseInventorySave.SetInt("TriCount", GetTriCount() - value, doSave: true);
     }
 
     public void AddLives(int value)
     {
         mDemoLives += value;
 
-        PurchaseInventorySave.SetInt("DemoLives", mDemoLives, register: true);
+        PurchaseInventorySave.SetInt("DemoLives", mDemoLives, doSave: true);
 
         // This will extend the "Game is over, no lives left" penalty.
         SaveGame.SetLong("lifeSaveTime", DateTime.Now.Ticks);

@@ -74,7 +74,7 @@ public class GameUtilities : MonoBehaviour {
 
         // A built-in world with no required item is open; otherwise it depends on the player's
         // stats.
-        return world.requiredItemID == UberstrikeItemIdentifier.Type.None || instance.mStatsLogic.IsItemUnlocked(instance.mStats, world.requiredItemID);
+        return world.requiredItemID == ItemID.Undefined || instance.mStatsLogic.IsItemUnlocked(instance.mStats, world.requiredItemID);
     }
     /// <summary>
     /// Maps number into the inclusive range [lowerBound, uppperBound]. For example, Wrap(-1,0,4)

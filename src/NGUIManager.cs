@@ -574,13 +574,13 @@ public class NGUIManager : MonoBehaviour
             return dialogScreen.gameObject.activeInHierarchy || ratingDialogScreen.gameObject.activeInHierarchy;
         }
 
-		public void Dialog(string title, string message, DialogType type, GenericDialogMessage onOK = null, GenericDialogMessage onCancel = null, GenericDialogMessage onNo = null, int countdownSeconds = 0)
+		public void Dialog(string title, string message, DialogType type = DialogType.OK, GenericDialogMessage onOK = null, GenericDialogMessage onCancel = null, GenericDialogMessage onNo = null, int countdownSeconds = 0)
 		{
             dialogScreen.DoDialog(title, message, type, onOK, onCancel, onNo, countdownSeconds);
 		}
 
 
-        public void DialogWithInput(string title, string message, bool showOK, bool showCancel, StringDialogMessageValidate onOK, GenericDialogMessage onCancel)
+        public void DialogWithInput(string title, string message, bool showOK, bool showCancel, StringDialogMessageValidate onOK, GenericDialogMessage onCancel = null)
         {
             dialogScreen.DoDialogWithInput(title, message, showOK, showCancel, onOK, onCancel);
         }
@@ -641,7 +641,7 @@ public class NGUIManager : MonoBehaviour
 			ActivateCodeEvent("UserWorldMsg_Deactivate");
 		}
 
-		public void DoScreenHighlight(GameObject targetObj, string hintText, bool showOKButton, float circleSize)
+		public void DoScreenHighlight(GameObject targetObj, string hintText, bool showOKButton = false, float circleSize = 0.6f)
 		{
 			hintHighlight_Parent.SetActive(true);
             // Hint text is set after the OnClick message, so any reset triggered by that message

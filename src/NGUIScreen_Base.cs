@@ -103,7 +103,7 @@ public class NGUIScreen_Base : MonoBehaviour
         gameObject.SetActive (true);
 
 		// attempt to get the topmost screen name from the class name
-		FlippflyAnalytics.SetScreen (gameObject.name, GetType ().Name);
+		CylelinAnalytics.SetScreen (gameObject.name, GetType ().Name);
 
 		if (onEnableTweenEvent != "")
 		{
@@ -189,7 +189,7 @@ public class NGUIScreen_Base : MonoBehaviour
 
 	public virtual void NotifyBecameTopmost()
 	{
-		FlippflyAnalytics.SetScreen (gameObject.name, GetType ().Name);
+		CylelinAnalytics.SetScreen (gameObject.name, GetType ().Name);
 		AutoSelectObject ();
 	}
 

@@ -11,7 +11,7 @@ public class NGUIScreen_BuyDialog : NGUIScreen_Base
 	public GameObject mShipCamera;
 	public GameObject m_PreviewRoot;
 	public UILabel m_TriCount;
-	PurchasableItemLibrary.ItemDefinition mItem = null;
+	PurchasableItemLibrary.ItemDefinition mItem;
 
 	GameObject m_PreviewObject;
 
@@ -96,7 +96,7 @@ public class NGUIScreen_BuyDialog : NGUIScreen_Base
 		totalTris += mItem.m_Cost;
 		PurchaseInventorySave.SetInt("lifetimeTrisSpent", totalTris, true);
 
-		FlippflyAnalytics.SendLifetimeSpend(totalTris);
+		CylelinAnalytics.SendLifetimeSpend(totalTris);
 
 		switch( mItem.m_Type)
 		{
@@ -116,7 +116,7 @@ public class NGUIScreen_BuyDialog : NGUIScreen_Base
 			break;
 		}
 
-        FlippflyAnalytics.ItemPurchase(mItem.m_Name, mItem.m_Cost, PurchaseInventorySave.NumberOfItemsOwned());
+        CylelinAnalytics.ItemPurchase(mItem.m_Name, mItem.m_Cost, PurchaseInventorySave.NumberOfItemsOwned());
 
 		// Deactivating triggers OnDisable, which destroys the preview and exits the screen.
 		gameObject.SetActive(false);

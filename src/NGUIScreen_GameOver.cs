@@ -187,7 +187,7 @@ public class NGUIScreen_GameOver : NGUIScreen_Base
 
                 resetBtnLabel.text =  GameState.Instance().mDemoLives.ToString();
 
-                FlippflyAnalytics.WatchedAd("game_over", "unskippable");
+                CylelinAnalytics.WatchedAd("game_over", "unskippable");
             }
             else
             {
@@ -201,7 +201,7 @@ public class NGUIScreen_GameOver : NGUIScreen_Base
     {
         if (success )
         {
-            FlippflyAnalytics.StartAppPurchase("gameover_"+IAPManager.FULLVERSION_PRODUCTID);
+            CylelinAnalytics.StartAppPurchase("gameover_"+IAPManager.FULLVERSION_PRODUCTID);
             IAPManager.InitiateProductPurchase(IAPManager.FULLVERSION_PRODUCTID, PurchaseComplete);
             
         }
@@ -221,7 +221,7 @@ public class NGUIScreen_GameOver : NGUIScreen_Base
         {
             if (Application.internetReachability != NetworkReachability.NotReachable)
             {
-                FlippflyAnalytics.StartAppPurchase("gameover_"+IAPManager.FULLVERSION_PRODUCTID);
+                CylelinAnalytics.StartAppPurchase("gameover_"+IAPManager.FULLVERSION_PRODUCTID);
                 IAPManager.InitiateProductPurchase(IAPManager.FULLVERSION_PRODUCTID, PurchaseComplete);
             }
             else
@@ -242,7 +242,7 @@ public class NGUIScreen_GameOver : NGUIScreen_Base
 
             PurchaseInventorySave.SetInt(IAPManager.FULLVERSION_REWARD, 1 );
             
-            FlippflyAnalytics.AppPurchase(id);
+            CylelinAnalytics.AppPurchase(id);
 
             NGUIManager.Instance().screen_Upsell.gameObject.SetActive(false);
         }
@@ -929,7 +929,7 @@ public class NGUIScreen_GameOver : NGUIScreen_Base
             p.StatsLogic().ForceObjectiveFinish(p.Stats(), m_ObjectiveIndex);
             GameState.Instance().SpendTris(skipCost);
             totalTris.text = "tri-emoticon" + GameState.Instance().GetTriCount().ToString("n0");
-            FlippflyAnalytics.ItemPurchase("skip_objective", 1000, 1);
+            CylelinAnalytics.ItemPurchase("skip_objective", 1000, 1);
         }
         StartCoroutine(ForceObjectiveFinish());
     }

@@ -103,7 +103,7 @@ public class NGUIScreen_IAPStore : NGUIScreen_Base
 				}
 				
 				data[ "item_icon"] = def.m_Icon;
-				if(	def.m_Type == PurchasableItemLibrary.IAPType.PERMANENT			
+				if(	def.m_Type == PurchasableItemLibrary.IAPType.NONCONSUMABLE			
 					&& IAPManager.HasProductBeenPurchased( def.m_IAPID ) )
 					data[ "item_cost"] = "Owned";
 				else if(	def.m_Type == PurchasableItemLibrary.IAPType.WATCH_AD

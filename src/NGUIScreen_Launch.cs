@@ -410,7 +410,7 @@ public class NGUIScreen_Launch : NGUIScreen_Base, LatestNewsListener
 
         mNewNewsFeed.gameObject.SetActive(false);
         CylelinAnalytics.StartPlaying();
-		GameMode mode = GameState.Instance().FindGameModeByFilename("Basic");
+		WorldInfo mode = GameState.Instance().FindGameModeByFilename("Basic");
 		// The launch screen is deactivated only in the completion callback, once the mode has been
 		// entered.
 		GameState.Instance().EnterGameMode(mode, null, () => { gameObject.SetActive(false); } );

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class NGUIScreen_Login : NGUIScreen_Base
 {
-    private CylelinUser user;
+    private FlippflyUser user;
     public GameObject login_btn;
     public GameObject offline_btn;
     public GameObject register_btn;

@@ -207,7 +207,7 @@ public class NGUIScreen_Options : NGUIScreen_Base
 
     void OpenDataPrivacyUrl(GameObject obj)
     {
-        Analytics.DataPrivacy.FetchPrivacyUrl(OpenUrl, OnFailure);
+        UnityEngine.Analytics.DataPrivacy.FetchPrivacyUrl(OpenUrl, OnFailure);
     }
 
     private void OnApplicationFocus(bool hasFocus)
@@ -408,7 +408,7 @@ public class NGUIScreen_Options : NGUIScreen_Base
         
         if (Game())
         {
-            Game().SerializeOptions(saveToCloud: true);
+            Game().SerializeOptions(save: true);
 
             // Single common function to apply the saved settings when this menu is dismissed
             Game().SettingsSaved();

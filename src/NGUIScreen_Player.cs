@@ -343,7 +343,7 @@ public class NGUIScreen_Player : NGUIScreen_Base, IHorizontalDraggable
 				}
 				else
 				{
-					flag2 = playerAbility.ReplaceItem != ItemID.None;
+					flag2 = playerAbility.ReplaceItem != ItemID.Undefined;
 				}
 				bool flag3 = statsLogic.IsItemUnlocked(mStats, playerAbility.Item);
 				string value = "LOCKED";
@@ -469,7 +469,7 @@ public class NGUIScreen_Player : NGUIScreen_Base, IHorizontalDraggable
 
 	public void OnClickLockedShip()
 	{
-		PurchasableItemLibrary.ItemDefinition[] mItems = GameState.Instance().mItemLibrary.m_Items;
+		PurchasableItemLibrary.ItemDefinition[] mItems = GameState.Instance().mItemLibrary.m_Items.ToArray();
 		foreach (PurchasableItemLibrary.ItemDefinition itemDefinition in mItems)
 		{
 			if (itemDefinition.m_Type == PurchasableItemLibrary.ItemType.SHIP && itemDefinition.m_Index == shipIndex)
@@ -490,7 +490,7 @@ public class NGUIScreen_Player : NGUIScreen_Base, IHorizontalDraggable
 
 	public void OnClickLockedTrail()
 	{
-		PurchasableItemLibrary.ItemDefinition[] mItems = GameState.Instance().mItemLibrary.m_Items;
+		PurchasableItemLibrary.ItemDefinition[] mItems = GameState.Instance().mItemLibrary.m_Items.ToArray();
 		foreach (PurchasableItemLibrary.ItemDefinition itemDefinition in mItems)
 		{
 			if (itemDefinition.m_Type == PurchasableItemLibrary.ItemType.TRAILS && itemDefinition.m_Index == mTrailIndex)

@@ -5,7 +5,7 @@ using UnityEngine;
 /// </summary>
 public class NGUIScreen_RelayInvite : NGUIScreen_Base
 {
-    private CylelinUser user;
+    private FlippflyUser user;
 
     public UILabel header;
 

@@ -65,7 +65,7 @@ public class NGUIScreen_Store : NGUIScreen_Base
 		m_TriCount.text = "tri-emoticon " + PurchaseInventorySave.GetInt("TriCount", 0).ToString("n0");
 		List<Hashtable> list = new List<Hashtable>();
 		int num = 0;
-		PurchasableItemLibrary.ItemDefinition[] mItems = GameState.Instance().mItemLibrary.m_Items;
+		PurchasableItemLibrary.ItemDefinition[] mItems = GameState.Instance().mItemLibrary.m_Items.ToArray();
 		// Rows follow m_Items order, so the row index is the item index OnSelectItem parses back.
 		foreach (PurchasableItemLibrary.ItemDefinition itemDefinition in mItems)
 		{

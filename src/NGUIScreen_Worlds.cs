@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 using System.Collections.Generic;
 
-using StringDialogMessageValidate = StringDialogMessage.StringDialogMessageValidate;
 
 /// <summary>
 /// Menu screen for browsing worlds in one WorldBrowseMode. It also serves as the browser's

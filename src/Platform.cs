@@ -162,7 +162,7 @@ public static class Platform
         return _platform.GetStat( statName, out stat );
     }
 
-    public static bool SetStat( string statName, int stat, bool unlockAchievements )
+    public static bool SetStat( string statName, int stat, bool unlockAchievements = true )
     {
         return _platform.SetStat( statName, stat, unlockAchievements);
     }

@@ -927,20 +927,20 @@ public class Player : MonoBehaviour {
 			GameState.Instance().AddTris(DailyCollectibles.COMPLETION_REWARD_AMOUNT, "dailyCompletionBonus", true);
 		}
 
-		FlippflyAnalytics.SetRoundTotal("RoundTriCount", roundStats.trisCollected);
+		CylelinAnalytics.SetRoundTotal("RoundTriCount", roundStats.trisCollected);
 
 		int LifetimeCollectedTriCount = PurchaseInventorySave.GetInt("LifetimeTriCount_Collected", 0);
 		LifetimeCollectedTriCount += roundStats.trisCollected;
 		
 		PurchaseInventorySave.SetInt("LifetimeTriCount_Collected", LifetimeCollectedTriCount, true);
 		
-		FlippflyAnalytics.SetRoundTotal("LifetimeTriCount_Collected", LifetimeCollectedTriCount);
+		CylelinAnalytics.SetRoundTotal("LifetimeTriCount_Collected", LifetimeCollectedTriCount);
 
-		FlippflyAnalytics.SetRoundTotal("RegionsCleared", Stage());
-		FlippflyAnalytics.SetRoundTotal("Score", roundStats.score);
+		CylelinAnalytics.SetRoundTotal("RegionsCleared", Stage());
+		CylelinAnalytics.SetRoundTotal("Score", roundStats.score);
 
-		FlippflyAnalytics.EndRound();
-		FlippflyAnalytics.SendAndClearRoundTotal();
+		CylelinAnalytics.EndRound();
+		CylelinAnalytics.SendAndClearRoundTotal();
 
 		StartCoroutine("DoDeathSequence");
 		

@@ -1119,7 +1119,7 @@ public class PlayerStats : MonoBehaviour
         for (int i = 0; i < currentLevelDef.mUnlocks.Length; i++)
         {
             // INVALID entries are placeholders and are not indexed into the unlock table.
-            if (currentLevelDef.mUnlocks[i] != ItemID.INVALID)
+            if (currentLevelDef.mUnlocks[i] != ItemID.Undefined)
             {
                 // Every level-ups should correspond to a new item unlock, we should also set items to unlocked appropriately.
                 stats.mUnlockedItems[(int)currentLevelDef.mUnlocks[i]] = true;
@@ -1147,7 +1147,7 @@ public class PlayerStats : MonoBehaviour
         stats.Level = level;
     }
 
-    public long GetStat(PlayerCurrentStats stats, PlayerStatType type, bool mLifetimeTotal)
+    public long GetStat(PlayerCurrentStats stats, PlayerStatType type, bool mLifetimeTotal = true)
     {
         if (mLifetimeTotal)
             return stats.mStatsTotals[(int) type];

@@ -276,7 +276,7 @@ public class Powerup_RandomSpawner : SpawnObjectScriptBase
 				return false; //Only spawn region warps 20 seconds after repositioning
 			}
 		}
-		if (p && info.mRequiredItemUnlock != ItemID.NoItem && itemUnlocked == false)
+		if (p && info.mRequiredItemUnlock != ItemID.Undefined && itemUnlocked == false)
 		{
 			return false;
 		}

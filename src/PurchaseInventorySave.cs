@@ -167,7 +167,7 @@ public class PurchaseInventorySave : FlippflyCore.Save.SaveInterface
 			// used below.
 			try
 			{
-				model.Deserialize(reader, saveData, typeof(PurchaseInventory));
+				model.Deserialize(reader, (object)saveData, typeof(PurchaseInventory));
 			}
 			catch (System.Exception e)
 			{

@@ -366,7 +366,7 @@ public class RTSInput : MonoBehaviour
     /// <summary>
     /// Order matters: cInput is cleared first so InitDefaultInputs rebinds from scratch.
     /// </summary>
-    public static void ResetAllInputs(bool forceDetectControllerProfile)
+    public static void ResetAllInputs(bool forceDetectControllerProfile = true)
     {
         cInput.ResetInputs();
         InitDefaultInputs(forceDetectControllerProfile);        

@@ -511,7 +511,7 @@ public class SaveGame : MonoBehaviour
 		}
 	}
 	
-	public static int GetInt(string key, int defaultVal)
+	public static int GetInt(string key, int defaultVal = 0)
 	{
 		if(saveData.ContainsKey(key) && saveData[key] != null)
 		{
@@ -580,7 +580,7 @@ public class SaveGame : MonoBehaviour
 	}
 	
 	
-	public static long GetLong(string key, long defaultVal)
+	public static long GetLong(string key, long defaultVal = 0)
 	{
 		if(saveData.ContainsKey(key))
 		{
@@ -731,7 +731,7 @@ public class SaveGame : MonoBehaviour
 		}
 	}
 
-	public static bool SerializeItem(ref int val, string key, bool save, int defaultVal)
+	public static bool SerializeItem(ref int val, string key, bool save, int defaultVal = 0)
 	{
 		if(save)
 		{
@@ -752,7 +752,7 @@ public class SaveGame : MonoBehaviour
 		return true;
 	}
 	
-	public static bool SerializeItem(ref long val, string key, bool save, long defaultVal)
+	public static bool SerializeItem(ref long val, string key, bool save, long defaultVal = 0)
 	{
 		if(save)
 		{

@@ -458,7 +458,7 @@ public class SpawnableEditor : MonoBehaviour
 			Destroy( spawnedPreview );
 		}
 
-		editor.worldDef.ConstructSpawnObjectPrefab( spawnObjInfo );
+		editor.worldDef.ConstructSpawnObjectPrefab( spawnObjInfo, -1, true );
 
 		if( spawnObjInfo.prefab )
 		{

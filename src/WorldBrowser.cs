@@ -249,7 +249,7 @@ public class WorldBrowser : MonoBehaviour, IHorizontalDraggable
 
 			// While the precache flag is dirty, every world is requested again, not only
 			// NotStarted ones.
-			if (previewInfo.precacheMetadataState == WorldInfo.PrecacheState.NotStarted || bWorldListPrecacheIsDirty)
+			if (previewInfo.precacheMetadataState == WorldInfo.PrecacheState.NotPrecached || bWorldListPrecacheIsDirty)
 			{
 				Platform.PrecacheWorldInfoDetails(previewInfo, this.WorldInfoPrecached);
 			}

@@ -807,7 +807,7 @@ public class WorldEditor : MonoBehaviour
 		this.iconPickedDelegate = pickedDelegate;
 	}
 	
-	public void ExitEditor(bool save, bool gotoLaunchScreen)
+	public void ExitEditor(bool save, bool gotoLaunchScreen = false)
 	{
 		SetState(WorldEditorState.Uninitialized);
 		
@@ -874,9 +874,9 @@ public class WorldEditor : MonoBehaviour
 
 		Debug.Log("Saving World:" + fileName + " (folder: " + folder + ")");
 
-		if (CylelinUser.parseUser != null)
+		if (FlippflyUser.parseUser != null)
 		{
-			worldDef.worldAuthor = CylelinUser.parseUser.username;
+			worldDef.worldAuthor = FlippflyUser.parseUser.username;
 		}
 		
 		if (folder == WorldEditor.builtInWorldDir)
@@ -1690,7 +1690,7 @@ public class WorldEditor : MonoBehaviour
 		SetupSpawnableIcons();
 	}
 	
-	public bool DrawPickerIcon(List<PickableObject> iconList, int index, string title, bool sizeToTexture)
+	public bool DrawPickerIcon(List<PickableObject> iconList, int index, string title, bool sizeToTexture = false)
 	{
 		Texture tex = (index >= 0 && index < iconList.Count) ? iconList[index].tex : null;
 		string id = (index >= 0 && index < iconList.Count) ? iconList[index].id : "";

@@ -1320,12 +1320,12 @@ public class WorldSpawnManager : MonoBehaviour
         }
 
         Powerup powerup = info.Prefab.GetComponent<Powerup>();
-        if (powerup != null && powerup.mType == Powerup.PowerupType.Powerup_Rotation && GameState.Instance().GetRotationPct() < .15f)
+        if (powerup != null && powerup.mType == Powerup.PowerupType.PT_Boost && GameState.Instance().GetRotationPct() < .15f)
         {
             return false;
         }
 
-        if( info.mRequiredItemUnlock != ItemID.None)
+        if( info.mRequiredItemUnlock != ItemID.Undefined)
         {
             if (!mPlayer.StatsLogic().IsItemUnlocked(mPlayer.Stats(), info.mRequiredItemUnlock))
             {
@@ -2051,7 +2051,7 @@ public class WorldSpawnManager : MonoBehaviour
     /// Returns a building to its class bucket. A GE_SpawnID is unregistered and cleared exactly
     /// once; with deferDisable the building is switched off later by the disable queue.
     /// </summary>
-    public void RecycleBuildingIntoBucket(SpawnObjectScriptBase building, int classIdx, bool notifyRecycle, bool deferDisable)
+    public void RecycleBuildingIntoBucket(SpawnObjectScriptBase building, int classIdx, bool notifyRecycle, bool deferDisable = false)
     {
         if (building == null)
         {

@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// Does the Unity player's part: builds the scene, runs frames at a fixed step and feeds the game
+/// the input lines read from standard input or a script file.
+/// </summary>
+public class Program
+{
+	public const float FRAME_TIME = 1f / 30f;
+	const float LOAD_TIMEOUT = 60f;
+
+	public static int Main(string[] args)
+	{
+		bool autoTest = false;
+		TextReader input = Console.In;
+		for (int i = 0; i < args.Length; i++)
+		{
+			if (args[i] == "--autotest")
+				autoTest = true;
+			else if (args[i] == "--script" && i + 1 < args.Length)
+				input = new StreamReader(args[++i]);
+			else
+			{
+				Console.Error.WriteLine("usage: Host [--autotest] [--script FILE]");
+				return 2;
+			}
+		}
+
+		Start(autoTest);
+		Console.WriteLine("> " + Describe());
+
+		string line;
+		while (!Engine.QuitRequested && (line = input.ReadLine()) != null)
+		{
+			line = line.Trim();
+			if (line.Length == 0 || line.StartsWith("#"))
+				continue;
+			if (!Command(line))
+				break;
+		}
+		Engine.Quit();
+		return 0;
+	}
+
+	/// <summary>Builds the main scene and runs frames until the game's load sequence is done.</summary>
+	public static void Start(bool autoTest)
+	{
+		Engine.Reset();
+		Engine.SceneBuilder = SceneBuilder.Build;
+		SceneBuilder.Build(SceneBuilder.MAIN_SCENE);
+		GameState.Instance().mAutoTest = autoTest;
+		Run(LOAD_TIMEOUT, () => GameState.loadSequenceDone);
+	}
+
+	/// <summary>Runs frames for the given game time, or until done says so.</summary>
+	public static void Run(float seconds, Func<bool> done = null)
+	{
+		for (float t = 0; t < seconds && !Engine.QuitRequested; t += FRAME_TIME)
+		{
+			if (done != null && done())
+				return;
+			Engine.Step(FRAME_TIME);
+		}
+	}
+
+	/// <summary>Carries out one input line; false on quit.</summary>
+	public static bool Command(string line)
+	{
+		int space = line.IndexOf(' ');
+		string verb = space < 0 ? line : line.Substring(0, space);
+		string arg = space < 0 ? "" : line.Substring(space + 1).Trim();
+		switch (verb)
+		{
+		case "quit":
+			return false;
+		case "wait":
+			Run(float.Parse(arg, System.Globalization.CultureInfo.InvariantCulture));
+			break;
+		case "key":
+			Input.SetKey(ParseKey(arg), true);
+			Engine.Step(FRAME_TIME);
+			Input.SetKey(ParseKey(arg), false);
+			break;
+		case "hold":
+			Input.SetKey(ParseKey(arg), true);
+			break;
+		case "release":
+			Input.SetKey(ParseKey(arg), false);
+			break;
+		case "click":
+			Click(arg);
+			break;
+		case "type":
+			Type(arg);
+			break;
+		case "screen":
+			break;
+		default:
+			Console.WriteLine("> unknown command: " + line);
+			return true;
+		}
+		Engine.Step(FRAME_TIME);
+		Console.WriteLine("> " + Describe());
+		return true;
+	}
+
+	static KeyCode ParseKey(string name)
+	{
+		return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
+	}
+
+	/// <summary>
+	/// Clicks a handler the scene's button would be wired to (Screen.Method), a widget by its object
+	/// name or by the text of its label, or else an IMGUI button by its text.
+	/// </summary>
+	static void Click(string target)
+	{
+		int dot = target.IndexOf('.');
+		if (dot > 0 && target.IndexOf(' ') < 0)
+		{
+			System.Type type = typeof(GameState).Assembly.GetType(target.Substring(0, dot));
+			if (type != null)
+			{
+				Object receiver = Object.FindObjectOfType(type);
+				MethodInfo method = type.GetMethod(target.Substring(dot + 1), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+				if (receiver && method != null)
+				{
+					method.Invoke(receiver, method.GetParameters().Length == 1 ? new object[] { ((Component)receiver).gameObject } : null);
+					return;
+				}
+			}
+		}
+
+		GameObject widget = FindWidget(target);
+		if (widget)
+			UICamera.Notify(widget, "OnClick", null);
+		else
+			GUI.Click(target);
+	}
+
+	static GameObject FindWidget(string target)
+	{
+		GameObject named = GameObject.Find(target);
+		if (named)
+			return named;
+		foreach (UILabel label in Object.FindObjectsOfType<UILabel>())
+		{
+			if (label.text != target)
+				continue;
+			// The label's button is the nearest object up the tree that handles the click.
+			for (Transform t = label.transform; t; t = t.parent)
+			{
+				if (t.GetComponent<UIEventListener>() || t.GetComponent<UIButton>() || t.GetComponent<Collider>())
+					return t.gameObject;
+			}
+			return label.gameObject;
+		}
+		return null;
+	}
+
+	static void Type(string text)
+	{
+		GameObject selected = UICamera.selectedObject;
+		UIInput field = selected ? selected.GetComponent<UIInput>() : null;
+		if (!field)
+			field = Object.FindObjectOfType<UIInput>();
+		if (field)
+			field.value = text;
+	}
+
+	/// <summary>The active screen and the texts of its menu items, as a user would see them.</summary>
+	public static string Describe()
+	{
+		NGUIManager gui = NGUIManager.Instance();
+		List<string> items = new List<string>();
+		string screen = "";
+		foreach (NGUIScreen_Base s in Object.FindObjectsOfType<NGUIScreen_Base>())
+		{
+			screen += (screen.Length > 0 ? ", " : "") + s.GetType().Name;
+			foreach (UILabel label in s.GetComponentsInChildren<UILabel>())
+			{
+				if (!string.IsNullOrEmpty(label.text))
+					items.Add(label.text);
+			}
+		}
+		return "state " + GameState.Instance().mCurrentState + "; screens: " + screen + " [" + string.Join(" | ", items) + "]";
+	}
+}

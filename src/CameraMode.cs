@@ -1,0 +1,8 @@
+/// <summary>
+/// The in-game camera view.
+/// </summary>
+public enum CameraMode
+{
+	Default,
+	FirstPerson
+}

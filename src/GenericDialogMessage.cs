@@ -1,0 +1,4 @@
+/// <summary>
+/// Called when a dialog button is pressed.
+/// </summary>
+public delegate void GenericDialogMessage();

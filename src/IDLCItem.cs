@@ -1,0 +1,6 @@
+/// <summary>
+/// Downloadable content that a world belongs to.
+/// </summary>
+public interface IDLCItem
+{
+}

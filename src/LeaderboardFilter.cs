@@ -1,0 +1,8 @@
+/// <summary>
+/// Whose scores a leaderboard download lists.
+/// </summary>
+public enum LeaderboardFilter
+{
+	World,
+	Friends
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Which leaderboard period to read.
+/// </summary>
+public enum LeaderboardType
+{
+	Daily,
+	AllTime
+}

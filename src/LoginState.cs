@@ -1,0 +1,9 @@
+/// <summary>
+/// The user's sign-in state.
+/// </summary>
+public enum LoginState
+{
+	LoggedOut,
+	WaitingResponse,
+	LoggedIn
+}

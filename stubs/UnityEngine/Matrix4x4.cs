@@ -1,0 +1,280 @@
+// Stands in for the Unity engine: Matrix4x4 (mRowColumn fields; column vectors, as in Unity).
+using System;
+using System.Globalization;
+
+namespace UnityEngine
+{
+	public struct Matrix4x4 : IEquatable<Matrix4x4>
+	{
+		public float m00, m10, m20, m30;
+		public float m01, m11, m21, m31;
+		public float m02, m12, m22, m32;
+		public float m03, m13, m23, m33;
+
+		public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
+		{
+			m00 = column0.x; m10 = column0.y; m20 = column0.z; m30 = column0.w;
+			m01 = column1.x; m11 = column1.y; m21 = column1.z; m31 = column1.w;
+			m02 = column2.x; m12 = column2.y; m22 = column2.z; m32 = column2.w;
+			m03 = column3.x; m13 = column3.y; m23 = column3.z; m33 = column3.w;
+		}
+
+		public float this[int row, int column]
+		{
+			get { return this[row + column * 4]; }
+			set { this[row + column * 4] = value; }
+		}
+
+		public float this[int index]
+		{
+			get
+			{
+				switch (index)
+				{
+					case 0: return m00;
+					case 1: return m10;
+					case 2: return m20;
+					case 3: return m30;
+					case 4: return m01;
+					case 5: return m11;
+					case 6: return m21;
+					case 7: return m31;
+					case 8: return m02;
+					case 9: return m12;
+					case 10: return m22;
+					case 11: return m32;
+					case 12: return m03;
+					case 13: return m13;
+					case 14: return m23;
+					case 15: return m33;
+					default: throw new IndexOutOfRangeException("Invalid matrix index!");
+				}
+			}
+			set
+			{
+				switch (index)
+				{
+					case 0: m00 = value; break;
+					case 1: m10 = value; break;
+					case 2: m20 = value; break;
+					case 3: m30 = value; break;
+					case 4: m01 = value; break;
+					case 5: m11 = value; break;
+					case 6: m21 = value; break;
+					case 7: m31 = value; break;
+					case 8: m02 = value; break;
+					case 9: m12 = value; break;
+					case 10: m22 = value; break;
+					case 11: m32 = value; break;
+					case 12: m03 = value; break;
+					case 13: m13 = value; break;
+					case 14: m23 = value; break;
+					case 15: m33 = value; break;
+					default: throw new IndexOutOfRangeException("Invalid matrix index!");
+				}
+			}
+		}
+
+		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
+
+		public static Matrix4x4 identity
+		{
+			get
+			{
+				Matrix4x4 m = new Matrix4x4();
+				m.m00 = 1f;
+				m.m11 = 1f;
+				m.m22 = 1f;
+				m.m33 = 1f;
+				return m;
+			}
+		}
+
+		public Vector4 GetColumn(int index)
+		{
+			return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
+		}
+
+		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+		{
+			Quaternion n = q.normalized;
+			float xx = n.x * n.x, yy = n.y * n.y, zz = n.z * n.z;
+			float xy = n.x * n.y, xz = n.x * n.z, yz = n.y * n.z;
+			float wx = n.w * n.x, wy = n.w * n.y, wz = n.w * n.z;
+			Matrix4x4 m = new Matrix4x4();
+			m.m00 = (1f - 2f * (yy + zz)) * s.x;
+			m.m10 = 2f * (xy + wz) * s.x;
+			m.m20 = 2f * (xz - wy) * s.x;
+			m.m01 = 2f * (xy - wz) * s.y;
+			m.m11 = (1f - 2f * (xx + zz)) * s.y;
+			m.m21 = 2f * (yz + wx) * s.y;
+			m.m02 = 2f * (xz + wy) * s.z;
+			m.m12 = 2f * (yz - wx) * s.z;
+			m.m22 = (1f - 2f * (xx + yy)) * s.z;
+			m.m03 = pos.x;
+			m.m13 = pos.y;
+			m.m23 = pos.z;
+			m.m33 = 1f;
+			return m;
+		}
+
+		public Vector3 MultiplyPoint(Vector3 p)
+		{
+			Vector3 r = MultiplyPoint3x4(p);
+			float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
+			if (w != 1f && w != 0f)
+			{
+				r /= w;
+			}
+			return r;
+		}
+
+		public Vector3 MultiplyPoint3x4(Vector3 p)
+		{
+			return new Vector3(
+				m00 * p.x + m01 * p.y + m02 * p.z + m03,
+				m10 * p.x + m11 * p.y + m12 * p.z + m13,
+				m20 * p.x + m21 * p.y + m22 * p.z + m23);
+		}
+
+		public Vector3 MultiplyVector(Vector3 v)
+		{
+			return new Vector3(
+				m00 * v.x + m01 * v.y + m02 * v.z,
+				m10 * v.x + m11 * v.y + m12 * v.z,
+				m20 * v.x + m21 * v.y + m22 * v.z);
+		}
+
+		public Matrix4x4 inverse { get { return Inverse(this); } }
+
+		public bool isIdentity { get { return this == identity; } }
+
+		// Inverse by Gauss-Jordan elimination with partial pivoting; a singular matrix gives zero.
+		public static Matrix4x4 Inverse(Matrix4x4 m)
+		{
+			double[,] a = new double[4, 8];
+			for (int r = 0; r < 4; r++)
+			{
+				for (int c = 0; c < 4; c++)
+				{
+					a[r, c] = m[r, c];
+				}
+				a[r, r + 4] = 1.0;
+			}
+			for (int c = 0; c < 4; c++)
+			{
+				int pivot = c;
+				for (int r = c + 1; r < 4; r++)
+				{
+					if (Math.Abs(a[r, c]) > Math.Abs(a[pivot, c]))
+					{
+						pivot = r;
+					}
+				}
+				if (Math.Abs(a[pivot, c]) < 1e-12)
+				{
+					return zero;
+				}
+				if (pivot != c)
+				{
+					for (int k = 0; k < 8; k++)
+					{
+						double tmp = a[c, k];
+						a[c, k] = a[pivot, k];
+						a[pivot, k] = tmp;
+					}
+				}
+				double p = a[c, c];
+				for (int k = 0; k < 8; k++)
+				{
+					a[c, k] /= p;
+				}
+				for (int r = 0; r < 4; r++)
+				{
+					if (r != c && a[r, c] != 0.0)
+					{
+						double f = a[r, c];
+						for (int k = 0; k < 8; k++)
+						{
+							a[r, k] -= f * a[c, k];
+						}
+					}
+				}
+			}
+			Matrix4x4 inv = new Matrix4x4();
+			for (int r = 0; r < 4; r++)
+			{
+				for (int c = 0; c < 4; c++)
+				{
+					inv[r, c] = (float)a[r, c + 4];
+				}
+			}
+			return inv;
+		}
+
+		public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
+		{
+			Matrix4x4 m = new Matrix4x4();
+			for (int r = 0; r < 4; r++)
+			{
+				for (int c = 0; c < 4; c++)
+				{
+					m[r, c] = a[r, 0] * b[0, c] + a[r, 1] * b[1, c] + a[r, 2] * b[2, c] + a[r, 3] * b[3, c];
+				}
+			}
+			return m;
+		}
+
+		public static Vector4 operator *(Matrix4x4 m, Vector4 v)
+		{
+			return new Vector4(
+				m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w,
+				m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
+				m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
+				m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
+		}
+
+		public static bool operator ==(Matrix4x4 a, Matrix4x4 b)
+		{
+			for (int i = 0; i < 16; i++)
+			{
+				if (a[i] != b[i])
+				{
+					return false;
+				}
+			}
+			return true;
+		}
+
+		public static bool operator !=(Matrix4x4 a, Matrix4x4 b)
+		{
+			return !(a == b);
+		}
+
+		public bool Equals(Matrix4x4 other)
+		{
+			return this == other;
+		}
+
+		public override bool Equals(object other)
+		{
+			return other is Matrix4x4 && this == (Matrix4x4)other;
+		}
+
+		public override int GetHashCode()
+		{
+			return GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
+		}
+
+		public override string ToString()
+		{
+			IFormatProvider c = CultureInfo.InvariantCulture;
+			string s = "";
+			for (int r = 0; r < 4; r++)
+			{
+				s += string.Format(c, "{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n", this[r, 0], this[r, 1], this[r, 2], this[r, 3]);
+			}
+			return s;
+		}
+	}
+}
