@@ -14,6 +14,27 @@ public static class SceneBuilder
 	public const string MAIN_SCENE = "Main";
 	const int MAX_DEPTH = 4;
 
+	// Fields that the scene leaves empty: the code sets them at run time.
+	static readonly HashSet<string> leftEmpty = new HashSet<string> { "GameState.editor" };
+
+	// Components that the code fetches from a placeholder GameObject, by the field's name.
+	static readonly Dictionary<string, Type[]> carries = new Dictionary<string, Type[]>
+	{
+		{ "VRUICamera", new[] { typeof(ColorOverlay) } },
+	};
+
+	// Tags that the code finds a placeholder by, by the field's name.
+	static readonly Dictionary<string, string> tags = new Dictionary<string, string>
+	{
+		{ "mHudTemplate", "TheHUD" },
+	};
+
+	// The data keys that each list's items show in a label, by the list's field name.
+	static readonly Dictionary<string, string[]> listLabels = new Dictionary<string, string[]>
+	{
+		{ "modeList", new[] { "buttonName" } },
+	};
+
 	// Scene objects that other objects' fields link to, by type.
 	static readonly Dictionary<Type, Component> linked = new Dictionary<Type, Component>();
 
@@ -27,8 +48,19 @@ public static class SceneBuilder
 	{
 		linked.Clear();
 
+		RenderSettings.skybox = new Material(Shader.Find("Skybox"));
+		new GameObject("Directional Light", typeof(Light)).tag = "sunlight";
+
+		GameObject cameraRoot = new GameObject("PlayerCameraRoot");
 		GameObject mainCamera = new GameObject("Main Camera", typeof(Camera), typeof(AudioSource));
 		mainCamera.tag = "MainCamera";
+		mainCamera.transform.SetParent(cameraRoot.transform, false);
+		Fill(mainCamera.AddComponent<ScreenOverlayManager>(), 0);
+
+		GameObject horizonRoot = new GameObject("HorizonObjRoot");
+		GameObject horizon = new GameObject("Horizon", typeof(MeshRenderer));
+		horizon.transform.SetParent(horizonRoot.transform, false);
+		new GameObject("SunsetGlow", typeof(MeshRenderer)).transform.SetParent(horizonRoot.transform, false);
 
 		GameObject gameStateObj = new GameObject("GameState");
 		gameStateObj.SetActive(false);
@@ -38,11 +70,16 @@ public static class SceneBuilder
 		GameObject guiObj = new GameObject("NGUICamera", typeof(Camera), typeof(UICamera), typeof(AudioListener));
 		guiObj.SetActive(false);
 		NGUIManager gui = Link(guiObj.AddComponent<NGUIManager>());
-		new GameObject("RootAnchor").transform.parent = guiObj.transform;
+		GameObject anchor = new GameObject("RootAnchor");
+		anchor.transform.parent = guiObj.transform;
 
 		game.primaryCamera = mainCamera;
+		game.primaryCameraRoot = cameraRoot.transform;
+		game.mHorizonRoot = horizonRoot;
+		game.mHorizon = horizon;
 		Fill(game, 0);
-		Fill(gui, 0);
+		// The GUI's panels lie under the anchor, saved inactive until the code shows them.
+		Fill(gui, 0, anchor.transform, false);
 
 		gameStateObj.SetActive(true);
 		guiObj.SetActive(true);
@@ -55,20 +92,21 @@ public static class SceneBuilder
 	}
 
 	/// <summary>Fills each serialized reference of the component that is still empty.</summary>
-	public static void Fill(object owner, int depth)
+	public static void Fill(object owner, int depth, Transform parent = null, bool active = true)
 	{
-		Component ownerComponent = owner as Component;
+		if (!parent && owner is Component)
+			parent = ((Component)owner).transform;
 		for (Type type = owner.GetType(); type != null && type.Assembly != typeof(Object).Assembly && type != typeof(object); type = type.BaseType)
 		{
 			foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
-				if (!IsSerialized(field))
+				if (!IsSerialized(field) || leftEmpty.Contains(type.Name + "." + field.Name))
 					continue;
 				object value = field.GetValue(owner);
 				bool empty = value == null || (value is Object && !(Object)value) || (value is IList && ((IList)value).Count == 0);
 				if (!empty)
 					continue;
-				object blank = Placeholder(field.FieldType, field.Name, ownerComponent, depth);
+				object blank = Placeholder(field.FieldType, field.Name, parent, active, depth);
 				if (blank != null)
 					field.SetValue(owner, blank);
 			}
@@ -83,31 +121,35 @@ public static class SceneBuilder
 	}
 
 	/// <summary>A blank value of the type: an object, a new object carrying the component, one element for a list.</summary>
-	static object Placeholder(Type type, string name, Component owner, int depth)
+	static object Placeholder(Type type, string name, Transform parent, bool active, int depth)
 	{
 		if (depth > MAX_DEPTH)
 			return null;
 		if (type == typeof(string))
 			return "";
+		// A list of references gets one placeholder; a list of data starts empty.
 		if (type.IsArray)
 		{
-			Array array = Array.CreateInstance(type.GetElementType(), 1);
-			array.SetValue(Placeholder(type.GetElementType(), name, owner, depth + 1), 0);
+			bool references = typeof(Object).IsAssignableFrom(type.GetElementType());
+			Array array = Array.CreateInstance(type.GetElementType(), references ? 1 : 0);
+			if (references)
+				array.SetValue(Placeholder(type.GetElementType(), name, parent, active, depth + 1), 0);
 			return array;
 		}
 		if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 		{
 			IList list = (IList)Activator.CreateInstance(type);
 			Type element = type.GetGenericArguments()[0];
-			object item = Placeholder(element, name, owner, depth + 1);
-			if (item != null || !element.IsValueType)
-				list.Add(item);
+			if (typeof(Object).IsAssignableFrom(element))
+				list.Add(Placeholder(element, name, parent, active, depth + 1));
 			return list;
 		}
 		if (type.IsValueType)
 			return Activator.CreateInstance(type);
 		if (type == typeof(GameObject))
-			return Child(name, owner, IsPrefab(name));
+		{
+			return Child(name, parent, active, depth);
+		}
 		if (typeof(Component).IsAssignableFrom(type))
 		{
 			Component existing;
@@ -115,9 +157,11 @@ public static class SceneBuilder
 				return existing;
 			if (type.IsAbstract)
 				return null;
-			GameObject obj = Child(name, owner, IsPrefab(name));
+			GameObject obj = Child(name, parent, active, depth);
 			Component component = type == typeof(Transform) ? obj.transform : obj.AddComponent(type);
 			Fill(component, depth + 1);
+			if (component is NGUI_ListPopulator)
+				SetupListItem((NGUI_ListPopulator)component, name);
 			return component;
 		}
 		if (typeof(ScriptableObject).IsAssignableFrom(type))
@@ -135,10 +179,26 @@ public static class SceneBuilder
 		if (type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
 		{
 			object plain = Activator.CreateInstance(type);
-			Fill(plain, depth + 1);
+			Fill(plain, depth + 1, parent);
 			return plain;
 		}
 		return null;
+	}
+
+	/// <summary>A list's item is a key-navigable button with a label for each key it shows.</summary>
+	static void SetupListItem(NGUI_ListPopulator list, string name)
+	{
+		list.prefabItem.AddComponent<UIButtonKeys>();
+		string[] ids;
+		if (!listLabels.TryGetValue(name, out ids))
+			return;
+		list.itemLookup = new NGUI_ListPopulator.ListItemLookup[ids.Length];
+		for (int i = 0; i < ids.Length; i++)
+		{
+			GameObject label = new GameObject(ids[i], typeof(UILabel));
+			label.transform.SetParent(list.prefabItem.transform, false);
+			list.itemLookup[i] = new NGUI_ListPopulator.ListItemLookup { id = ids[i], objectLink = label };
+		}
 	}
 
 	static bool IsPrefab(string fieldName)
@@ -147,13 +207,23 @@ public static class SceneBuilder
 		return name.Contains("prefab") || name.Contains("template");
 	}
 
-	static GameObject Child(string name, Component owner, bool prefab)
+	static GameObject Child(string name, Transform parent, bool active, int depth)
 	{
 		GameObject obj = new GameObject(name);
-		if (prefab)
+		string tag;
+		if (tags.TryGetValue(name, out tag))
+			obj.tag = tag;
+		Type[] components;
+		if (carries.TryGetValue(name, out components))
+		{
+			foreach (Type component in components)
+				Fill(obj.AddComponent(component), depth + 1);
+		}
+		if (IsPrefab(name))
 			return Engine.Prefab(obj);
-		if (owner)
-			obj.transform.SetParent(owner.transform, false);
+		obj.SetActive(active);
+		if (parent)
+			obj.transform.SetParent(parent, false);
 		return obj;
 	}
 }
