@@ -51,6 +51,7 @@ public class Program
 	public static void Start(bool autoTest)
 	{
 		Engine.Reset();
+		GameState.loadSequenceDone = false;
 		Engine.SceneBuilder = SceneBuilder.Build;
 		SceneBuilder.Build(SceneBuilder.MAIN_SCENE);
 		GameState.Instance().mAutoTest = autoTest;

@@ -8,6 +8,8 @@ using Object = UnityEngine.Object;
 /// <summary>
 /// Builds the scenes that the editor would have saved: the root objects that the code finds by name
 /// or type, with each serialized reference filled by Fill with a blank placeholder of its type.
+/// A component's inspector values, where the game needs them, come from
+/// Assets/Resources/Settings/&lt;Type&gt;.json.
 /// </summary>
 public static class SceneBuilder
 {
@@ -15,12 +17,13 @@ public static class SceneBuilder
 	const int MAX_DEPTH = 4;
 
 	// Fields that the scene leaves empty: the code sets them at run time.
-	static readonly HashSet<string> leftEmpty = new HashSet<string> { "GameState.editor" };
+	static readonly HashSet<string> leftEmpty = new HashSet<string> { "GameState.editor", "GameState.mMusicGenerator" };
 
-	// Components that the code fetches from a placeholder GameObject, by the field's name.
+	// Components that the code fetches from a placeholder, by the field's name or the entry's id.
 	static readonly Dictionary<string, Type[]> carries = new Dictionary<string, Type[]>
 	{
 		{ "VRUICamera", new[] { typeof(ColorOverlay) } },
+		{ "PowerupSpawner", new[] { typeof(Powerup_RandomSpawner) } },
 	};
 
 	// Tags that the code finds a placeholder by, by the field's name.
@@ -47,7 +50,6 @@ public static class SceneBuilder
 	static void BuildMain()
 	{
 		linked.Clear();
-
 		RenderSettings.skybox = new Material(Shader.Find("Skybox"));
 		new GameObject("Directional Light", typeof(Light)).tag = "sunlight";
 
@@ -55,7 +57,7 @@ public static class SceneBuilder
 		GameObject mainCamera = new GameObject("Main Camera", typeof(Camera), typeof(AudioSource));
 		mainCamera.tag = "MainCamera";
 		mainCamera.transform.SetParent(cameraRoot.transform, false);
-		Fill(mainCamera.AddComponent<ScreenOverlayManager>(), 0);
+		Add(mainCamera, typeof(ScreenOverlayManager), 0);
 
 		GameObject horizonRoot = new GameObject("HorizonObjRoot");
 		GameObject horizon = new GameObject("Horizon", typeof(MeshRenderer));
@@ -77,9 +79,9 @@ public static class SceneBuilder
 		game.primaryCameraRoot = cameraRoot.transform;
 		game.mHorizonRoot = horizonRoot;
 		game.mHorizon = horizon;
-		Fill(game, 0);
+		Setup(game, 0);
 		// The GUI's panels lie under the anchor, saved inactive until the code shows them.
-		Fill(gui, 0, anchor.transform, false);
+		Setup(gui, 0, anchor.transform, false);
 
 		gameStateObj.SetActive(true);
 		guiObj.SetActive(true);
@@ -91,11 +93,27 @@ public static class SceneBuilder
 		return component;
 	}
 
-	/// <summary>Fills each serialized reference of the component that is still empty.</summary>
-	public static void Fill(object owner, int depth, Transform parent = null, bool active = true)
+	static Component Add(GameObject obj, Type type, int depth)
 	{
-		if (!parent && owner is Component)
-			parent = ((Component)owner).transform;
+		Component component = type == typeof(Transform) ? obj.transform : obj.AddComponent(type);
+		Setup(component, depth);
+		return component;
+	}
+
+	/// <summary>Gives a component its inspector values and fills its empty references.</summary>
+	static void Setup(Component component, int depth, Transform parent = null, bool active = true)
+	{
+		TextAsset settings = Resources.Load<TextAsset>("Settings/" + component.GetType().Name);
+		if (settings)
+			JsonUtility.FromJsonOverwrite(settings.text, component);
+		Fill(component, depth, parent ?? component.transform, active);
+		if (component is NGUI_ListPopulator)
+			SetupListItem((NGUI_ListPopulator)component);
+	}
+
+	/// <summary>Fills each serialized reference that is still empty, and those inside the data it holds.</summary>
+	static void Fill(object owner, int depth, Transform parent, bool active, string label = null)
+	{
 		for (Type type = owner.GetType(); type != null && type.Assembly != typeof(Object).Assembly && type != typeof(object); type = type.BaseType)
 		{
 			foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -103,12 +121,22 @@ public static class SceneBuilder
 				if (!IsSerialized(field) || leftEmpty.Contains(type.Name + "." + field.Name))
 					continue;
 				object value = field.GetValue(owner);
-				bool empty = value == null || (value is Object && !(Object)value) || (value is IList && ((IList)value).Count == 0);
-				if (!empty)
-					continue;
-				object blank = Placeholder(field.FieldType, field.Name, parent, active, depth);
-				if (blank != null)
-					field.SetValue(owner, blank);
+				if (value == null || (value is Object && !(Object)value) || (value is IList && ((IList)value).Count == 0))
+				{
+					object blank = Placeholder(field.FieldType, label ?? field.Name, IsPrefab(field.Name), parent, active, depth);
+					if (blank != null)
+						field.SetValue(owner, blank);
+				}
+				else if (value is IList)
+				{
+					foreach (object item in (IList)value)
+					{
+						if (IsData(item))
+							Fill(item, depth + 1, parent, active, Label(item));
+					}
+				}
+				else if (IsData(value))
+					Fill(value, depth + 1, parent, active);
 			}
 		}
 	}
@@ -120,8 +148,24 @@ public static class SceneBuilder
 		return field.IsPublic || field.IsDefined(typeof(SerializeField), true);
 	}
 
-	/// <summary>A blank value of the type: an object, a new object carrying the component, one element for a list.</summary>
-	static object Placeholder(Type type, string name, Transform parent, bool active, int depth)
+	/// <summary>An entry of a list is known by its first text field, as the inspector shows it.</summary>
+	static string Label(object item)
+	{
+		foreach (FieldInfo field in item.GetType().GetFields())
+		{
+			if (field.FieldType == typeof(string))
+				return string.IsNullOrEmpty((string)field.GetValue(item)) ? null : (string)field.GetValue(item);
+		}
+		return null;
+	}
+
+	static bool IsData(object value)
+	{
+		return value != null && !(value is Object) && value.GetType().IsClass && value.GetType().IsDefined(typeof(SerializableAttribute), false) && !(value is string);
+	}
+
+	/// <summary>A blank value of the type: an object, a new object carrying the component, one element for a list of references.</summary>
+	static object Placeholder(Type type, string name, bool prefab, Transform parent, bool active, int depth)
 	{
 		if (depth > MAX_DEPTH)
 			return null;
@@ -133,7 +177,7 @@ public static class SceneBuilder
 			bool references = typeof(Object).IsAssignableFrom(type.GetElementType());
 			Array array = Array.CreateInstance(type.GetElementType(), references ? 1 : 0);
 			if (references)
-				array.SetValue(Placeholder(type.GetElementType(), name, parent, active, depth + 1), 0);
+				array.SetValue(Placeholder(type.GetElementType(), name, prefab, parent, active, depth + 1), 0);
 			return array;
 		}
 		if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
@@ -141,34 +185,22 @@ public static class SceneBuilder
 			IList list = (IList)Activator.CreateInstance(type);
 			Type element = type.GetGenericArguments()[0];
 			if (typeof(Object).IsAssignableFrom(element))
-				list.Add(Placeholder(element, name, parent, active, depth + 1));
+				list.Add(Placeholder(element, name, prefab, parent, active, depth + 1));
 			return list;
 		}
 		if (type.IsValueType)
-			return Activator.CreateInstance(type);
+			return null;
 		if (type == typeof(GameObject))
-		{
-			return Child(name, parent, active, depth);
-		}
+			return Child(name, prefab, parent, active, depth);
 		if (typeof(Component).IsAssignableFrom(type))
 		{
 			Component existing;
 			if (linked.TryGetValue(type, out existing))
 				return existing;
-			if (type.IsAbstract)
-				return null;
-			GameObject obj = Child(name, parent, active, depth);
-			Component component = type == typeof(Transform) ? obj.transform : obj.AddComponent(type);
-			Fill(component, depth + 1);
-			if (component is NGUI_ListPopulator)
-				SetupListItem((NGUI_ListPopulator)component, name);
-			return component;
+			return type.IsAbstract ? null : Add(Child(name, prefab, parent, active, depth), type, depth + 1);
 		}
 		if (typeof(ScriptableObject).IsAssignableFrom(type))
-		{
-			ScriptableObject asset = (ScriptableObject)Resources.Load(type.Name, type) ?? ScriptableObject.CreateInstance(type);
-			return asset;
-		}
+			return Resources.Load(type.Name, type) ?? ScriptableObject.CreateInstance(type);
 		if (typeof(Object).IsAssignableFrom(type))
 		{
 			if (type == typeof(Material))
@@ -176,21 +208,21 @@ public static class SceneBuilder
 			ConstructorInfo ctor = type.GetConstructor(Type.EmptyTypes);
 			return ctor == null || type.IsAbstract ? null : ctor.Invoke(null);
 		}
-		if (type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+		if (type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null)
 		{
 			object plain = Activator.CreateInstance(type);
-			Fill(plain, depth + 1, parent);
+			Fill(plain, depth + 1, parent, active);
 			return plain;
 		}
 		return null;
 	}
 
 	/// <summary>A list's item is a key-navigable button with a label for each key it shows.</summary>
-	static void SetupListItem(NGUI_ListPopulator list, string name)
+	static void SetupListItem(NGUI_ListPopulator list)
 	{
 		list.prefabItem.AddComponent<UIButtonKeys>();
 		string[] ids;
-		if (!listLabels.TryGetValue(name, out ids))
+		if (!listLabels.TryGetValue(list.name, out ids))
 			return;
 		list.itemLookup = new NGUI_ListPopulator.ListItemLookup[ids.Length];
 		for (int i = 0; i < ids.Length; i++)
@@ -207,7 +239,7 @@ public static class SceneBuilder
 		return name.Contains("prefab") || name.Contains("template");
 	}
 
-	static GameObject Child(string name, Transform parent, bool active, int depth)
+	static GameObject Child(string name, bool prefab, Transform parent, bool active, int depth)
 	{
 		GameObject obj = new GameObject(name);
 		string tag;
@@ -217,9 +249,9 @@ public static class SceneBuilder
 		if (carries.TryGetValue(name, out components))
 		{
 			foreach (Type component in components)
-				Fill(obj.AddComponent(component), depth + 1);
+				Add(obj, component, depth + 1);
 		}
-		if (IsPrefab(name))
+		if (prefab)
 			return Engine.Prefab(obj);
 		obj.SetActive(active);
 		if (parent)
