@@ -45,6 +45,25 @@ public static class SceneBuilder
 	{
 		if (sceneName == MAIN_SCENE)
 			BuildMain();
+		else if (GameState.Instance() && GameState.Instance().worldDef != null)
+			BuildWorld(sceneName, GameState.Instance().worldDef);
+	}
+
+	/// <summary>
+	/// A world's optimized scene: an OptimizedScene holding one template per object definition,
+	/// copied from the templates that the world's definition built when it was loaded.
+	/// </summary>
+	static void BuildWorld(string sceneName, WorldDefinition world)
+	{
+		GameObject root = new GameObject(sceneName);
+		OptimizedScene scene = root.AddComponent<OptimizedScene>();
+		scene.spawnablePrefabs = new GameObject[world.ObjectDefinitions.Count];
+		for (int i = 0; i < scene.spawnablePrefabs.Length; i++)
+		{
+			GameObject template = world.ObjectDefinitions[i].prefab;
+			scene.spawnablePrefabs[i] = template ? Object.Instantiate(template, root.transform) : new GameObject(world.ObjectDefinitions[i].id, typeof(SpawnObjectScriptBase));
+			scene.spawnablePrefabs[i].transform.SetParent(root.transform, false);
+		}
 	}
 
 	static void BuildMain()
