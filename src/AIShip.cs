@@ -134,9 +134,9 @@ public class AIShip : SpawnObjectScriptBase
 			desiredSpeed = Mathf.Lerp( 10.0f, desiredSpeed, distToTargetAbs / 100.0f );
 		}
 		if (distToTarget > 0) {
-			m_CurrentVerticalSpeed = Mathf.MoveTowards( m_CurrentVerticalSpeed, desiredSpeed, m_AccelMax * Time.deltaTime );
+			m_CurrentVerticalSpeed = Mathf.MoveTowards( m_CurrentVerticalSpeed, desiredSpeed, m_VerticalAccelMax * Time.deltaTime );
 		} else {
-			m_CurrentVerticalSpeed = Mathf.MoveTowards( m_CurrentVerticalSpeed, -desiredSpeed, m_AccelMax * Time.deltaTime );
+			m_CurrentVerticalSpeed = Mathf.MoveTowards( m_CurrentVerticalSpeed, -desiredSpeed, m_VerticalAccelMax * Time.deltaTime );
 		}
 		float desiredTurn = m_CurrentSteerValue * m_TurnSpeedMax;
 		m_CurrentHorizontalSpeed = Mathf.MoveTowards( m_CurrentHorizontalSpeed, desiredTurn, m_TurnAccelMax * Time.deltaTime );

@@ -57,8 +57,7 @@ public class F2PDRMFreePlatform : MonoBehaviour, IPlatform {
             data = SaveGame.GetFreshSaveData();
         }
 
-        // A zero-length file skips parsing and leaves data null, so onComplete receives null in
-        // that case.
+        // A zero-length file gives fresh data, as a missing one does.
         if (dataFromDisk != null && dataFromDisk.Length > 0)
         {
             MemoryStream memStream = new MemoryStream( dataFromDisk );
@@ -85,6 +84,10 @@ public class F2PDRMFreePlatform : MonoBehaviour, IPlatform {
             }
 
             memStream.Close();
+        }
+        else if (dataFromDisk != null)
+        {
+            data = SaveGame.GetFreshSaveData();
         }
 
 		onComplete( data );

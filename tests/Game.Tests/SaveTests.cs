@@ -1,0 +1,108 @@
+// The save file and Inventory.bin, written and read back through the game's own load sequence (the host's start).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// GAME_DATA_DIR and the game's statics are process-wide.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class SaveTests : IDisposable
+{
+	readonly string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+
+	public SaveTests()
+	{
+		string root = AppContext.BaseDirectory;
+		while (!File.Exists(Path.Combine(root, "Game.sln")))
+		{
+			root = Path.GetDirectoryName(root);
+		}
+		Directory.SetCurrentDirectory(root);
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
+	}
+
+	public void Dispose()
+	{
+		Engine.Reset();
+		if (Directory.Exists(dir))
+		{
+			Directory.Delete(dir, true);
+		}
+	}
+
+	// Starts the game as a new process would: the load flag and the inventory's loaded flag cleared, then the host's start.
+	static void StartGame()
+	{
+		GameState.loadSequenceDone = false;
+		typeof(PurchaseInventorySave).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		Program.Start(false);
+	}
+
+	[Fact]
+	public void SavedValuesComeBackAfterRestart()
+	{
+		StartGame();
+		SaveGame.SetInt("death_tip_index", 7);
+		SaveGame.SetLong("BasicHighscore", 5000000000L);
+		SaveGame.SetString("DailyScoreDataTime", "saved");
+		SaveGame.Save(true);
+		Engine.Step(Program.FRAME_TIME);
+
+		StartGame();
+		Assert.Equal(7, SaveGame.GetInt("death_tip_index", 0));
+		Assert.Equal(5000000000L, SaveGame.GetLong("BasicHighscore", 0));
+		Assert.Equal("saved", SaveGame.GetString("DailyScoreDataTime", null));
+	}
+
+	[Theory]
+	[InlineData(null)]
+	[InlineData("")]
+	[InlineData("<ArrayOfSaveKeyValue><SaveKeyValue><Key>death_tip")]
+	public void MissingEmptyOrCorruptSaveGivesFreshData(string content)
+	{
+		StartGame();
+		string path = Path.Combine(dir, "save");
+		File.Delete(path);
+		if (content != null)
+		{
+			File.WriteAllText(path, content);
+		}
+		SaveGame.SaveKeyValue[] loaded = null;
+		bool called = false;
+		GameState.Instance().StartCoroutine(Platform.DoLoadLocal(keys => { loaded = keys; called = true; }));
+		Engine.Step(Program.FRAME_TIME);
+
+		Assert.True(called);
+		Assert.NotNull(loaded);
+		Assert.Equal(SaveGame.ReadOnlySaveKeys.Select(k => (k.key, k.GetDefault())), loaded.Select(k => (k.Key, k.Value)));
+	}
+
+	[Fact]
+	public void FreshInventoryGrantsFirstShipAndTrail()
+	{
+		StartGame();
+		Assert.True(PurchaseInventorySave.PlayerOwnsShip(0));
+		Assert.True(PurchaseInventorySave.PlayerOwnsTrail(0));
+		Assert.False(PurchaseInventorySave.PlayerOwnsShip(1));
+		Assert.Equal(1, PurchaseInventorySave.GetInt("gameversion", 0));
+	}
+
+	[Fact]
+	public void InventoryValuesComeBackAfterRestart()
+	{
+		StartGame();
+		PurchaseInventorySave.SetInt("TriCount", 1234);
+		PurchaseInventorySave.SetString("PlayerName", "Ann");
+		PurchaseInventorySave.PurchaseShip(2);
+
+		StartGame();
+		Assert.Equal(1234, PurchaseInventorySave.GetInt("TriCount", 0));
+		Assert.Equal("Ann", PurchaseInventorySave.GetString("PlayerName"));
+		Assert.True(PurchaseInventorySave.PlayerOwnsShip(2));
+		Assert.Equal(1, PurchaseInventorySave.GetInt("gameversion", 0));
+	}
+}
