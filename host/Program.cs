@@ -12,6 +12,7 @@ using Object = UnityEngine.Object;
 public class Program
 {
 	public const float FRAME_TIME = 1f / 30f;
+	const float SETTLE_TIME = 1f;
 	const float LOAD_TIMEOUT = 60f;
 
 	public static int Main(string[] args)
@@ -69,7 +70,7 @@ public class Program
 		}
 	}
 
-	/// <summary>Carries out one input line; false on quit.</summary>
+	/// <summary>Carries out one input line and runs the frames that follow it; false on quit.</summary>
 	public static bool Command(string line)
 	{
 		int space = line.IndexOf(' ');
@@ -105,7 +106,8 @@ public class Program
 			Console.WriteLine("> unknown command: " + line);
 			return true;
 		}
-		Engine.Step(FRAME_TIME);
+		if (verb != "wait" && verb != "screen")
+			Run(SETTLE_TIME);
 		Console.WriteLine("> " + Describe());
 		return true;
 	}

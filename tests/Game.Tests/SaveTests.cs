@@ -7,41 +7,8 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// GAME_DATA_DIR and the game's statics are process-wide.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
-public class SaveTests : IDisposable
+public class SaveTests : GameTest
 {
-	readonly string dir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
-
-	public SaveTests()
-	{
-		string root = AppContext.BaseDirectory;
-		while (!File.Exists(Path.Combine(root, "Game.sln")))
-		{
-			root = Path.GetDirectoryName(root);
-		}
-		Directory.SetCurrentDirectory(root);
-		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
-	}
-
-	public void Dispose()
-	{
-		Engine.Reset();
-		if (Directory.Exists(dir))
-		{
-			Directory.Delete(dir, true);
-		}
-	}
-
-	// Starts the game as a new process would: the load flag and the inventory's loaded flag cleared, then the host's start.
-	static void StartGame()
-	{
-		GameState.loadSequenceDone = false;
-		typeof(PurchaseInventorySave).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		Program.Start(false);
-	}
-
 	[Fact]
 	public void SavedValuesComeBackAfterRestart()
 	{
