@@ -189,6 +189,21 @@ public class Program
 					items.Add(label.text);
 			}
 		}
-		return "state " + GameState.Instance().mCurrentState + "; screens: " + screen + " [" + string.Join(" | ", items) + "]";
+		// Overlays beside the screens, such as a hint.
+		foreach (UILabel label in Object.FindObjectsOfType<UILabel>())
+		{
+			if (!string.IsNullOrEmpty(label.text) && !label.GetComponentInParent<NGUIScreen_Base>())
+				items.Add(label.text);
+		}
+		// The texts that the world shows in the sky: the world's name, the region reached.
+		List<string> sky = new List<string>();
+		foreach (TextMesh text in Object.FindObjectsOfType<TextMesh>())
+		{
+			if (!string.IsNullOrEmpty(text.text) && GameState.Instance().mCurrentState == CurrentGameState.GS_Playing)
+				sky.Add(text.text);
+		}
+		GameState game = GameState.Instance();
+		return "state " + game.mCurrentState + (game.Paused() ? " (paused)" : "") + "; screens: " + screen + " [" + string.Join(" | ", items) + "]"
+			+ (sky.Count > 0 ? "; sky: [" + string.Join(" | ", sky) + "]" : "");
 	}
 }

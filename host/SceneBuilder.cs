@@ -16,15 +16,30 @@ public static class SceneBuilder
 	public const string MAIN_SCENE = "Main";
 	const int MAX_DEPTH = 4;
 
-	// Fields that the scene leaves empty: the code sets them at run time.
-	static readonly HashSet<string> leftEmpty = new HashSet<string> { "GameState.editor", "GameState.mMusicGenerator" };
+	// Fields that the scene leaves empty: the code sets them at run time or does without.
+	static readonly HashSet<string> leftEmpty = new HashSet<string> { "GameState.editor", "GameState.mMusicGenerator", "Player.StoryMsgs" };
 
 	// Components that the code fetches from a placeholder, by the field's name or the entry's id.
 	static readonly Dictionary<string, Type[]> carries = new Dictionary<string, Type[]>
 	{
 		{ "VRUICamera", new[] { typeof(ColorOverlay) } },
 		{ "PowerupSpawner", new[] { typeof(Powerup_RandomSpawner) } },
+		{ "mCloudPrefabs", new[] { typeof(Cloud), typeof(MeshRenderer) } },
+		{ "mTrailPrefabs", new[] { typeof(TrailData) } },
+		{ "mPlayerPrefab", new[] { typeof(CharacterController), typeof(PlaneShadow), typeof(TrailTwist) } },
+		{ "mGroundBlurPrefab", new[] { typeof(MeshRenderer) } },
+		{ "extraScoreTemplate", new[] { typeof(UIEventListener) } },
+		{ "endGameRunStatsLabel", new[] { typeof(UIEventListener) } },
+		{ "m_UpsellButtonRoot", new[] { typeof(UIEventListener) } },
+		{ "rankLabel", new[] { typeof(UIEventListener) } },
+		{ "hintHighlight_Ok", new[] { typeof(UIKeyNavigation) } },
+		{ "playAgainBtn", new[] { typeof(UIKeyNavigation) } },
+		{ "SkyMessageTemplate", new[] { typeof(TextMesh), typeof(MeshRenderer) } },
+		{ "SkyMessageTemplate_Intro", new[] { typeof(TextMesh), typeof(MeshRenderer) } },
 	};
+
+	// The type of each of the spawn manager's powerup prefabs, in the order of its settings; the AI ship drops entry 0.
+	static readonly Powerup.PowerupType[] powerupTypes = { Powerup.PowerupType.PT_Boost, Powerup.PowerupType.PT_Coin, Powerup.PowerupType.PT_Jump, Powerup.PowerupType.PT_Shield };
 
 	// Tags that the code finds a placeholder by, by the field's name.
 	static readonly Dictionary<string, string> tags = new Dictionary<string, string>
@@ -36,6 +51,33 @@ public static class SceneBuilder
 	static readonly Dictionary<string, string[]> listLabels = new Dictionary<string, string[]>
 	{
 		{ "modeList", new[] { "buttonName" } },
+	};
+
+	// Objects that the code clicks by name (NGUIManager.ActivateCodeEvent) to show or hide a screen or a part of it, by the manager's fields.
+	static readonly Dictionary<string, KeyValuePair<string, bool>> codeEvents = new Dictionary<string, KeyValuePair<string, bool>>
+	{
+		{ "ActivateLaunchScreen", new KeyValuePair<string, bool>("screen_Launch", true) },
+		{ "DeactivateLaunchScreen", new KeyValuePair<string, bool>("screen_Launch", false) },
+		{ "GameHud_Activate", new KeyValuePair<string, bool>("gameHUD", true) },
+		{ "GameHud_Deactivate", new KeyValuePair<string, bool>("gameHUD", false) },
+		{ "DeathScreen_Activate", new KeyValuePair<string, bool>("screen_GameOver", true) },
+		{ "DeathScreen_Deactivate", new KeyValuePair<string, bool>("screen_GameOver", false) },
+		{ "Pause_Activate", new KeyValuePair<string, bool>("gameHUD.cameraModeLabel", true) },
+		{ "Pause_Deactivate", new KeyValuePair<string, bool>("gameHUD.cameraModeLabel", false) },
+		{ "DeathScreen_RestartBtn_Activate", new KeyValuePair<string, bool>("screen_GameOver.playAgainBtn", true) },
+	};
+
+	// The names that the code finds a placeholder by, by the field's name.
+	static readonly Dictionary<string, string> objectNames = new Dictionary<string, string>
+	{
+		{ "playAgainBtn", "PlayAgainBtn" },
+		{ "scoreLabel", "ScoreLabel" },
+	};
+
+	// Objects that the code finds by name, by the manager's field of the screen they lie in.
+	static readonly Dictionary<string, string> named = new Dictionary<string, string>
+	{
+		{ "HomeBtn", "screen_GameOver" },
 	};
 
 	// Scene objects that other objects' fields link to, by type.
@@ -99,11 +141,69 @@ public static class SceneBuilder
 		game.mHorizonRoot = horizonRoot;
 		game.mHorizon = horizon;
 		Setup(game, 0);
+		// The world runs along +x: the ship starts facing it.
+		game.mPlayerStartPoint.rotation = Quaternion.Euler(0f, 90f, 0f);
+		foreach (Player ship in game.mPlayerPrefab)
+			SetupShip(ship);
+		PowerupPrefabInfo[] powerups = game.mSpawnManagerPrefab.mPowerupPrefabs;
+		for (int i = 0; i < powerups.Length; i++)
+		{
+			powerups[i].Prefab.name = powerupTypes[i].ToString();
+			((Powerup)Add(powerups[i].Prefab, typeof(Powerup), 2)).mType = powerupTypes[i];
+		}
 		// The GUI's panels lie under the anchor, saved inactive until the code shows them.
 		Setup(gui, 0, anchor.transform, false);
+		SetupHud(gui.gameHUD);
+		// A hint's parts lie in its parent, which the code shows and hides.
+		foreach (GameObject part in new[] { gui.hintHighlight_Scale, gui.hintHighlight_CircleParent, gui.hintHighlight_Ok, gui.hintHighlight_Text.gameObject })
+		{
+			part.transform.SetParent(gui.hintHighlight_Parent.transform, false);
+			part.SetActive(true);
+		}
+		foreach (KeyValuePair<string, string> e in named)
+			new GameObject(e.Key).transform.SetParent(Find(gui, e.Value).transform, false);
+		foreach (KeyValuePair<string, KeyValuePair<string, bool>> e in codeEvents)
+		{
+			GameObject screen = Find(gui, e.Value.Key);
+			bool show = e.Value.Value;
+			GameObject codeEvent = new GameObject(e.Key);
+			codeEvent.transform.SetParent(guiObj.transform, false);
+			UIEventListener.Get(codeEvent).onClick = source => screen.SetActive(show);
+		}
 
 		gameStateObj.SetActive(true);
 		guiObj.SetActive(true);
+	}
+
+	/// <summary>The object that a path of fields leads to, e.g. "screen_GameOver.playAgainBtn".</summary>
+	static GameObject Find(object owner, string path)
+	{
+		foreach (string field in path.Split('.'))
+			owner = owner.GetType().GetField(field).GetValue(owner);
+		return owner is Component ? ((Component)owner).gameObject : (GameObject)owner;
+	}
+
+	/// <summary>The parts of a ship that the code finds by path, one booster for its trail, and blank trail meshes to twist.</summary>
+	static void SetupShip(Player ship)
+	{
+		ship.mShipPivot.name = "ShipPivot";
+		new GameObject("playership").transform.SetParent(ship.mShipPivot, false);
+		ship.mCameraPivot.name = "PlayerCameraPivot";
+		ship.mCameraRoot.name = "PlayerCameraRoot";
+		ship.mCameraRoot.SetParent(ship.mCameraPivot, false);
+		new GameObject("Booster").transform.SetParent(ship.mBoosterRoot.transform, false);
+		foreach (GameObject trail in ship.GetComponent<TrailTwist>().twistObjects)
+			trail.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+	}
+
+	/// <summary>The HUD's multiplier pip template lies in its grid, with the parts the code finds by name.</summary>
+	static void SetupHud(NGUIScreen_GameHud hud)
+	{
+		GameObject pip = new GameObject("Pip");
+		pip.transform.SetParent(hud.multiplierPipGrid.transform, false);
+		foreach (string part in new[] { "ActiveVisual", "UnactiveVisual", "Activate", "Filled" })
+			new GameObject(part, typeof(UISprite), typeof(UIEventListener)).transform.SetParent(pip.transform, false);
+		hud.multiplierPipPrefab = pip;
 	}
 
 	static T Link<T>(T component) where T : Component
@@ -148,10 +248,14 @@ public static class SceneBuilder
 				}
 				else if (value is IList)
 				{
-					foreach (object item in (IList)value)
+					// Unity never serializes a null entry of a data list: it holds a blank one.
+					IList list = (IList)value;
+					for (int i = 0; i < list.Count; i++)
 					{
-						if (IsData(item))
-							Fill(item, depth + 1, parent, active, Label(item));
+						if (list[i] == null && field.FieldType.IsArray)
+							list[i] = Placeholder(field.FieldType.GetElementType(), field.Name, false, parent, active, depth + 1);
+						else if (IsData(list[i]))
+							Fill(list[i], depth + 1, parent, active, Label(list[i]));
 					}
 				}
 				else if (IsData(value))
@@ -216,7 +320,13 @@ public static class SceneBuilder
 			Component existing;
 			if (linked.TryGetValue(type, out existing))
 				return existing;
-			return type.IsAbstract ? null : Add(Child(name, prefab, parent, active, depth), type, depth + 1);
+			if (type.IsAbstract)
+				return null;
+			Component made = Add(Child(name, prefab, parent, active, depth), type, depth + 1);
+			// A screen is one object in the scene, whichever fields link to it.
+			if (made is NGUIScreen_Base)
+				linked[type] = made;
+			return made;
 		}
 		if (typeof(ScriptableObject).IsAssignableFrom(type))
 			return Resources.Load(type.Name, type) ?? ScriptableObject.CreateInstance(type);
@@ -264,17 +374,23 @@ public static class SceneBuilder
 		string tag;
 		if (tags.TryGetValue(name, out tag))
 			obj.tag = tag;
+		string objectName;
+		if (objectNames.TryGetValue(name, out objectName))
+			obj.name = objectName;
+		if (prefab)
+			Engine.Prefab(obj);
+		else
+		{
+			obj.SetActive(active);
+			if (parent)
+				obj.transform.SetParent(parent, false);
+		}
 		Type[] components;
 		if (carries.TryGetValue(name, out components))
 		{
 			foreach (Type component in components)
 				Add(obj, component, depth + 1);
 		}
-		if (prefab)
-			return Engine.Prefab(obj);
-		obj.SetActive(active);
-		if (parent)
-			obj.transform.SetParent(parent, false);
 		return obj;
 	}
 }

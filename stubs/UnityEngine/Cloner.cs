@@ -119,6 +119,11 @@ namespace UnityEngine
 					object value;
 					if (TryCopy(f.GetValue(source), map, depth, out value))
 					{
+						// Unity serializes a null array or list of the game's own fields as an empty one.
+						if (value == null && !engine && (f.FieldType.IsArray || f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
+						{
+							value = f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType);
+						}
 						f.SetValue(target, value);
 					}
 				}
