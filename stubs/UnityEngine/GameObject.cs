@@ -283,7 +283,7 @@ namespace UnityEngine
 			bool received = Engine.SendMessageTo(this, methodName, value);
 			if (!received && options == SendMessageOptions.RequireReceiver)
 			{
-				Debug.LogError("SendMessage " + methodName + " has no receiver!" + name);
+				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 			}
 		}
 
