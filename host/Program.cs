@@ -195,14 +195,14 @@ public class Program
 			if (!string.IsNullOrEmpty(label.text) && !label.GetComponentInParent<NGUIScreen_Base>())
 				items.Add(label.text);
 		}
-		// The texts that the world shows in the sky: the world's name, the region reached.
+		// The texts that the world shows in the sky during a round: the world's name, the region reached.
+		GameState game = GameState.Instance();
 		List<string> sky = new List<string>();
 		foreach (TextMesh text in Object.FindObjectsOfType<TextMesh>())
 		{
-			if (!string.IsNullOrEmpty(text.text) && GameState.Instance().mCurrentState == CurrentGameState.GS_Playing)
+			if (!string.IsNullOrEmpty(text.text) && game.mCurrentState == CurrentGameState.GS_Playing)
 				sky.Add(text.text);
 		}
-		GameState game = GameState.Instance();
 		return "state " + game.mCurrentState + (game.Paused() ? " (paused)" : "") + "; screens: " + screen + " [" + string.Join(" | ", items) + "]"
 			+ (sky.Count > 0 ? "; sky: [" + string.Join(" | ", sky) + "]" : "");
 	}

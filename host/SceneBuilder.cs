@@ -248,7 +248,7 @@ public static class SceneBuilder
 				}
 				else if (value is IList)
 				{
-					// Unity never serializes a null entry of a data list: it holds a blank one.
+					// A list that the scene saved holds no null entry: each is a blank one.
 					IList list = (IList)value;
 					for (int i = 0; i < list.Count; i++)
 					{
