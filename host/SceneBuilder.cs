@@ -83,6 +83,9 @@ public static class SceneBuilder
 	// Scene objects that other objects' fields link to, by type.
 	static readonly Dictionary<Type, Component> linked = new Dictionary<Type, Component>();
 
+	// The templates that each world's definition built when it was loaded.
+	static readonly Dictionary<WorldDefinition, GameObject[]> templates = new Dictionary<WorldDefinition, GameObject[]>();
+
 	public static void Build(string sceneName)
 	{
 		if (sceneName == MAIN_SCENE)
@@ -97,12 +100,21 @@ public static class SceneBuilder
 	/// </summary>
 	static void BuildWorld(string sceneName, WorldDefinition world)
 	{
+		// Loading the scene links the definition to its copies, so each later load copies the first templates.
+		GameObject[] sources;
+		if (!templates.TryGetValue(world, out sources))
+		{
+			sources = new GameObject[world.ObjectDefinitions.Count];
+			for (int i = 0; i < sources.Length; i++)
+				sources[i] = world.ObjectDefinitions[i].prefab;
+			templates[world] = sources;
+		}
 		GameObject root = new GameObject(sceneName);
 		OptimizedScene scene = root.AddComponent<OptimizedScene>();
 		scene.spawnablePrefabs = new GameObject[world.ObjectDefinitions.Count];
 		for (int i = 0; i < scene.spawnablePrefabs.Length; i++)
 		{
-			GameObject template = world.ObjectDefinitions[i].prefab;
+			GameObject template = sources[i];
 			scene.spawnablePrefabs[i] = template ? Object.Instantiate(template, root.transform) : new GameObject(world.ObjectDefinitions[i].id, typeof(SpawnObjectScriptBase));
 			scene.spawnablePrefabs[i].transform.SetParent(root.transform, false);
 		}
@@ -111,6 +123,7 @@ public static class SceneBuilder
 	static void BuildMain()
 	{
 		linked.Clear();
+		templates.Clear();
 		RenderSettings.skybox = new Material(Shader.Find("Skybox"));
 		new GameObject("Directional Light", typeof(Light)).tag = "sunlight";
 
