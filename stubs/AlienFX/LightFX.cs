@@ -7,7 +7,6 @@ namespace AlienFXManagedWrapper
 	public enum LFX_Result
 	{
 		LFX_Success,
-		LFX_Failure,
 		LFX_Error_NoInit
 	}
 
@@ -36,8 +35,6 @@ namespace AlienFXManagedWrapper
 
 	public interface ILightFXController
 	{
-		LFX_Result LFX_Initialize();
-		LFX_Result LFX_GetNumDevices(ref uint numDevices);
 		LFX_Result LFX_Reset();
 		LFX_Result LFX_Update();
 		LFX_Result LFX_Light(LFX_Position position, uint color);

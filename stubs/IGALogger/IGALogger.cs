@@ -1,8 +1,4 @@
-// Stands in for the analytics plug-in's logger interface, which GAEmptyLogger implements.
+// Stands in for the analytics plug-in's logger interface, which GAEmptyLogger implements (nothing calls it through the interface).
 public interface IGALogger
 {
-	void log(string data);
-	void logStartRequest(string url);
-	void logSuccessfulRequest(string url);
-	void logFailedRequest(string url, string error);
 }

@@ -51,10 +51,4 @@ public class EventDelegate
 		list.Add(added);
 		return added;
 	}
-
-	public static EventDelegate Set(List<EventDelegate> list, Callback callback)
-	{
-		list.Clear();
-		return Add(list, callback);
-	}
 }

@@ -3,9 +3,6 @@ using UnityEngine;
 
 public class SpringPanel : MonoBehaviour
 {
-	public Vector3 target;
-	public float strength = 10f;
-
 	/// <summary>
 	/// Moves the panel's transform to pos and its clip region the other way, so the clipped area
 	/// stays put while the content scrolls.
@@ -17,8 +14,6 @@ public class SpringPanel : MonoBehaviour
 		{
 			sp = go.AddComponent<SpringPanel>();
 		}
-		sp.target = pos;
-		sp.strength = strength;
 
 		Transform t = go.transform;
 		Vector3 delta = pos - t.localPosition;

@@ -25,19 +25,6 @@ public class UIButton : UIButtonColor
 			Collider col = GetComponent<Collider>();
 			return col == null || col.enabled;
 		}
-		set
-		{
-			Collider col = GetComponent<Collider>();
-			if (col != null)
-			{
-				col.enabled = value;
-			}
-			else
-			{
-				enabled = value;
-			}
-			state = value ? State.Normal : State.Disabled;
-		}
 	}
 
 	public void OnClick()

@@ -1,4 +1,4 @@
-// A small replacement for the NGUI UI library: tracks a button's state (normal, hover, pressed, disabled); no colours are drawn.
+// A small replacement for the NGUI UI library: tracks a button's state (normal, hover, pressed); no colours are drawn.
 using UnityEngine;
 
 public class UIButtonColor : MonoBehaviour
@@ -8,7 +8,6 @@ public class UIButtonColor : MonoBehaviour
 		Normal,
 		Hover,
 		Pressed,
-		Disabled,
 	}
 
 	public State state = State.Normal;
@@ -16,7 +15,6 @@ public class UIButtonColor : MonoBehaviour
 	public virtual bool isEnabled
 	{
 		get { return enabled; }
-		set { enabled = value; state = value ? State.Normal : State.Disabled; }
 	}
 
 	public void OnSelect(bool isSelected)

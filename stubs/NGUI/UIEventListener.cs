@@ -8,7 +8,6 @@ public class UIEventListener : MonoBehaviour
 
 	public VoidDelegate onClick;
 	public BoolDelegate onPress;
-	public BoolDelegate onSelect;
 
 	public void OnClick()
 	{
@@ -23,14 +22,6 @@ public class UIEventListener : MonoBehaviour
 		if (onPress != null)
 		{
 			onPress(gameObject, isPressed);
-		}
-	}
-
-	public void OnSelect(bool selected)
-	{
-		if (onSelect != null)
-		{
-			onSelect(gameObject, selected);
 		}
 	}
 

@@ -3,35 +3,12 @@ using UnityEngine;
 
 public class UIGrid : MonoBehaviour
 {
-	public enum Arrangement
-	{
-		Horizontal,
-		Vertical,
-	}
-
-	public Arrangement arrangement = Arrangement.Horizontal;
 	public int maxPerLine = 0;
 	public float cellWidth = 200f;
 	public float cellHeight = 200f;
-	public bool repositionNow = false;
-
-	void Start()
-	{
-		Reposition();
-	}
-
-	void Update()
-	{
-		if (repositionNow)
-		{
-			repositionNow = false;
-			Reposition();
-		}
-	}
 
 	/// <summary>
-	/// Fills lines of maxPerLine cells (one line if 0): rows left to right when horizontal,
-	/// columns top to bottom when vertical.
+	/// Fills rows of maxPerLine cells (one row if 0), left to right and top to bottom.
 	/// </summary>
 	public void Reposition()
 	{
@@ -44,10 +21,7 @@ public class UIGrid : MonoBehaviour
 			{
 				continue;
 			}
-			float z = t.localPosition.z;
-			t.localPosition = arrangement == Arrangement.Horizontal
-				? new Vector3(cellWidth * cell, -cellHeight * line, z)
-				: new Vector3(cellWidth * line, -cellHeight * cell, z);
+			t.localPosition = new Vector3(cellWidth * cell, -cellHeight * line, t.localPosition.z);
 			if (++cell >= maxPerLine && maxPerLine > 0)
 			{
 				cell = 0;

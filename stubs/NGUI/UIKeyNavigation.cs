@@ -6,8 +6,6 @@ public class UIKeyNavigation : MonoBehaviour
 	public enum Constraint
 	{
 		None,
-		Vertical,
-		Horizontal,
 		Explicit,
 	}
 

@@ -5,21 +5,6 @@ public class UITable : MonoBehaviour
 {
 	public int columns = 0;
 	public Vector2 padding = Vector2.zero;
-	public bool repositionNow = false;
-
-	void Start()
-	{
-		Reposition();
-	}
-
-	void Update()
-	{
-		if (repositionNow)
-		{
-			repositionNow = false;
-			Reposition();
-		}
-	}
 
 	/// <summary>
 	/// Places each child after the one before it, columns per row (one row if 0), each cell as

@@ -40,11 +40,6 @@ public abstract class UITweener : MonoBehaviour
 		enabled = true;
 	}
 
-	public void ResetToBeginning()
-	{
-		OnUpdate(mForward ? 0f : 1f);
-	}
-
 	protected void Update()
 	{
 		OnUpdate(mForward ? 1f : 0f);

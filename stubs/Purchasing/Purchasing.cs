@@ -1,6 +1,5 @@
-// Stands in for the Unity IAP billing service types that IAPManager uses; the store itself is StandInStore.
+// Stands in for the Unity IAP billing service types that IAPManager uses. No store is opened here, and no receipt is valid: it answers unpaid.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine.Purchasing
 {
@@ -12,8 +11,7 @@ namespace UnityEngine.Purchasing
 
 	public enum PurchaseProcessingResult
 	{
-		Complete,
-		Pending
+		Complete
 	}
 
 	public enum InitializationFailureReason
@@ -23,23 +21,15 @@ namespace UnityEngine.Purchasing
 		AppNotKnown
 	}
 
+	// No purchase is made, so none fails.
 	public enum PurchaseFailureReason
 	{
-		PurchasingUnavailable,
-		ProductUnavailable,
-		Unknown
 	}
 
 	public class ProductDefinition
 	{
 		public string id;
 		public ProductType type;
-
-		public ProductDefinition(string id, ProductType type)
-		{
-			this.id = id;
-			this.type = type;
-		}
 	}
 
 	public class ProductMetadata
@@ -54,22 +44,11 @@ namespace UnityEngine.Purchasing
 		public bool availableToPurchase;
 		public string receipt;
 		public string transactionID;
-
-		public Product(ProductDefinition definition, bool availableToPurchase)
-		{
-			this.definition = definition;
-			this.availableToPurchase = availableToPurchase;
-		}
 	}
 
 	public class ProductCollection
 	{
 		public Product[] all;
-
-		public ProductCollection(Product[] products)
-		{
-			all = products;
-		}
 
 		/// <summary>
 		/// The product with that ID, or null when the store does not know it.
@@ -88,19 +67,11 @@ namespace UnityEngine.Purchasing
 	public class PurchaseEventArgs
 	{
 		public Product purchasedProduct;
-
-		public PurchaseEventArgs(Product purchasedProduct)
-		{
-			this.purchasedProduct = purchasedProduct;
-		}
 	}
 
+	// IAPManager implements it; no store calls it.
 	public interface IStoreListener
 	{
-		void OnInitialized(IStoreController controller, IExtensionProvider extensions);
-		void OnInitializeFailed(InitializationFailureReason error);
-		PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
-		void OnPurchaseFailed(Product i, PurchaseFailureReason p);
 	}
 
 	public interface IStoreController
@@ -141,16 +112,13 @@ namespace UnityEngine.Purchasing.Security
 	}
 
 	/// <summary>
-	/// Accepts only receipts that StandInStore issued; anything else is rejected.
+	/// No store issues receipts here, so every receipt is rejected.
 	/// </summary>
 	public class CrossPlatformValidator
 	{
 		public IPurchaseReceipt[] Validate(string receipt)
 		{
-			IPurchaseReceipt issued = StandInStore.FindReceipt(receipt);
-			if (issued == null)
-				throw new IAPSecurityException("Receipt was not issued by the store");
-			return new IPurchaseReceipt[] { issued };
+			throw new IAPSecurityException("Receipt was not issued by the store");
 		}
 	}
 }

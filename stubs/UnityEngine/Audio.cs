@@ -4,21 +4,11 @@ namespace UnityEngine
 	public class AudioClip : Object
 	{
 		public float length;
-		public int samples;
-		public int frequency = 44100;
-		public int channels = 2;
 	}
 
 	public enum AudioSpeakerMode
 	{
-		Raw = 0,
-		Mono = 1,
-		Stereo = 2,
-		Quad = 3,
-		Surround = 4,
-		Mode5point1 = 5,
-		Mode7point1 = 6,
-		Prologic = 7
+		Stereo = 2
 	}
 
 	public static class AudioSettings
@@ -42,8 +32,6 @@ namespace UnityEngine
 		public float volume = 1f;
 		public float pitch = 1f;
 		public bool loop;
-		public bool mute;
-		public bool playOnAwake = true;
 		public float spatialBlend;
 		public float dopplerLevel = 1f;
 		public int priority = 128;
@@ -66,25 +54,6 @@ namespace UnityEngine
 		public bool isPlaying
 		{
 			get { return m_Playing && !m_Paused && clip != null && (loop || Elapsed < ClipLength); }
-		}
-
-		/// <summary>The position in the clip, in seconds.</summary>
-		public float time
-		{
-			get
-			{
-				if (!m_Playing || ClipLength <= 0f)
-				{
-					return 0f;
-				}
-				return loop ? Elapsed % ClipLength : Mathf.Min(Elapsed, ClipLength);
-			}
-			set
-			{
-				float at = pitch != 0f ? value / Mathf.Abs(pitch) : 0f;
-				m_StartTime = Time.unscaledTime - at;
-				m_PausedAt = at;
-			}
 		}
 
 		public void Play()

@@ -1,9 +1,7 @@
 // Stands in for the Unity engine: Bounds (an axis-aligned box).
-using System;
-
 namespace UnityEngine
 {
-	public struct Bounds : IEquatable<Bounds>
+	public struct Bounds
 	{
 		Vector3 m_Center;
 		Vector3 m_Extents;
@@ -14,21 +12,11 @@ namespace UnityEngine
 			m_Extents = size * 0.5f;
 		}
 
-		public Vector3 center { get { return m_Center; } set { m_Center = value; } }
-		public Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
-		public Vector3 size { get { return m_Extents * 2f; } set { m_Extents = value * 0.5f; } }
-
-		public Vector3 min
-		{
-			get { return m_Center - m_Extents; }
-			set { SetMinMax(value, max); }
-		}
-
-		public Vector3 max
-		{
-			get { return m_Center + m_Extents; }
-			set { SetMinMax(min, value); }
-		}
+		public Vector3 center { get { return m_Center; } }
+		public Vector3 extents { get { return m_Extents; } }
+		public Vector3 size { get { return m_Extents * 2f; } }
+		public Vector3 min { get { return m_Center - m_Extents; } }
+		public Vector3 max { get { return m_Center + m_Extents; } }
 
 		public void SetMinMax(Vector3 min, Vector3 max)
 		{
@@ -45,43 +33,6 @@ namespace UnityEngine
 		{
 			Encapsulate(bounds.center - bounds.extents);
 			Encapsulate(bounds.center + bounds.extents);
-		}
-
-		public bool Contains(Vector3 point)
-		{
-			Vector3 lo = min;
-			Vector3 hi = max;
-			return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-		}
-
-		public Vector3 ClosestPoint(Vector3 point)
-		{
-			return Vector3.Max(min, Vector3.Min(max, point));
-		}
-
-		public static bool operator ==(Bounds a, Bounds b)
-		{
-			return a.center == b.center && a.extents == b.extents;
-		}
-
-		public static bool operator !=(Bounds a, Bounds b)
-		{
-			return !(a == b);
-		}
-
-		public bool Equals(Bounds other)
-		{
-			return m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents);
-		}
-
-		public override bool Equals(object other)
-		{
-			return other is Bounds && Equals((Bounds)other);
-		}
-
-		public override int GetHashCode()
-		{
-			return m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2);
 		}
 
 		public override string ToString()

@@ -3,27 +3,14 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags
-	{
-		Skybox = 1,
-		SolidColor = 2,
-		Depth = 3,
-		Nothing = 4
-	}
-
 	public class Camera : Behaviour
 	{
 		public float fieldOfView = 60f;
 		public float nearClipPlane = 0.3f;
-		public float farClipPlane = 1000f;
 		public bool orthographic;
 		public float orthographicSize = 5f;
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
 		public RenderTexture targetTexture;
-		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-		public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-		public int cullingMask = -1;
-		public float depth;
 
 		float m_Aspect = -1f;
 
@@ -73,16 +60,7 @@ namespace UnityEngine
 				float h = targetTexture != null ? targetTexture.height : Screen.height;
 				return new Rect(rect.x * w, rect.y * h, rect.width * w, rect.height * h);
 			}
-			set
-			{
-				float w = targetTexture != null ? targetTexture.width : Screen.width;
-				float h = targetTexture != null ? targetTexture.height : Screen.height;
-				rect = new Rect(value.x / w, value.y / h, value.width / w, value.height / h);
-			}
 		}
-
-		public int pixelWidth { get { return (int)pixelRect.width; } }
-		public int pixelHeight { get { return (int)pixelRect.height; } }
 
 		/// <summary>Width over height of the view, unless set.</summary>
 		public float aspect
@@ -117,36 +95,10 @@ namespace UnityEngine
 			return transform.position + transform.rotation * local;
 		}
 
-		public Vector3 WorldToViewportPoint(Vector3 position)
-		{
-			float hw;
-			float hh;
-			HalfExtents(out hw, out hh);
-			Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-			float scale = orthographic || local.z == 0f ? 1f : local.z;
-			return new Vector3(local.x / (hw * scale) * 0.5f + 0.5f, local.y / (hh * scale) * 0.5f + 0.5f, local.z);
-		}
-
-		public Vector3 ViewportToScreenPoint(Vector3 position)
-		{
-			Rect p = pixelRect;
-			return new Vector3(p.x + position.x * p.width, p.y + position.y * p.height, position.z);
-		}
-
 		public Vector3 ScreenToViewportPoint(Vector3 position)
 		{
 			Rect p = pixelRect;
 			return new Vector3((position.x - p.x) / p.width, (position.y - p.y) / p.height, position.z);
-		}
-
-		public Vector3 ScreenToWorldPoint(Vector3 position)
-		{
-			return ViewportToWorldPoint(ScreenToViewportPoint(position));
-		}
-
-		public Vector3 WorldToScreenPoint(Vector3 position)
-		{
-			return ViewportToScreenPoint(WorldToViewportPoint(position));
 		}
 
 		public Ray ViewportPointToRay(Vector3 position)
@@ -165,41 +117,15 @@ namespace UnityEngine
 		}
 	}
 
-	public enum LightType
-	{
-		Spot = 0,
-		Directional = 1,
-		Point = 2,
-		Area = 3
-	}
-
-	public enum LightShadows
-	{
-		None,
-		Hard,
-		Soft
-	}
-
 	public class Light : Behaviour
 	{
-		public LightType type = LightType.Point;
 		public Color color = Color.white;
 		public float intensity = 1f;
-		public float range = 10f;
-		public LightShadows shadows;
-		public float shadowStrength = 1f;
-		public int cullingMask = -1;
 	}
 
 	public class Projector : Behaviour
 	{
 		Material m_Material;
-
-		public float nearClipPlane = 0.1f;
-		public float farClipPlane = 100f;
-		public float fieldOfView = 60f;
-		public bool orthographic;
-		public float orthographicSize = 10f;
 
 		/// <summary>Shared, not copied; a projector without one gets a blank material, as missing art does here.</summary>
 		public Material material

@@ -4,27 +4,10 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		public bool enabled = true;
-		public bool isTrigger;
-
-		public Rigidbody attachedRigidbody
-		{
-			get { return GetComponentInParent<Rigidbody>(); }
-		}
 
 		public virtual Bounds bounds
 		{
 			get { return new Bounds(transform.position, Vector3.zero); }
-		}
-	}
-
-	public class BoxCollider : Collider
-	{
-		public Vector3 center;
-		public Vector3 size = Vector3.one;
-
-		public override Bounds bounds
-		{
-			get { return new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale)); }
 		}
 	}
 
@@ -84,9 +67,7 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		public bool isKinematic;
-		public bool useGravity = true;
 		public bool detectCollisions = true;
-		public Vector3 velocity;
 	}
 
 	/// <summary>Moves its transform by each Move; nothing is in the way.</summary>
@@ -101,10 +82,6 @@ namespace UnityEngine
 
 		/// <summary>The last Move's motion divided by that frame's Time.deltaTime.</summary>
 		public Vector3 velocity { get { return m_Velocity; } }
-
-		public bool isGrounded { get { return false; } }
-
-		public CollisionFlags collisionFlags { get { return CollisionFlags.None; } }
 
 		public CollisionFlags Move(Vector3 motion)
 		{
@@ -123,15 +100,10 @@ namespace UnityEngine
 	/// <summary>Nothing collides here, so the engine never makes one; the fields are Unity's.</summary>
 	public class ControllerColliderHit
 	{
-		public CharacterController controller { get; internal set; }
-		public Collider collider { get; internal set; }
-		public Vector3 point { get; internal set; }
-		public Vector3 normal { get; internal set; }
-		public Vector3 moveDirection { get; internal set; }
-		public float moveLength { get; internal set; }
+		public Collider collider { get; }
+		public Vector3 point { get; }
+		public Vector3 normal { get; }
 
 		public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
-		public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
 	}
 }

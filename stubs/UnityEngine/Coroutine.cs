@@ -21,7 +21,6 @@ namespace UnityEngine
 		}
 
 		internal MonoBehaviour m_Owner;
-		internal IEnumerator m_Routine;
 		internal string m_MethodName;
 		internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
 		internal bool m_Done;
@@ -76,11 +75,6 @@ namespace UnityEngine
 		public bool isDone
 		{
 			get { return m_Done; }
-		}
-
-		public float progress
-		{
-			get { return m_Done ? 1f : 0f; }
 		}
 	}
 }

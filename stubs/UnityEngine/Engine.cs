@@ -469,7 +469,6 @@ namespace UnityEngine
 			}
 			Coroutine co = new Coroutine();
 			co.m_Owner = owner;
-			co.m_Routine = routine;
 			co.m_MethodName = methodName;
 			co.m_Stack.Push(routine);
 			owner.m_Coroutines.Add(co);

@@ -127,11 +127,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static GameObject FindWithTag(string tag)
-		{
-			return FindGameObjectWithTag(tag);
-		}
-
 		public static GameObject FindGameObjectWithTag(string tag)
 		{
 			GameObject[] found = FindGameObjectsWithTag(tag);
@@ -170,11 +165,6 @@ namespace UnityEngine
 			return default(T);
 		}
 
-		public Component GetComponent(Type type)
-		{
-			return m_Components.Find(c => type.IsInstanceOfType(c));
-		}
-
 		public Component GetComponent(string type)
 		{
 			return m_Components.Find(c => c.GetType().Name == type || c.GetType().FullName == type);
@@ -187,11 +177,6 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		public Component[] GetComponents(Type type)
-		{
-			return m_Components.FindAll(c => type.IsInstanceOfType(c)).ToArray();
-		}
-
 		public T GetComponentInChildren<T>()
 		{
 			return GetComponentInChildren<T>(false);
@@ -201,13 +186,6 @@ namespace UnityEngine
 		{
 			T[] all = GetComponentsInChildren<T>(includeInactive);
 			return all.Length > 0 ? all[0] : default(T);
-		}
-
-		public Component GetComponentInChildren(Type type)
-		{
-			List<Component> list = new List<Component>();
-			Collect(list, true, false, type);
-			return list.Count > 0 ? list[0] : null;
 		}
 
 		public T[] GetComponentsInChildren<T>()
@@ -241,7 +219,7 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		void Collect<T>(List<T> list, bool children, bool includeInactive, Type type = null)
+		void Collect<T>(List<T> list, bool children, bool includeInactive)
 		{
 			if (!includeInactive && !ActiveChain(true))
 			{
@@ -249,7 +227,7 @@ namespace UnityEngine
 			}
 			foreach (Component c in m_Components)
 			{
-				if (c is T && (type == null || type.IsInstanceOfType(c)))
+				if (c is T)
 				{
 					list.Add((T)(object)c);
 				}
@@ -258,7 +236,7 @@ namespace UnityEngine
 			{
 				foreach (Transform child in m_Transform.m_Children)
 				{
-					child.m_GameObject.Collect(list, true, includeInactive, type);
+					child.m_GameObject.Collect(list, true, includeInactive);
 				}
 			}
 		}
@@ -290,11 +268,6 @@ namespace UnityEngine
 		public void BroadcastMessage(string methodName)
 		{
 			BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		}
-
-		public void BroadcastMessage(string methodName, object parameter)
-		{
-			BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
 		}
 
 		public void BroadcastMessage(string methodName, SendMessageOptions options)

@@ -1,5 +1,4 @@
 // Stands in for the Unity engine: Input, holding the key, axis and mouse state that the host sets between frames.
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -113,33 +112,13 @@ namespace UnityEngine
 		{
 			get { return new Touch[0]; }
 		}
-
-		public static int touchCount
-		{
-			get { return 0; }
-		}
-
-		public static Touch GetTouch(int index)
-		{
-			throw new ArgumentOutOfRangeException("index", "Index out of bounds.");
-		}
 	}
 
 	public struct Touch
 	{
 		public Vector2 position;
-		public TouchPhase phase;
 		public float pressure;
 		public float maximumPossiblePressure;
-	}
-
-	public enum TouchPhase
-	{
-		Began = 0,
-		Moved = 1,
-		Stationary = 2,
-		Ended = 3,
-		Canceled = 4
 	}
 
 	public enum KeyCode

@@ -2,55 +2,19 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Text;
 using System.Text.Json;
 
 namespace UnityEngine
 {
 	public static class JsonUtility
 	{
-		public static T FromJson<T>(string json)
-		{
-			return (T)FromJson(json, typeof(T));
-		}
-
-		public static object FromJson(string json, Type type)
-		{
-			using (JsonDocument doc = JsonDocument.Parse(json))
-			{
-				return Read(doc.RootElement, type);
-			}
-		}
-
 		public static void FromJsonOverwrite(string json, object objectToOverwrite)
 		{
 			using (JsonDocument doc = JsonDocument.Parse(json))
 			{
 				ReadFields(doc.RootElement, objectToOverwrite);
-			}
-		}
-
-		public static string ToJson(object obj)
-		{
-			return ToJson(obj, false);
-		}
-
-		public static string ToJson(object obj, bool prettyPrint)
-		{
-			if (obj == null)
-			{
-				return "";
-			}
-			using (MemoryStream ms = new MemoryStream())
-			{
-				using (Utf8JsonWriter w = new Utf8JsonWriter(ms, new JsonWriterOptions { Indented = prettyPrint }))
-				{
-					WriteFields(w, obj);
-				}
-				return Encoding.UTF8.GetString(ms.ToArray());
 			}
 		}
 
@@ -139,67 +103,6 @@ namespace UnityEngine
 					f.SetValue(target, Read(v, f.FieldType));
 				}
 			}
-		}
-
-		static void Write(Utf8JsonWriter w, object value, Type t)
-		{
-			if (t == typeof(string))
-			{
-				w.WriteStringValue((string)value ?? "");
-			}
-			else if (typeof(Object).IsAssignableFrom(t))
-			{
-				w.WriteStartObject();
-				w.WriteNumber("instanceID", value is Object && (Object)value ? ((Object)value).GetInstanceID() : 0);
-				w.WriteEndObject();
-			}
-			else if (t == typeof(bool))
-			{
-				w.WriteBooleanValue((bool)value);
-			}
-			else if (t == typeof(float))
-			{
-				w.WriteNumberValue((float)value);
-			}
-			else if (t == typeof(double))
-			{
-				w.WriteNumberValue((double)value);
-			}
-			else if (t.IsPrimitive || t.IsEnum)
-			{
-				w.WriteNumberValue(Convert.ToInt64(value));
-			}
-			else if (t.IsArray || t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
-			{
-				Type et = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
-				w.WriteStartArray();
-				if (value != null)
-				{
-					foreach (object x in (IList)value)
-					{
-						Write(w, x, et);
-					}
-				}
-				w.WriteEndArray();
-			}
-			else
-			{
-				WriteFields(w, value);
-			}
-		}
-
-		static void WriteFields(Utf8JsonWriter w, object value)
-		{
-			w.WriteStartObject();
-			if (value != null)
-			{
-				foreach (FieldInfo f in SerializedFields(value.GetType()))
-				{
-					w.WritePropertyName(f.Name);
-					Write(w, f.GetValue(value), f.FieldType);
-				}
-			}
-			w.WriteEndObject();
 		}
 	}
 }

@@ -6,9 +6,6 @@ namespace UnityEngine
 	public class Shader : Object
 	{
 		static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
-		static readonly Dictionary<string, int> s_PropertyIds = new Dictionary<string, int>();
-
-		public int maximumLOD = -1;
 
 		/// <summary>Every name is found: the same Shader comes back for the same name.</summary>
 		public static Shader Find(string name)
@@ -27,12 +24,8 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
-		Dictionary<string, float> m_Floats = new Dictionary<string, float>();
-		Dictionary<string, Vector4> m_Vectors = new Dictionary<string, Vector4>();
 		Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
 		Dictionary<string, Vector2> m_Offsets = new Dictionary<string, Vector2>();
-		Dictionary<string, Vector2> m_Scales = new Dictionary<string, Vector2>();
-		HashSet<string> m_Keywords = new HashSet<string>();
 
 		public Shader shader;
 		public int renderQueue = 2000;
@@ -64,42 +57,14 @@ namespace UnityEngine
 		public void CopyPropertiesFromMaterial(Material source)
 		{
 			m_Colors = new Dictionary<string, Color>(source.m_Colors);
-			m_Floats = new Dictionary<string, float>(source.m_Floats);
-			m_Vectors = new Dictionary<string, Vector4>(source.m_Vectors);
 			m_Textures = new Dictionary<string, Texture>(source.m_Textures);
 			m_Offsets = new Dictionary<string, Vector2>(source.m_Offsets);
-			m_Scales = new Dictionary<string, Vector2>(source.m_Scales);
-			m_Keywords = new HashSet<string>(source.m_Keywords);
 		}
 
 		public Color color
 		{
 			get { return GetColor("_Color"); }
 			set { SetColor("_Color", value); }
-		}
-
-		public Texture mainTexture
-		{
-			get { return GetTexture("_MainTex"); }
-			set { SetTexture("_MainTex", value); }
-		}
-
-		public Vector2 mainTextureOffset
-		{
-			get { return GetTextureOffset("_MainTex"); }
-			set { SetTextureOffset("_MainTex", value); }
-		}
-
-		public Vector2 mainTextureScale
-		{
-			get { return GetTextureScale("_MainTex"); }
-			set { SetTextureScale("_MainTex", value); }
-		}
-
-		/// <summary>Any property may be set here, so every name is taken as present.</summary>
-		public bool HasProperty(string propertyName)
-		{
-			return true;
 		}
 
 		// A color that was never set reads as white, the usual shader default.
@@ -112,17 +77,6 @@ namespace UnityEngine
 		public void SetColor(string propertyName, Color color)
 		{
 			m_Colors[propertyName] = color;
-		}
-
-		public float GetFloat(string propertyName)
-		{
-			float f;
-			return m_Floats.TryGetValue(propertyName, out f) ? f : 0f;
-		}
-
-		public void SetFloat(string propertyName, float value)
-		{
-			m_Floats[propertyName] = value;
 		}
 
 		public Texture GetTexture(string propertyName)
@@ -145,17 +99,6 @@ namespace UnityEngine
 		public void SetTextureOffset(string propertyName, Vector2 offset)
 		{
 			m_Offsets[propertyName] = offset;
-		}
-
-		public Vector2 GetTextureScale(string propertyName)
-		{
-			Vector2 v;
-			return m_Scales.TryGetValue(propertyName, out v) ? v : Vector2.one;
-		}
-
-		public void SetTextureScale(string propertyName, Vector2 scale)
-		{
-			m_Scales[propertyName] = scale;
 		}
 	}
 }

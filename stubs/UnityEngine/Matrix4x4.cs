@@ -4,20 +4,12 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-	public struct Matrix4x4 : IEquatable<Matrix4x4>
+	public struct Matrix4x4
 	{
 		public float m00, m10, m20, m30;
 		public float m01, m11, m21, m31;
 		public float m02, m12, m22, m32;
 		public float m03, m13, m23, m33;
-
-		public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
-		{
-			m00 = column0.x; m10 = column0.y; m20 = column0.z; m30 = column0.w;
-			m01 = column1.x; m11 = column1.y; m21 = column1.z; m31 = column1.w;
-			m02 = column2.x; m12 = column2.y; m22 = column2.z; m32 = column2.w;
-			m03 = column3.x; m13 = column3.y; m23 = column3.z; m33 = column3.w;
-		}
 
 		public float this[int row, int column]
 		{
@@ -75,8 +67,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Matrix4x4 zero { get { return new Matrix4x4(); } }
-
 		public static Matrix4x4 identity
 		{
 			get
@@ -88,11 +78,6 @@ namespace UnityEngine
 				m.m33 = 1f;
 				return m;
 			}
-		}
-
-		public Vector4 GetColumn(int index)
-		{
-			return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
 		}
 
 		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
@@ -118,98 +103,12 @@ namespace UnityEngine
 			return m;
 		}
 
-		public Vector3 MultiplyPoint(Vector3 p)
-		{
-			Vector3 r = MultiplyPoint3x4(p);
-			float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-			if (w != 1f && w != 0f)
-			{
-				r /= w;
-			}
-			return r;
-		}
-
 		public Vector3 MultiplyPoint3x4(Vector3 p)
 		{
 			return new Vector3(
 				m00 * p.x + m01 * p.y + m02 * p.z + m03,
 				m10 * p.x + m11 * p.y + m12 * p.z + m13,
 				m20 * p.x + m21 * p.y + m22 * p.z + m23);
-		}
-
-		public Vector3 MultiplyVector(Vector3 v)
-		{
-			return new Vector3(
-				m00 * v.x + m01 * v.y + m02 * v.z,
-				m10 * v.x + m11 * v.y + m12 * v.z,
-				m20 * v.x + m21 * v.y + m22 * v.z);
-		}
-
-		public Matrix4x4 inverse { get { return Inverse(this); } }
-
-		public bool isIdentity { get { return this == identity; } }
-
-		// Inverse by Gauss-Jordan elimination with partial pivoting; a singular matrix gives zero.
-		public static Matrix4x4 Inverse(Matrix4x4 m)
-		{
-			double[,] a = new double[4, 8];
-			for (int r = 0; r < 4; r++)
-			{
-				for (int c = 0; c < 4; c++)
-				{
-					a[r, c] = m[r, c];
-				}
-				a[r, r + 4] = 1.0;
-			}
-			for (int c = 0; c < 4; c++)
-			{
-				int pivot = c;
-				for (int r = c + 1; r < 4; r++)
-				{
-					if (Math.Abs(a[r, c]) > Math.Abs(a[pivot, c]))
-					{
-						pivot = r;
-					}
-				}
-				if (Math.Abs(a[pivot, c]) < 1e-12)
-				{
-					return zero;
-				}
-				if (pivot != c)
-				{
-					for (int k = 0; k < 8; k++)
-					{
-						double tmp = a[c, k];
-						a[c, k] = a[pivot, k];
-						a[pivot, k] = tmp;
-					}
-				}
-				double p = a[c, c];
-				for (int k = 0; k < 8; k++)
-				{
-					a[c, k] /= p;
-				}
-				for (int r = 0; r < 4; r++)
-				{
-					if (r != c && a[r, c] != 0.0)
-					{
-						double f = a[r, c];
-						for (int k = 0; k < 8; k++)
-						{
-							a[r, k] -= f * a[c, k];
-						}
-					}
-				}
-			}
-			Matrix4x4 inv = new Matrix4x4();
-			for (int r = 0; r < 4; r++)
-			{
-				for (int c = 0; c < 4; c++)
-				{
-					inv[r, c] = (float)a[r, c + 4];
-				}
-			}
-			return inv;
 		}
 
 		public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
@@ -223,47 +122,6 @@ namespace UnityEngine
 				}
 			}
 			return m;
-		}
-
-		public static Vector4 operator *(Matrix4x4 m, Vector4 v)
-		{
-			return new Vector4(
-				m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w,
-				m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
-				m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
-				m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
-		}
-
-		public static bool operator ==(Matrix4x4 a, Matrix4x4 b)
-		{
-			for (int i = 0; i < 16; i++)
-			{
-				if (a[i] != b[i])
-				{
-					return false;
-				}
-			}
-			return true;
-		}
-
-		public static bool operator !=(Matrix4x4 a, Matrix4x4 b)
-		{
-			return !(a == b);
-		}
-
-		public bool Equals(Matrix4x4 other)
-		{
-			return this == other;
-		}
-
-		public override bool Equals(object other)
-		{
-			return other is Matrix4x4 && this == (Matrix4x4)other;
-		}
-
-		public override int GetHashCode()
-		{
-			return GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
 		}
 
 		public override string ToString()

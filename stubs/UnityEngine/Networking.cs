@@ -118,11 +118,6 @@ namespace UnityEngine
 			m_Fields.Add(new KeyValuePair<string, string>(fieldName, value));
 		}
 
-		public void AddField(string fieldName, int i)
-		{
-			AddField(fieldName, i.ToString());
-		}
-
 		/// <summary>The fields, URL-encoded.</summary>
 		public byte[] data
 		{
@@ -144,17 +139,13 @@ namespace UnityEngine
 
 		public WWW(string url)
 		{
-			this.url = url;
 			m_Call = WebRequests.Send(url, "GET", null, null);
 		}
 
 		public WWW(string url, WWWForm form)
 		{
-			this.url = url;
 			m_Call = WebRequests.Send(url, "POST", form.data, null);
 		}
-
-		public string url { get; private set; }
 
 		public bool isDone
 		{
@@ -207,11 +198,6 @@ namespace UnityEngine.Networking
 	{
 		internal byte[] m_Data;
 
-		public byte[] data
-		{
-			get { return m_Data; }
-		}
-
 		public string text
 		{
 			get { return m_Data == null ? null : Encoding.UTF8.GetString(m_Data); }
@@ -224,11 +210,6 @@ namespace UnityEngine.Networking
 
 	public sealed class DownloadHandlerBuffer : DownloadHandler
 	{
-	}
-
-	public class UnityWebRequestAsyncOperation : AsyncOperation
-	{
-		public UnityWebRequest webRequest { get; internal set; }
 	}
 
 	public class UnityWebRequest : IDisposable
@@ -258,13 +239,7 @@ namespace UnityEngine.Networking
 
 		public AsyncOperation Send()
 		{
-			return SendWebRequest();
-		}
-
-		public UnityWebRequestAsyncOperation SendWebRequest()
-		{
-			UnityWebRequestAsyncOperation op = new UnityWebRequestAsyncOperation();
-			op.webRequest = this;
+			AsyncOperation op = new AsyncOperation();
 			m_Call = WebRequests.Send(url, method, m_Body, call =>
 			{
 				if (downloadHandler != null)
@@ -284,16 +259,6 @@ namespace UnityEngine.Networking
 		public bool isNetworkError
 		{
 			get { return isDone && m_Call.networkError != null; }
-		}
-
-		public bool isHttpError
-		{
-			get { return isDone && m_Call.networkError == null && m_Call.code >= 400; }
-		}
-
-		public long responseCode
-		{
-			get { return isDone ? m_Call.code : -1; }
 		}
 
 		public string error

@@ -67,16 +67,6 @@ namespace UnityEngine
 			return Prefs.TryGetValue(key, out v) && v is T ? (T)v : defaultValue;
 		}
 
-		public static void SetInt(string key, int value)
-		{
-			Set(key, value);
-		}
-
-		public static void SetFloat(string key, float value)
-		{
-			Set(key, value);
-		}
-
 		public static void SetString(string key, string value)
 		{
 			Set(key, value ?? "");
@@ -95,11 +85,6 @@ namespace UnityEngine
 		public static string GetString(string key, string defaultValue = "")
 		{
 			return Get(key, defaultValue);
-		}
-
-		public static bool HasKey(string key)
-		{
-			return Prefs.ContainsKey(key);
 		}
 
 		public static void DeleteKey(string key)

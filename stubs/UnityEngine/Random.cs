@@ -1,12 +1,11 @@
-// Stands in for the Unity engine: Random (xorshift128, seedable with InitState or state).
+// Stands in for the Unity engine: Random (xorshift128, seedable with InitState).
 using System;
 
 namespace UnityEngine
 {
 	public static class Random
 	{
-		[Serializable]
-		public struct State
+		struct State
 		{
 			internal uint s0;
 			internal uint s1;
@@ -27,12 +26,6 @@ namespace UnityEngine
 			s.s1 = s.s0 * 1812433253u + 1u;
 			s.s2 = s.s1 * 1812433253u + 1u;
 			s.s3 = s.s2 * 1812433253u + 1u;
-		}
-
-		public static State state
-		{
-			get { return s; }
-			set { s = value; }
 		}
 
 		static uint Next()

@@ -3,79 +3,46 @@ namespace UnityEngine
 {
 	public class Renderer : Component
 	{
-		Material[] m_Materials = new Material[0];
+		Material m_Material;
+		bool m_HasMaterial;
 
 		public bool enabled = true;
-		public bool receiveShadows = true;
-		public int sortingOrder;
 
 		// A renderer without a material gets a blank one, as missing art does here.
 		public Material sharedMaterial
 		{
 			get
 			{
-				if (m_Materials.Length == 0)
+				if (!m_HasMaterial)
 				{
-					m_Materials = new Material[] { Material.Blank() };
+					sharedMaterial = Material.Blank();
 				}
-				return m_Materials[0];
+				return m_Material;
 			}
 			set
 			{
-				if (m_Materials.Length == 0)
-				{
-					m_Materials = new Material[1];
-				}
-				m_Materials[0] = value;
+				m_Material = value;
+				m_HasMaterial = true;
 			}
 		}
 
-		public Material[] sharedMaterials
-		{
-			get { return (Material[])m_Materials.Clone(); }
-			set { m_Materials = value != null ? (Material[])value.Clone() : new Material[0]; }
-		}
-
-		/// <summary>This renderer's own copy of its first material, made on first use as in Unity.</summary>
+		/// <summary>This renderer's own copy of its material, made on first use as in Unity.</summary>
 		public Material material
-		{
-			get { return OwnCopy(0); }
-			set { sharedMaterial = value; }
-		}
-
-		public Material[] materials
 		{
 			get
 			{
-				for (int i = 0; i < m_Materials.Length; i++)
+				Material m = sharedMaterial;
+				if (m != null && m.m_Owner != this)
 				{
-					OwnCopy(i);
+					string baseName = m.name;
+					m = new Material(m);
+					m.name = baseName + " (Instance)";
+					m.m_Owner = this;
+					m_Material = m;
 				}
-				return (Material[])m_Materials.Clone();
+				return m;
 			}
-			set { sharedMaterials = value; }
-		}
-
-		Material OwnCopy(int index)
-		{
-			if (index == 0 && sharedMaterial == null)
-			{
-				return null;
-			}
-			if (m_Materials.Length <= index)
-			{
-				return null;
-			}
-			Material m = m_Materials[index];
-			if (m != null && m.m_Owner != this)
-			{
-				string baseName = m.name;
-				m = new Material(m);
-				m.name = baseName + " (Instance)";
-				m.m_Owner = this;
-				m_Materials[index] = m;
-			}
-			return m;
+			set { sharedMaterial = value; }
 		}
 
 		public virtual Bounds bounds
@@ -150,13 +117,6 @@ namespace UnityEngine
 
 		public float startWidth = 1f;
 		public float endWidth = 1f;
-		public bool useWorldSpace = true;
-
-		public int positionCount
-		{
-			get { return m_Positions.Length; }
-			set { System.Array.Resize(ref m_Positions, value); }
-		}
 
 		public void SetWidth(float start, float end)
 		{
@@ -168,55 +128,21 @@ namespace UnityEngine
 		{
 			m_Positions[index] = position;
 		}
-
-		public void SetPositions(Vector3[] positions)
-		{
-			for (int i = 0; i < positions.Length && i < m_Positions.Length; i++)
-			{
-				m_Positions[i] = positions[i];
-			}
-		}
 	}
 
 	public class TrailRenderer : Renderer
 	{
-		public float time = 5f;
-		public float startWidth = 1f;
-		public float endWidth = 1f;
-		public bool emitting = true;
-		public bool autodestruct;
-
-		public void Clear()
-		{
-		}
-	}
-
-	public enum TextAnchor
-	{
-		UpperLeft,
-		UpperCenter,
-		UpperRight,
-		MiddleLeft,
-		MiddleCenter,
-		MiddleRight,
-		LowerLeft,
-		LowerCenter,
-		LowerRight
 	}
 
 	public class TextMesh : Component
 	{
 		public string text = "";
 		public Color color = Color.white;
-		public int fontSize;
-		public float characterSize = 1f;
-		public TextAnchor anchor;
 	}
 
 	public struct CombineInstance
 	{
 		public Mesh mesh;
-		public int subMeshIndex;
 		public Matrix4x4 transform;
 	}
 }

@@ -11,16 +11,6 @@ namespace UnityEngine
 		readonly byte[] m_Bytes;
 		readonly string m_Text;
 
-		public TextAsset() : this("")
-		{
-		}
-
-		public TextAsset(string text)
-		{
-			m_Text = text;
-			m_Bytes = Encoding.UTF8.GetBytes(text);
-		}
-
 		internal TextAsset(byte[] bytes, string name)
 		{
 			m_Bytes = bytes;

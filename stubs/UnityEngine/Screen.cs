@@ -1,5 +1,4 @@
 // Stands in for the Unity engine: Screen, Resolution, QualitySettings, RenderSettings, SystemInfo, Cursor, ScreenCapture (values are kept).
-using System;
 
 namespace UnityEngine
 {
@@ -34,7 +33,6 @@ namespace UnityEngine
 
 		public static int width { get { return s_Width; } }
 		public static int height { get { return s_Height; } }
-		public static float dpi { get { return 96f; } }
 
 		public static bool fullScreen
 		{
@@ -58,11 +56,6 @@ namespace UnityEngine
 			s_Width = width;
 			s_Height = height;
 			s_FullScreen = fullscreen;
-		}
-
-		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
-		{
-			SetResolution(width, height, fullscreen);
 		}
 	}
 
@@ -92,22 +85,11 @@ namespace UnityEngine
 		}
 	}
 
-	public enum FogMode
-	{
-		Linear = 1,
-		Exponential = 2,
-		ExponentialSquared = 3
-	}
-
 	public static class RenderSettings
 	{
 		public static bool fog;
 		public static Color fogColor = new Color(0.5f, 0.5f, 0.5f, 1f);
 		public static float fogDensity = 0.01f;
-		public static float fogStartDistance;
-		public static float fogEndDistance = 300f;
-		public static FogMode fogMode = FogMode.ExponentialSquared;
-		public static Color ambientLight = new Color(0.2f, 0.2f, 0.2f, 1f);
 		public static Color ambientSkyColor = new Color(0.2f, 0.2f, 0.2f, 1f);
 		public static Material skybox;
 	}
@@ -115,30 +97,11 @@ namespace UnityEngine
 	public static class SystemInfo
 	{
 		public static int graphicsShaderLevel { get { return 50; } }
-		public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
-		public static string deviceModel { get { return "PC"; } }
-		/// <summary>A stable identifier of this machine.</summary>
-		public static string deviceUniqueIdentifier
-		{
-			get
-			{
-				byte[] hash = System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes(Environment.MachineName));
-				return Convert.ToHexString(hash).ToLowerInvariant();
-			}
-		}
-	}
-
-	public enum CursorLockMode
-	{
-		None,
-		Locked,
-		Confined
 	}
 
 	public static class Cursor
 	{
 		public static bool visible = true;
-		public static CursorLockMode lockState;
 	}
 
 	public static class ScreenCapture

@@ -7,51 +7,24 @@ namespace UnityEngine
 {
 	public enum TextureFormat
 	{
-		Alpha8 = 1,
-		ARGB4444 = 2,
 		RGB24 = 3,
-		RGBA32 = 4,
-		ARGB32 = 5,
-		RGB565 = 7,
-		DXT1 = 10,
-		DXT5 = 12,
-		BGRA32 = 14
+		RGBA32 = 4
 	}
 
 	public enum RenderTextureFormat
 	{
 		ARGB32 = 0,
-		Depth = 1,
-		ARGBHalf = 2,
-		Default = 7,
-		DefaultHDR = 9
+		Default = 7
 	}
 
 	public enum RenderTextureReadWrite
 	{
-		Default,
-		Linear,
-		sRGB
-	}
-
-	public enum FilterMode
-	{
-		Point,
-		Bilinear,
-		Trilinear
-	}
-
-	public enum TextureWrapMode
-	{
-		Repeat,
-		Clamp
+		Default
 	}
 
 	public enum ScaleMode
 	{
-		StretchToFill,
-		ScaleAndCrop,
-		ScaleToFit
+		StretchToFill
 	}
 
 	public class Texture : Object
@@ -59,19 +32,13 @@ namespace UnityEngine
 		internal int m_Width;
 		internal int m_Height;
 
-		public FilterMode filterMode = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode;
-		public int anisoLevel = 1;
-
-		public virtual int width { get { return m_Width; } set { m_Width = value; } }
-		public virtual int height { get { return m_Height; } set { m_Height = value; } }
+		public virtual int width { get { return m_Width; } }
+		public virtual int height { get { return m_Height; } }
 	}
 
 	public class Texture2D : Texture
 	{
 		Color[] m_Pixels;
-
-		public TextureFormat format;
 
 		public Texture2D(int width, int height)
 			: this(width, height, TextureFormat.RGBA32, true)
@@ -82,20 +49,8 @@ namespace UnityEngine
 		{
 			m_Width = width;
 			m_Height = height;
-			format = textureFormat;
 			m_Pixels = new Color[Math.Max(0, width * height)];
 			name = "";
-		}
-
-		public Color GetPixel(int x, int y)
-		{
-			if (m_Pixels.Length == 0)
-			{
-				return Color.clear;
-			}
-			x = Mathf.Clamp(x, 0, m_Width - 1);
-			y = Mathf.Clamp(y, 0, m_Height - 1);
-			return m_Pixels[y * m_Width + x];
 		}
 
 		public void SetPixel(int x, int y, Color color)
@@ -107,10 +62,6 @@ namespace UnityEngine
 		}
 
 		public void Apply()
-		{
-		}
-
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false)
 		{
 		}
 
@@ -194,16 +145,7 @@ namespace UnityEngine
 
 	public class RenderTexture : Texture
 	{
-		public int depth;
-		public RenderTextureFormat format;
-		public int antiAliasing = 1;
-
 		public static RenderTexture active;
-
-		public RenderTexture(int width, int height, int depth)
-			: this(width, height, depth, RenderTextureFormat.Default, RenderTextureReadWrite.Default)
-		{
-		}
 
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 			: this(width, height, depth, format, RenderTextureReadWrite.Default)
@@ -214,8 +156,6 @@ namespace UnityEngine
 		{
 			m_Width = width;
 			m_Height = height;
-			this.depth = depth;
-			this.format = format;
 			name = "";
 		}
 
@@ -235,10 +175,6 @@ namespace UnityEngine
 
 	public static class Graphics
 	{
-		public static void Blit(Texture source, RenderTexture dest)
-		{
-		}
-
 		public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1)
 		{
 		}

@@ -12,7 +12,7 @@ namespace UnityEngine
 		internal static int s_Frame;
 		internal static bool s_InFixed;
 		static float s_TimeScale = 1f;
-		static float s_FixedDelta = 0.02f;
+		const float FixedDelta = 0.02f;
 
 		/// <summary>Scaled time; inside FixedUpdate, the fixed time, as in Unity.</summary>
 		public static float time
@@ -22,7 +22,7 @@ namespace UnityEngine
 
 		public static float deltaTime
 		{
-			get { return s_InFixed ? s_FixedDelta : s_Delta; }
+			get { return s_InFixed ? FixedDelta : s_Delta; }
 		}
 
 		public static float unscaledTime
@@ -45,15 +45,9 @@ namespace UnityEngine
 			get { return (float)(s_Time - s_LevelLoad); }
 		}
 
-		public static float fixedTime
-		{
-			get { return (float)s_FixedTime; }
-		}
-
 		public static float fixedDeltaTime
 		{
-			get { return s_FixedDelta; }
-			set { s_FixedDelta = value; }
+			get { return FixedDelta; }
 		}
 
 		public static int frameCount
@@ -83,7 +77,6 @@ namespace UnityEngine
 			s_Frame = 0;
 			s_InFixed = false;
 			s_TimeScale = 1f;
-			s_FixedDelta = 0.02f;
 		}
 	}
 }

@@ -15,24 +15,6 @@ namespace UnityEngine.Events
 		{
 			m_Calls.Add(call);
 		}
-
-		public void RemoveListener(UnityAction call)
-		{
-			m_Calls.Remove(call);
-		}
-
-		public void RemoveAllListeners()
-		{
-			m_Calls.Clear();
-		}
-
-		public void Invoke()
-		{
-			foreach (UnityAction call in m_Calls.ToArray())
-			{
-				call();
-			}
-		}
 	}
 
 	public class UnityEvent<T0>
@@ -47,11 +29,6 @@ namespace UnityEngine.Events
 		public void RemoveListener(UnityAction<T0> call)
 		{
 			m_Calls.Remove(call);
-		}
-
-		public void RemoveAllListeners()
-		{
-			m_Calls.Clear();
 		}
 
 		public void Invoke(T0 arg0)

@@ -1,20 +1,19 @@
-// Stands in for the Unity engine: UnityEngine.UI.Button (a click runs onClick).
+// Stands in for the Unity engine: UnityEngine.UI.Button (its onClick keeps the listeners added).
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
 {
-	public class Button : Selectable
+	public class Button : MonoBehaviour
 	{
 		public class ButtonClickedEvent : UnityEvent
 		{
 		}
 
-		ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+		readonly ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
 		public ButtonClickedEvent onClick
 		{
 			get { return m_OnClick; }
-			set { m_OnClick = value; }
 		}
 	}
 }

@@ -11,6 +11,5 @@ namespace UnityEngine.XR
 		}
 
 		public static string loadedDeviceName { get { return ""; } }
-		public static bool isDeviceActive { get { return false; } }
 	}
 }
