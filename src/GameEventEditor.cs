@@ -336,10 +336,10 @@ public class GameEventEditor : ScriptableObject
 	}
 
 	/// <summary>
-	/// The icon opens the world editor's material picker, which sets the id and material of mat;
-	/// finishedMessageObj, if given, then gets "OnMaterialPicked".
+	/// The icon opens the world editor's material picker, which sets the id and material of mat.
+	/// The third argument is not used: the one caller that passes it passes null.
 	/// </summary>
-	public static void DoGUIMaterial(string label, ref MaterialRef mat, Component finishedMessageObj = null)
+	public static void DoGUIMaterial(string label, ref MaterialRef mat, object unused = null)
 	{
 		WorldEditor editor = GameState.Instance().editor;
 
@@ -355,7 +355,7 @@ public class GameEventEditor : ScriptableObject
 
 		if (editor.DrawPickerIcon(icon, mat.id, label, false))
 		{
-			editor.DoMaterialPick(finishedMessageObj, "OnMaterialPicked", mat);
+			editor.DoMaterialPick(forMaterial: mat);
 		}
 	}
 

@@ -33,7 +33,7 @@ namespace UnityEngine
 			return false;
 		}
 
-		public static bool SphereCast(Ray ray, float radius, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+		public static bool SphereCast(Ray ray, float radius)
 		{
 			return false;
 		}

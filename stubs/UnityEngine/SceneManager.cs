@@ -10,9 +10,9 @@ namespace UnityEngine.SceneManagement
 	public static class SceneManager
 	{
 		/// <summary>Loads at the start of the next frame.</summary>
-		public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
+		public static void LoadScene(string sceneName)
 		{
-			Engine.QueueScene(sceneName, mode == LoadSceneMode.Additive, false);
+			Engine.QueueScene(sceneName, false, false);
 		}
 
 		public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)

@@ -66,7 +66,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>Nothing is drawn here, so the pixels read are the screen's black.</summary>
-		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true)
+		public void ReadPixels(Rect source, int destX, int destY)
 		{
 			for (int y = 0; y < (int)source.height; y++)
 			{
@@ -175,7 +175,7 @@ namespace UnityEngine
 
 	public static class Graphics
 	{
-		public static void Blit(Texture source, RenderTexture dest, Material mat, int pass = -1)
+		public static void Blit(Texture source, RenderTexture dest, Material mat)
 		{
 		}
 	}

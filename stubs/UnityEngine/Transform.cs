@@ -235,9 +235,9 @@ namespace UnityEngine
 			}
 		}
 
-		public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self)
+		public void Rotate(float xAngle, float yAngle, float zAngle)
 		{
-			Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
+			Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
 		}
 
 		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
