@@ -118,12 +118,6 @@ namespace UnityEngine
 			SendToAll(i => i.OnApplicationQuit, null);
 		}
 
-		/// <summary>Sends OnApplicationFocus(hasFocus).</summary>
-		public static void Focus(bool hasFocus)
-		{
-			SendToAll(i => i.OnApplicationFocus, new object[] { hasFocus });
-		}
-
 		static void SendToAll(Func<ScriptInfo, MethodInfo> pick, object[] args)
 		{
 			foreach (MonoBehaviour mb in s_Scripts.ToArray())
@@ -685,7 +679,7 @@ namespace UnityEngine
 		static readonly Dictionary<Type, ScriptInfo> s_Infos = new Dictionary<Type, ScriptInfo>();
 		static readonly Dictionary<(Type, string), List<MethodInfo>> s_Methods = new Dictionary<(Type, string), List<MethodInfo>>();
 
-		internal MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnGUI, OnDisable, OnDestroy, OnApplicationQuit, OnApplicationFocus;
+		internal MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnGUI, OnDisable, OnDestroy, OnApplicationQuit;
 
 		internal static ScriptInfo Get(Type t)
 		{
@@ -703,7 +697,6 @@ namespace UnityEngine
 				info.OnDisable = Find(t, "OnDisable", 0);
 				info.OnDestroy = Find(t, "OnDestroy", 0);
 				info.OnApplicationQuit = Find(t, "OnApplicationQuit", 0);
-				info.OnApplicationFocus = Find(t, "OnApplicationFocus", 1);
 				s_Infos[t] = info;
 			}
 			return info;
