@@ -33,9 +33,9 @@ public abstract class GameTest : IDisposable
 	}
 
 	// Starts the game as a new process would: the inventory's loaded flag cleared, then the host's start.
-	protected static void StartGame()
+	protected static void StartGame(bool autoTest = false)
 	{
 		typeof(PurchaseInventorySave).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		Program.Start(false);
+		Program.Start(autoTest);
 	}
 }

@@ -22,4 +22,35 @@ public class RoundTests : GameTest
 		Assert.Equal(1L, save["RoundsPlayed"]);
 		Assert.Equal(score, save["BasicHighscore"]);
 	}
+
+	[Fact]
+	public void PauseStopsTheRoundAndSteeringMovesTheShipSideways()
+	{
+		StartGame();
+		Program.Command("click NGUIScreen_Launch.OnClickedPlayButton");
+		Program.Run(5f);
+		Player ship = GameState.Instance().mPlayer;
+		float side = ship.transform.position.z;
+		Program.Command("hold LeftArrow");
+		Program.Command("release LeftArrow");
+		Assert.NotEqual(side, ship.transform.position.z);
+
+		Program.Command("click NGUIScreen_GameHud.OnClickPause");
+		long paused = ship.Score();
+		Program.Run(3f);
+		Assert.True(GameState.Instance().Paused());
+		Assert.Equal(paused, ship.Score());
+
+		Program.Command("click NGUIScreen_GameHud.OnClickResume");
+		Program.Run(3f);
+		Assert.True(ship.Score() > paused);
+	}
+
+	[Fact]
+	public void SelfPlayingModePlaysRoundsOnItsOwn()
+	{
+		StartGame(true);
+		Program.Run(400f, () => SaveGame.GetLong("RoundsPlayed") >= 2);
+		Assert.True(SaveGame.GetLong("RoundsPlayed") >= 2);
+	}
 }
