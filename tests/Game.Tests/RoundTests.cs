@@ -6,7 +6,7 @@ using Xunit;
 public class RoundTests : GameTest
 {
 	[Fact]
-	public void RoundRunsToGameOverAndSavesTheScore()
+	public void RoundRunsToGameOverSavesTheScoreAndRetriesOrGoesHome()
 	{
 		StartGame();
 		Program.Command("click NGUIScreen_Launch.OnClickedPlayButton");
@@ -21,6 +21,15 @@ public class RoundTests : GameTest
 		Dictionary<string, object> save = SaveGame.KeyListToDictionary(SaveGame.ParseLoadedBytes(File.ReadAllBytes(Path.Combine(dir, "save"))));
 		Assert.Equal(1L, save["RoundsPlayed"]);
 		Assert.Equal(score, save["BasicHighscore"]);
+
+		Program.Run(10f);
+		Program.Command("click PlayAgainBtn");
+		Assert.Equal(CurrentGameState.GS_Playing, GameState.Instance().mCurrentState);
+		Program.Run(300f, () => GameState.Instance().mCurrentState == CurrentGameState.GS_GameOver);
+		Program.Run(10f);
+		Program.Command("click NGUIManager.OnClickHintOK");
+		Program.Command("click HomeBtn");
+		Assert.Equal(CurrentGameState.GS_LaunchScreen, GameState.Instance().mCurrentState);
 	}
 
 	[Fact]
