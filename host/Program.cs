@@ -205,7 +205,10 @@ public class Program
 			if (!string.IsNullOrEmpty(text.text) && game.mCurrentState == CurrentGameState.GS_Playing)
 				sky.Add(text.text);
 		}
+		// The music that plays during a round.
+		AudioSource music = game.mMusicGenerator ? game.mMusicGenerator.GetComponent<AudioSource>() : null;
 		return "state " + game.mCurrentState + (game.Paused() ? " (paused)" : "") + "; screens: " + screen + " [" + string.Join(" | ", items) + "]"
-			+ (sky.Count > 0 ? "; sky: [" + string.Join(" | ", sky) + "]" : "");
+			+ (sky.Count > 0 ? "; sky: [" + string.Join(" | ", sky) + "]" : "")
+			+ (game.mCurrentState == CurrentGameState.GS_Playing && music && music.isPlaying ? "; music: " + music.clip.name : "");
 	}
 }

@@ -132,6 +132,7 @@ public static class SceneBuilder
 		mainCamera.tag = "MainCamera";
 		mainCamera.transform.SetParent(cameraRoot.transform, false);
 		Add(mainCamera, typeof(ScreenOverlayManager), 0);
+		cameraRoot.AddComponent<_CameraShake>().cameras.Add(mainCamera.GetComponent<Camera>());
 
 		GameObject horizonRoot = new GameObject("HorizonObjRoot");
 		GameObject horizon = new GameObject("Horizon", typeof(MeshRenderer));
@@ -158,6 +159,9 @@ public static class SceneBuilder
 		game.mPlayerStartPoint.rotation = Quaternion.Euler(0f, 90f, 0f);
 		foreach (Player ship in game.mPlayerPrefab)
 			SetupShip(ship);
+		StageMelodyInfo[] melodies = game.mMusicGeneratorPrefab.allStageMelodyInfo;
+		for (int i = 0; i < melodies.Length; i++)
+			melodies[i].mMusicTrack.name = "StageMelody" + i;
 		PowerupPrefabInfo[] powerups = game.mSpawnManagerPrefab.mPowerupPrefabs;
 		for (int i = 0; i < powerups.Length; i++)
 		{
@@ -348,7 +352,11 @@ public static class SceneBuilder
 			if (type == typeof(Material))
 				return new Material(Shader.Find(""));
 			ConstructorInfo ctor = type.GetConstructor(Type.EmptyTypes);
-			return ctor == null || type.IsAbstract ? null : ctor.Invoke(null);
+			if (ctor == null || type.IsAbstract)
+				return null;
+			Object asset = (Object)ctor.Invoke(null);
+			asset.name = name;
+			return asset;
 		}
 		if (type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null)
 		{

@@ -348,7 +348,7 @@ public class CylelinAnalytics : MonoBehaviour
     {
         roundTotals.Clear();
         roundTotals.Add(TRI_COUNT, 0.0);
-        roundTotals.Add(LIFETIME_TRIS, 0.0);
+        roundTotals.Add(LIFE_TIME_ROUND_EARNED_TRIS, 0.0);
         roundTotals.Add(SCORE, 0.0);
         roundTotals.Add(REGIONS, 0.0);
         roundTotals.Add(ROUND_TIME, 0.0);
