@@ -185,9 +185,10 @@ public class Program
 		foreach (NGUIScreen_Base s in Object.FindObjectsOfType<NGUIScreen_Base>())
 		{
 			screen += (screen.Length > 0 ? ", " : "") + s.GetType().Name;
+			// A screen that lies in another, such as the objectives in the game-over screen, lists its own labels.
 			foreach (UILabel label in s.GetComponentsInChildren<UILabel>())
 			{
-				if (!string.IsNullOrEmpty(label.text))
+				if (!string.IsNullOrEmpty(label.text) && label.GetComponentInParent<NGUIScreen_Base>() == s)
 					items.Add(label.text);
 			}
 		}

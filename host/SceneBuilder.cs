@@ -17,7 +17,7 @@ public static class SceneBuilder
 	const int MAX_DEPTH = 4;
 
 	// Fields that the scene leaves empty: the code sets them at run time or does without.
-	static readonly HashSet<string> leftEmpty = new HashSet<string> { "GameState.editor", "GameState.mMusicGenerator", "Player.StoryMsgs" };
+	static readonly HashSet<string> leftEmpty = new HashSet<string> { "GameState.editor", "GameState.mMusicGenerator", "Player.StoryMsgs", "NGUIScreen_ObjectivesPanel.objectiveRootObjects" };
 
 	// Components that the code fetches from a placeholder, by the field's name or the entry's id.
 	static readonly Dictionary<string, Type[]> carries = new Dictionary<string, Type[]>
@@ -36,6 +36,14 @@ public static class SceneBuilder
 		{ "playAgainBtn", new[] { typeof(UIKeyNavigation) } },
 		{ "SkyMessageTemplate", new[] { typeof(TextMesh), typeof(MeshRenderer) } },
 		{ "SkyMessageTemplate_Intro", new[] { typeof(TextMesh), typeof(MeshRenderer) } },
+		{ "m_RoundTrisParent", new[] { typeof(UIEventListener) } },
+		{ "m_RoundTrisCounter", new[] { typeof(UIEventListener) } },
+		{ "m_ExtraTrisLabelTemplate", new[] { typeof(UIEventListener) } },
+		{ "totalTris", new[] { typeof(UIEventListener) } },
+		{ "PipPrefab", new[] { typeof(UISprite) } },
+		{ "xpTallyContainer", new[] { typeof(UIGrid) } },
+		{ "m_DailyRewardIcons", new[] { typeof(UIEventListener) } },
+		{ "panels", new[] { typeof(UIPanel) } },
 	};
 
 	// The type of each of the spawn manager's powerup prefabs, in the order of its settings; the AI ship drops entry 0.
@@ -65,6 +73,12 @@ public static class SceneBuilder
 		{ "Pause_Activate", new KeyValuePair<string, bool>("gameHUD.cameraModeLabel", true) },
 		{ "Pause_Deactivate", new KeyValuePair<string, bool>("gameHUD.cameraModeLabel", false) },
 		{ "DeathScreen_RestartBtn_Activate", new KeyValuePair<string, bool>("screen_GameOver.playAgainBtn", true) },
+		{ "DeathScreen_Left_Activate", new KeyValuePair<string, bool>("screen_GameOver", true) },
+		{ "DeathScreen_Right_Activate", new KeyValuePair<string, bool>("screen_Objectives", true) },
+		{ "DoHighscoreAnim", new KeyValuePair<string, bool>("screen_GameOver.highscoreBanner", true) },
+		{ "Levelup_ItemSlideIn", new KeyValuePair<string, bool>("screen_Levelup", true) },
+		{ "UserWorldMsg_Activate", new KeyValuePair<string, bool>("userWorldMsg_WorldName", true) },
+		{ "UserWorldMsg_Deactivate", new KeyValuePair<string, bool>("userWorldMsg_WorldName", false) },
 	};
 
 	// The names that the code finds a placeholder by, by the field's name.
@@ -74,10 +88,12 @@ public static class SceneBuilder
 		{ "scoreLabel", "ScoreLabel" },
 	};
 
-	// Objects that the code finds by name, by the manager's field of the screen they lie in.
+	// Objects that the code finds by name, each with a label, by the manager's field of the screen they lie in.
 	static readonly Dictionary<string, string> named = new Dictionary<string, string>
 	{
 		{ "HomeBtn", "screen_GameOver" },
+		{ "NextLevelLabel", "screen_Objectives" },
+		{ "LevelUpHeader", "screen_Levelup" },
 	};
 
 	// Scene objects that other objects' fields link to, by type.
@@ -177,8 +193,10 @@ public static class SceneBuilder
 			part.transform.SetParent(gui.hintHighlight_Parent.transform, false);
 			part.SetActive(true);
 		}
+		gui.userWorldMsg_Author.transform.SetParent(gui.userWorldMsg_WorldName.transform, false);
+		SetupObjectives(gui);
 		foreach (KeyValuePair<string, string> e in named)
-			new GameObject(e.Key).transform.SetParent(Find(gui, e.Value).transform, false);
+			Part(Find(gui, e.Value).transform, e.Key, typeof(UILabel));
 		foreach (KeyValuePair<string, KeyValuePair<string, bool>> e in codeEvents)
 		{
 			GameObject screen = Find(gui, e.Value.Key);
@@ -221,6 +239,47 @@ public static class SceneBuilder
 		foreach (string part in new[] { "ActiveVisual", "UnactiveVisual", "Activate", "Filled" })
 			new GameObject(part, typeof(UISprite), typeof(UIEventListener)).transform.SetParent(pip.transform, false);
 		hud.multiplierPipPrefab = pip;
+	}
+
+	/// <summary>
+	/// The objectives panel lies in the game-over screen. Its Objective_0 lies in its table, with the parts that the code finds
+	/// by path and the slide-out that reports its end to the panel; its pip template has a sprite and an "Activate" part; each
+	/// ability root has an icon. The level-up screen shows the item card, and its NEXT button goes to the panel.
+	/// </summary>
+	static void SetupObjectives(NGUIManager gui)
+	{
+		NGUIScreen_ObjectivesPanel panel = gui.screen_Objectives;
+		panel.transform.SetParent(gui.screen_GameOver.transform, false);
+		GameObject objective = panel.objective_0;
+		objective.name = "Objective_0";
+		objective.transform.SetParent(panel.objectivesTable.transform, false);
+		Transform button = Part(Part(objective.transform, "Animroot"), "Button");
+		Part(button, "Label", typeof(UILabel));
+		Part(button, "rewardgrid", typeof(UIGrid));
+		Part(objective.transform, "event_slideIn", typeof(UIEventListener));
+		Transform slideOut = Part(objective.transform, "event_slideOut", typeof(TweenAlpha), typeof(UIButton));
+		TweenAlpha tween = slideOut.GetComponent<TweenAlpha>();
+		tween.enabled = false;
+		tween.onFinished.Add(new EventDelegate(panel, "ObjectiveLerpOutComplete"));
+		slideOut.GetComponent<UIButton>().onClick.Add(new EventDelegate(tween, "PlayForward"));
+		Part(panel.PipPrefab.transform, "Activate", typeof(UIEventListener));
+		foreach (GameObject root in panel.abilityIconRoots)
+			Part(root.transform, "icon", typeof(UISprite));
+
+		NGUIScreen_Levelup levelup = gui.screen_Levelup;
+		Transform card = Part(levelup.transform, "LevelupItemInfoParent");
+		Part(card, "texture", typeof(UITexture));
+		Part(card, "ItemInfoHeader", typeof(UILabel));
+		Part(card, "ItemInfoDesc", typeof(UILabel));
+		Part(levelup.nextBtn.transform, "Label", typeof(UILabel)).GetComponent<UILabel>().text = "NEXT";
+		UIEventListener.Get(levelup.nextBtn).onClick = source => panel.SendMessage("LevelUpNextButton", source);
+	}
+
+	static Transform Part(Transform parent, string name, params Type[] components)
+	{
+		GameObject part = new GameObject(name, components);
+		part.transform.SetParent(parent, false);
+		return part.transform;
 	}
 
 	static T Link<T>(T component) where T : Component

@@ -1,24 +1,40 @@
 // A small replacement for the NGUI UI library: a callback kept in an event list (onClick, onChange, onFinished).
+// One set in code calls its delegate; one set in the scene names a target and its method, which a copy of the object keeps.
 using System.Collections.Generic;
+using UnityEngine;
 
+[System.Serializable]
 public class EventDelegate
 {
 	public delegate void Callback();
 
 	Callback mCallback;
+	MonoBehaviour mTarget;
+	string mMethodName;
 
 	public EventDelegate(Callback call)
 	{
 		mCallback = call;
 	}
 
+	public EventDelegate(MonoBehaviour target, string methodName)
+	{
+		mTarget = target;
+		mMethodName = methodName;
+	}
+
 	public bool Execute()
 	{
-		if (mCallback == null)
+		if (mCallback != null)
+		{
+			mCallback();
+			return true;
+		}
+		if (mTarget == null)
 		{
 			return false;
 		}
-		mCallback();
+		mTarget.SendMessage(mMethodName);
 		return true;
 	}
 
