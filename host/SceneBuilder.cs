@@ -175,6 +175,14 @@ public static class SceneBuilder
 		game.mPlayerStartPoint.rotation = Quaternion.Euler(0f, 90f, 0f);
 		foreach (Player ship in game.mPlayerPrefab)
 			SetupShip(ship);
+		// The day's three collectibles, which the AI ship tows.
+		GameObject[] collectibles = game.mSpawnManagerPrefab.m_DailyCollectiblePrefabs;
+		for (int i = 0; i < collectibles.Length; i++)
+		{
+			Powerup collectible = (Powerup)Add(collectibles[i], typeof(Powerup), 2);
+			collectible.mType = Powerup.PowerupType.PT_DailyCollectible1 + i;
+			collectibles[i].name = collectible.mType.ToString();
+		}
 		StageMelodyInfo[] melodies = game.mMusicGeneratorPrefab.allStageMelodyInfo;
 		for (int i = 0; i < melodies.Length; i++)
 			melodies[i].mMusicTrack.name = "StageMelody" + i;
