@@ -133,7 +133,15 @@ public class Program
 				MethodInfo method = type.GetMethod(target.Substring(dot + 1), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 				if (receiver && method != null)
 				{
-					method.Invoke(receiver, method.GetParameters().Length == 1 ? new object[] { ((Component)receiver).gameObject } : null);
+					// A handler that throws is logged, as a widget's click is, and the run goes on.
+					try
+					{
+						method.Invoke(receiver, method.GetParameters().Length == 1 ? new object[] { ((Component)receiver).gameObject } : null);
+					}
+					catch (TargetInvocationException e)
+					{
+						Debug.LogException(e.InnerException ?? e);
+					}
 					return;
 				}
 			}
@@ -141,29 +149,43 @@ public class Program
 
 		GameObject widget = FindWidget(target);
 		if (widget)
+		{
+			// The mouse's press selects the widget, as NGUI's does, so that keys then reach it.
+			UICamera.selectedObject = widget;
 			UICamera.Notify(widget, "OnClick", null);
+		}
 		else
 			GUI.Click(target);
 	}
 
+	/// <summary>
+	/// The widget named so, or the one whose label reads so; of several, the one on the topmost screen,
+	/// which takes the click.
+	/// </summary>
 	static GameObject FindWidget(string target)
 	{
+		List<GameObject> found = new List<GameObject>();
 		GameObject named = GameObject.Find(target);
 		if (named)
-			return named;
+			found.Add(named);
+		foreach (Transform t in Object.FindObjectsOfType<Transform>())
+		{
+			if (t.name == target)
+				found.Add(t.gameObject);
+		}
 		foreach (UILabel label in Object.FindObjectsOfType<UILabel>())
 		{
 			if (label.text != target)
 				continue;
 			// The label's button is the nearest object up the tree that handles the click.
-			for (Transform t = label.transform; t; t = t.parent)
-			{
-				if (t.GetComponent<UIEventListener>() || t.GetComponent<UIButton>() || t.GetComponent<Collider>())
-					return t.gameObject;
-			}
-			return label.gameObject;
+			Transform button = label.transform;
+			while (button.parent && !(button.GetComponent<UIEventListener>() || button.GetComponent<UIButton>() || button.GetComponent<Collider>()))
+				button = button.parent;
+			found.Add(button.GetComponent<UIEventListener>() || button.GetComponent<UIButton>() || button.GetComponent<Collider>() ? button.gameObject : label.gameObject);
 		}
-		return null;
+		NGUIScreen_Base top = NGUIManager.TopMostScreen();
+		GameObject onTop = top ? found.Find(o => o.transform.IsChildOf(top.transform)) : null;
+		return onTop ?? (found.Count > 0 ? found[0] : null);
 	}
 
 	static void Type(string text)
@@ -190,6 +212,8 @@ public class Program
 				if (!string.IsNullOrEmpty(label.text))
 					items.Add(label.text);
 			}
+			foreach (UISlider slider in s.GetComponentsInChildren<UISlider>())
+				items.Add(slider.name + " " + slider.value.ToString("0.###", System.Globalization.CultureInfo.InvariantCulture));
 		}
 		// Overlays beside the screens, such as a hint.
 		foreach (UILabel label in Object.FindObjectsOfType<UILabel>())

@@ -80,6 +80,29 @@ public static class SceneBuilder
 		{ "HomeBtn", "screen_GameOver" },
 	};
 
+	// Each screen's back button, by the manager's field of the screen: the field that holds the button ("" for a button of
+	// the scene's own) and the screen's handler that its click and Escape call.
+	static readonly Dictionary<string, string[]> backButtons = new Dictionary<string, string[]>
+	{
+		{ "screen_Player", new[] { "", "OnScreenExit" } },
+		{ "screen_Store", new[] { "", "OnScreenExit" } },
+		{ "screen_Options", new[] { "backBtn", "OnScreenExit" } },
+		{ "screen_Worlds", new[] { "backBtn", "OnScreenExit" } },
+		{ "screen_Credits", new[] { "mBackButton", "OnBack" } },
+	};
+
+	// The launch screen's buttons that the scene wires to its handlers, by the button's name.
+	static readonly Dictionary<string, string> launchButtons = new Dictionary<string, string>
+	{
+		{ "editorModeButton", "OnClickedEditorButton" },
+		{ "CreditsBtn", "OnCreditsBtn" },
+		{ "NewsletterBtn", "OnNewsLetterBtn" },
+		{ "DiscordBtn", "OnDiscordBtn" },
+		{ "TwitterBtn", "OnTwitterBtn" },
+		{ "FacebookBtn", "OnFacebookBtn" },
+		{ "MoreGamesBtn", "OnMoreGameBtn" },
+	};
+
 	// Scene objects that other objects' fields link to, by type.
 	static readonly Dictionary<Type, Component> linked = new Dictionary<Type, Component>();
 
@@ -175,6 +198,15 @@ public static class SceneBuilder
 		}
 		foreach (KeyValuePair<string, string> e in named)
 			new GameObject(e.Key).transform.SetParent(Find(gui, e.Value).transform, false);
+		SetupDialogs(gui);
+		foreach (KeyValuePair<string, string[]> e in backButtons)
+			SetupBackButton((NGUIScreen_Base)gui.GetType().GetField(e.Key).GetValue(gui), e.Value[0], e.Value[1]);
+		foreach (KeyValuePair<string, string> e in launchButtons)
+		{
+			Transform button = gui.screen_Launch.transform.Find(e.Key) ?? new GameObject(e.Key).transform;
+			button.SetParent(gui.screen_Launch.transform, false);
+			Wire(button.gameObject, gui.screen_Launch, e.Value);
+		}
 		foreach (KeyValuePair<string, KeyValuePair<string, bool>> e in codeEvents)
 		{
 			GameObject screen = Find(gui, e.Value.Key);
@@ -194,6 +226,72 @@ public static class SceneBuilder
 		foreach (string field in path.Split('.'))
 			owner = owner.GetType().GetField(field).GetValue(owner);
 		return owner is Component ? ((Component)owner).gameObject : (GameObject)owner;
+	}
+
+	/// <summary>
+	/// The dialogs' buttons lie in their grid, each with its label and key navigation; the labels that
+	/// the code leaves alone read as the scene has them. The rating dialog's slider reports its changes.
+	/// </summary>
+	static void SetupDialogs(NGUIManager gui)
+	{
+		NGUIScreen_GenericDialog dialog = gui.dialogScreen;
+		string[] texts = { "OK", "CANCEL", "NO" };
+		GameObject[] buttons = { dialog.okButton, dialog.cancelButton, dialog.noButton };
+		for (int i = 0; i < buttons.Length; i++)
+		{
+			buttons[i].transform.SetParent(dialog.buttonGrid.transform, false);
+			buttons[i].AddComponent<UIKeyNavigation>();
+			AddLabel(buttons[i], texts[i]);
+		}
+		NGUIScreen_RatingDialog rating = gui.ratingDialogScreen;
+		AddLabel(rating.okButton, "OK");
+		AddLabel(rating.cancelButton, "CANCEL");
+		EventDelegate.Add(rating.slider.onChange, rating.OnSliderChange);
+	}
+
+	/// <summary>
+	/// A back button runs the screen's handler on a click and on Escape. A screen that exits plays its
+	/// tween out, and hides once it has finished.
+	/// </summary>
+	static void SetupBackButton(NGUIScreen_Base screen, string field, string handler)
+	{
+		GameObject button = field == "" ? null : Find(screen, field);
+		if (!button)
+		{
+			button = new GameObject("BackBtn");
+			button.transform.SetParent(screen.transform, false);
+		}
+		AddLabel(button, "BACK");
+		button.AddComponent<NGUI_SpecialKeyBinding>();
+		Wire(button, screen, handler);
+		if (handler == "OnScreenExit")
+		{
+			TweenAlpha tween = screen.gameObject.AddComponent<TweenAlpha>();
+			tween.enabled = false;
+			EventDelegate.Add(tween.onFinished, screen.OnTweenOutFinished);
+			EventDelegate.Add(button.GetComponent<UIButton>().onClick, tween.PlayReverse);
+		}
+	}
+
+	/// <summary>A button's click calls the receiver's handler, with the button if the handler takes it.</summary>
+	static void Wire(GameObject button, Component receiver, string handler)
+	{
+		MethodInfo method = receiver.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		UIButton ui = button.GetComponent<UIButton>() ?? button.AddComponent<UIButton>();
+		if (method.GetParameters().Length == 1)
+		{
+			UIEventListener.VoidDelegate call = (UIEventListener.VoidDelegate)Delegate.CreateDelegate(typeof(UIEventListener.VoidDelegate), receiver, method);
+			EventDelegate.Add(ui.onClick, () => call(button));
+		}
+		else
+			EventDelegate.Add(ui.onClick, (EventDelegate.Callback)Delegate.CreateDelegate(typeof(EventDelegate.Callback), receiver, method));
+	}
+
+	static void AddLabel(GameObject button, string text)
+	{
+		GameObject label = new GameObject("Label", typeof(UILabel));
+		label.transform.SetParent(button.transform, false);
+		label.GetComponent<UILabel>().text = text;
 	}
 
 	/// <summary>The parts of a ship that the code finds by path, one booster for its trail, and blank trail meshes to twist.</summary>

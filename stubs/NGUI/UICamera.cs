@@ -46,6 +46,8 @@ public class UICamera : MonoBehaviour
 	public KeyCode submitKey0 = KeyCode.Return;
 	public KeyCode submitKey1 = KeyCode.JoystickButton0;
 
+	static readonly KeyCode[] ArrowKeys = { KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.UpArrow, KeyCode.DownArrow };
+
 	static GameObject mSelected;
 	GameObject mPressed;
 	float mLastHorizontal;
@@ -122,8 +124,9 @@ public class UICamera : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Controller input: a submit key presses and, on release, clicks the selected object; an axis
-	/// pushed past half way moves the selection along its UIKeyNavigation links.
+	/// Controller input: a submit key presses and, on release, clicks the selected object; an arrow
+	/// key is sent to it as OnKey; an axis pushed past half way moves the selection along its
+	/// UIKeyNavigation links.
 	/// </summary>
 	void Update()
 	{
@@ -162,6 +165,15 @@ public class UICamera : MonoBehaviour
 			controller.current = null;
 			currentTouch = null;
 			return;
+		}
+
+		// An arrow key pressed goes to the selected object as OnKey (a slider moves by it).
+		foreach (KeyCode key in ArrowKeys)
+		{
+			if (sel != null && Input.GetKeyDown(key))
+			{
+				Notify(sel, "OnKey", key);
+			}
 		}
 
 		if ((pushedH || pushedV) && sel != null)
