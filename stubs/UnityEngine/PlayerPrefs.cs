@@ -55,7 +55,7 @@ namespace UnityEngine
 			new XDocument(root).Save(FilePath);
 		}
 
-		static void Set(string key, object value)
+		internal static void Set(string key, object value)
 		{
 			Prefs[key] = value;
 			Save();

@@ -1,4 +1,6 @@
-// Stands in for the Unity engine: Screen, Resolution, QualitySettings, RenderSettings, SystemInfo, Cursor, ScreenCapture (values are kept).
+// Stands in for the Unity engine: Screen, Resolution, QualitySettings, RenderSettings, SystemInfo, Cursor, ScreenCapture (values are kept;
+// the screen's size and mode and the quality level are kept in PlayerPrefs across starts, as the player keeps them).
+using System.IO;
 
 namespace UnityEngine
 {
@@ -14,12 +16,12 @@ namespace UnityEngine
 		}
 	}
 
-	/// <summary>A 1280x720 window on a 1920x1080 desktop.</summary>
+	/// <summary>A 1280x720 window on a 1920x1080 desktop, until another size or mode is chosen.</summary>
 	public static class Screen
 	{
-		static int s_Width = 1280;
-		static int s_Height = 720;
-		static bool s_FullScreen;
+		const string WidthKey = "Screenmanager Resolution Width";
+		const string HeightKey = "Screenmanager Resolution Height";
+		const string FullScreenKey = "Screenmanager Fullscreen mode";
 		static readonly Resolution s_Desktop = Make(1920, 1080);
 
 		static Resolution Make(int width, int height)
@@ -31,19 +33,19 @@ namespace UnityEngine
 			return r;
 		}
 
-		public static int width { get { return s_Width; } }
-		public static int height { get { return s_Height; } }
+		public static int width { get { return PlayerPrefs.GetInt(WidthKey, 1280); } }
+		public static int height { get { return PlayerPrefs.GetInt(HeightKey, 720); } }
 
 		public static bool fullScreen
 		{
-			get { return s_FullScreen; }
-			set { s_FullScreen = value; }
+			get { return PlayerPrefs.GetInt(FullScreenKey, 0) == 1; }
+			set { PlayerPrefs.Set(FullScreenKey, value ? 1 : 0); }
 		}
 
 		/// <summary>The desktop's resolution in a window; the screen's own when full screen.</summary>
 		public static Resolution currentResolution
 		{
-			get { return s_FullScreen ? Make(s_Width, s_Height) : s_Desktop; }
+			get { return fullScreen ? Make(width, height) : s_Desktop; }
 		}
 
 		public static Resolution[] resolutions
@@ -53,16 +55,16 @@ namespace UnityEngine
 
 		public static void SetResolution(int width, int height, bool fullscreen)
 		{
-			s_Width = width;
-			s_Height = height;
-			s_FullScreen = fullscreen;
+			PlayerPrefs.Set(WidthKey, width);
+			PlayerPrefs.Set(HeightKey, height);
+			fullScreen = fullscreen;
 		}
 	}
 
 	public static class QualitySettings
 	{
 		static readonly string[] s_Names = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
-		static int s_Level = s_Names.Length - 1;
+		const string LevelKey = "UnityGraphicsQuality";
 
 		public static float shadowDistance = 150f;
 		public static int vSyncCount = 1;
@@ -71,7 +73,7 @@ namespace UnityEngine
 
 		public static int GetQualityLevel()
 		{
-			return s_Level;
+			return PlayerPrefs.GetInt(LevelKey, s_Names.Length - 1);
 		}
 
 		public static void SetQualityLevel(int index)
@@ -81,7 +83,7 @@ namespace UnityEngine
 
 		public static void SetQualityLevel(int index, bool applyExpensiveChanges)
 		{
-			s_Level = Mathf.Clamp(index, 0, s_Names.Length - 1);
+			PlayerPrefs.Set(LevelKey, Mathf.Clamp(index, 0, s_Names.Length - 1));
 		}
 	}
 
@@ -106,9 +108,10 @@ namespace UnityEngine
 
 	public static class ScreenCapture
 	{
-		/// <summary>Nothing is drawn, so no file is written.</summary>
+		/// <summary>Nothing is drawn: a blank image of the screen's size, times superSize, is written as a PNG file.</summary>
 		public static void CaptureScreenshot(string filename, int superSize = 1)
 		{
+			File.WriteAllBytes(filename, new Texture2D(Screen.width * superSize, Screen.height * superSize).EncodeToPNG());
 		}
 	}
 }
