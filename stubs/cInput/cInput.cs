@@ -6,7 +6,8 @@ using UnityEngine;
 /// <summary>
 /// Each action has two bindings, slot 1 (keyboard/primary) and slot 2 (joystick/secondary). A binding
 /// is a KeyCode name, "Mouse Wheel Up"/"Mouse Wheel Down", a joystick axis such as "Joy Axis 1-" or
-/// "Joy2 Axis 3+" (read through Input.GetAxis without the sign), or "None".
+/// "Joy2 Axis 3+" (read through Input.GetAxis without the sign), or "None". A changed binding is kept in
+/// PlayerPrefs as "cInput_&lt;action&gt;" = "primary*secondary" until the inputs are reset.
 /// </summary>
 public static class cInput
 {
@@ -15,6 +16,7 @@ public static class cInput
 	public static bool scanning;
 
 	const float AxisPressThreshold = 0.5f;
+	const string PrefPrefix = "cInput_";
 
 	static Dictionary<string, string[]> keys = new Dictionary<string, string[]>();
 	static Dictionary<string, string[]> defaultKeys = new Dictionary<string, string[]>();
@@ -32,11 +34,14 @@ public static class cInput
 	static int scanStartFrame;
 	static cInputScanner scanner;
 
+	/// <summary>
+	/// Sets the action's default binding; a binding the player changed, kept in PlayerPrefs, stays in force.
+	/// </summary>
 	public static void SetKey(string action, string primary, string secondary = "None")
 	{
-		keys[action] = new string[] { primary, secondary };
-		if (!defaultKeys.ContainsKey(action))
-			defaultKeys[action] = new string[] { primary, secondary };
+		defaultKeys[action] = new string[] { primary, secondary };
+		string kept = PlayerPrefs.GetString(PrefPrefix + action, "");
+		keys[action] = kept.Length > 0 ? kept.Split('*') : new string[] { primary, secondary };
 	}
 
 	/// <summary>
@@ -52,6 +57,12 @@ public static class cInput
 	public static void ChangeKey(string action, string primary, string secondary)
 	{
 		keys[action] = new string[] { primary, secondary };
+		Keep(action);
+	}
+
+	static void Keep(string action)
+	{
+		PlayerPrefs.SetString(PrefPrefix + action, keys[action][0] + "*" + keys[action][1]);
 	}
 
 	/// <summary>
@@ -91,6 +102,7 @@ public static class cInput
 			if (!keys.ContainsKey(scanAction))
 				keys[scanAction] = new string[] { "None", "None" };
 			keys[scanAction][scanSlot == 2 ? 1 : 0] = name;
+			Keep(scanAction);
 			scanning = false;
 			return;
 		}
@@ -123,10 +135,12 @@ public static class cInput
 	}
 
 	/// <summary>
-	/// Restores every action and axis to the bindings it was first given.
+	/// Restores every action and axis to its default binding, and forgets the kept ones.
 	/// </summary>
 	public static void ResetInputs()
 	{
+		foreach (string action in keys.Keys)
+			PlayerPrefs.DeleteKey(PrefPrefix + action);
 		keys.Clear();
 		foreach (KeyValuePair<string, string[]> pair in defaultKeys)
 			keys[pair.Key] = (string[])pair.Value.Clone();
