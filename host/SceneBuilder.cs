@@ -36,6 +36,7 @@ public static class SceneBuilder
 		{ "playAgainBtn", new[] { typeof(UIKeyNavigation) } },
 		{ "SkyMessageTemplate", new[] { typeof(TextMesh), typeof(MeshRenderer) } },
 		{ "SkyMessageTemplate_Intro", new[] { typeof(TextMesh), typeof(MeshRenderer) } },
+		{ "backBtn", new[] { typeof(NGUI_SpecialKeyBinding) } },
 	};
 
 	// The type of each of the spawn manager's powerup prefabs, in the order of its settings; the AI ship drops entry 0.
@@ -51,6 +52,16 @@ public static class SceneBuilder
 	static readonly Dictionary<string, string[]> listLabels = new Dictionary<string, string[]>
 	{
 		{ "modeList", new[] { "buttonName" } },
+		{ "inputButtonList", new[] { "action", "button_0", "button_1" } },
+		{ "newsList", new[] { "headline", "text", "image" } },
+	};
+
+	// The buttons in a list's items, by the id of the label each shows: the button's object name and the handler of
+	// the list's screen that its click is wired to; the label is the button's child "label".
+	static readonly Dictionary<string, string[]> itemButtons = new Dictionary<string, string[]>
+	{
+		{ "button_0", new[] { "btn_0", "ClickAssignButton0" } },
+		{ "button_1", new[] { "btn_1", "ClickAssignButton1" } },
 	};
 
 	// Objects that the code clicks by name (NGUIManager.ActivateCodeEvent) to show or hide a screen or a part of it, by the manager's fields.
@@ -359,7 +370,10 @@ public static class SceneBuilder
 		return null;
 	}
 
-	/// <summary>A list's item is a key-navigable button with a label for each key it shows.</summary>
+	/// <summary>
+	/// A list's item is a key-navigable button with a label for each key it shows (a texture for an image), or with
+	/// buttons that show them.
+	/// </summary>
 	static void SetupListItem(NGUI_ListPopulator list)
 	{
 		list.prefabItem.AddComponent<UIButtonKeys>();
@@ -369,8 +383,18 @@ public static class SceneBuilder
 		list.itemLookup = new NGUI_ListPopulator.ListItemLookup[ids.Length];
 		for (int i = 0; i < ids.Length; i++)
 		{
-			GameObject label = new GameObject(ids[i], typeof(UILabel));
+			string[] button;
+			GameObject label = new GameObject(ids[i], ids[i] == "image" ? typeof(UITexture) : typeof(UILabel));
 			label.transform.SetParent(list.prefabItem.transform, false);
+			if (itemButtons.TryGetValue(ids[i], out button))
+			{
+				GameObject buttonObj = new GameObject(button[0], typeof(Collider), typeof(ButtonMessage));
+				buttonObj.transform.SetParent(list.prefabItem.transform, false);
+				buttonObj.GetComponent<ButtonMessage>().target = list.gameObject.GetComponentsInParent<NGUIScreen_Base>(true)[0];
+				buttonObj.GetComponent<ButtonMessage>().functionName = button[1];
+				label.name = "label";
+				label.transform.SetParent(buttonObj.transform, false);
+			}
 			list.itemLookup[i] = new NGUI_ListPopulator.ListItemLookup { id = ids[i], objectLink = label };
 		}
 	}
