@@ -1,0 +1,69 @@
+// Options kept across starts, and the launch screen's news panel fed by the stand-in news server.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+
+public class OptionsAndNewsTests : GameTest
+{
+	[Fact]
+	public void ReboundKeyAndChosenQualityAreBackAfterRestart()
+	{
+		StartGame();
+		Program.Command("click NGUIScreen_Launch.OnClickedOptionsButton");
+		// Row 3 is the Left action: its first button, then the new key.
+		Program.Command("click 3/btn_0");
+		Program.Command("key A");
+		Program.Command("click NGUIScreen_Options.onClickQuality_Prev");
+		Program.Command("click NGUIScreen_Options.OnScreenExit");
+
+		StartGame();
+		Program.Command("click NGUIScreen_Launch.OnClickedOptionsButton");
+		NGUIScreen_Options options = NGUIManager.Instance().screen_Options;
+		Assert.Equal("A", options.inputButtonList.transform.Find("3/btn_0/label").GetComponent<UILabel>().text);
+		Assert.Equal(QualitySettings.names[QualitySettings.names.Length - 2], options.qualityLabel.text);
+
+		// A is Left now: it steers the ship as LeftArrow did.
+		Assert.Equal(-1f, PressedAxis(KeyCode.A));
+		Assert.Equal(0f, PressedAxis(KeyCode.LeftArrow));
+	}
+
+	static float PressedAxis(KeyCode key)
+	{
+		Input.SetKey(key, true);
+		float value = cInput.GetAxis("Horiz");
+		Input.SetKey(key, false);
+		return value;
+	}
+
+	[Fact]
+	public void NewsPanelListsTheItemsFromTheNewsServer()
+	{
+		string news = Path.Combine(dir, "news.json");
+		Directory.CreateDirectory(dir);
+		File.WriteAllText(news, "{\"rts\": [{\"id\": \"1\", \"headline\": \"New world\", \"text\": \"Fly it now.\", \"linkurl\": \"\", \"imageurl\": \"\"},"
+			+ " {\"id\": \"2\", \"headline\": \"Editor\", \"text\": \"Build your own.\", \"linkurl\": \"\", \"imageurl\": \"\"}], \"other\": []}");
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		NewsServer server = new NewsServer(port, news, Path.Combine(dir, "subscribers.txt"));
+		server.Start();
+		Environment.SetEnvironmentVariable("GAME_NET_REDIRECT", "http://127.0.0.1:" + port);
+		try
+		{
+			StartGame();
+			Program.Run(1f);
+			string[] shown = NGUIManager.Instance().screen_Launch.mNewNewsFeed.GetComponentsInChildren<UILabel>().Select(l => l.text).ToArray();
+			Assert.Equal(new[] { "New world", "Fly it now.", "Editor", "Build your own." }, shown);
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("GAME_NET_REDIRECT", null);
+			server.Stop();
+		}
+	}
+}
