@@ -36,7 +36,6 @@ public static class SceneBuilder
 		{ "playAgainBtn", new[] { typeof(UIKeyNavigation) } },
 		{ "SkyMessageTemplate", new[] { typeof(TextMesh), typeof(MeshRenderer) } },
 		{ "SkyMessageTemplate_Intro", new[] { typeof(TextMesh), typeof(MeshRenderer) } },
-		{ "backBtn", new[] { typeof(NGUI_SpecialKeyBinding) } },
 	};
 
 	// The type of each of the spawn manager's powerup prefabs, in the order of its settings; the AI ship drops entry 0.
