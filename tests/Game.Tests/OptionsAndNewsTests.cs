@@ -1,5 +1,6 @@
-// Options kept across starts, and the launch screen's news panel fed by the stand-in news server.
+// Options kept across starts, reset progress, and the launch screen's news panel and newsletter with the stand-in news server.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -40,7 +41,26 @@ public class OptionsAndNewsTests : GameTest
 	}
 
 	[Fact]
-	public void NewsPanelListsTheItemsFromTheNewsServer()
+	public void ResetProgressClearsAPlayedRoundsHighScore()
+	{
+		StartGame();
+		Program.Command("click NGUIScreen_Launch.OnClickedPlayButton");
+		Program.Run(300f, () => SaveGame.GetLong("RoundsPlayed") == 1);
+		Assert.True(SaveGame.GetLong("BasicHighscore") > 0);
+		Program.Run(10f);
+		Program.Command("click NGUIManager.OnClickHintOK");
+		Program.Command("click HomeBtn");
+
+		Program.Command("click Options");
+		Program.Command("click ResetButton");
+		Program.Command("click OK");
+		Dictionary<string, object> save = SaveGame.KeyListToDictionary(SaveGame.ParseLoadedBytes(File.ReadAllBytes(Path.Combine(dir, "save"))));
+		Assert.Equal(0L, save["BasicHighscore"]);
+		Assert.Equal(0L, save["RoundsPlayed"]);
+	}
+
+	[Fact]
+	public void NewsPanelListsTheItemsFromTheNewsServerAndTheNewsletterRecordsTheAddress()
 	{
 		string news = Path.Combine(dir, "news.json");
 		Directory.CreateDirectory(dir);
@@ -59,6 +79,12 @@ public class OptionsAndNewsTests : GameTest
 			Program.Run(1f);
 			string[] shown = NGUIManager.Instance().screen_Launch.mNewNewsFeed.GetComponentsInChildren<UILabel>().Select(l => l.text).ToArray();
 			Assert.Equal(new[] { "New world", "Fly it now.", "Editor", "Build your own." }, shown);
+
+			Program.Command("click NewsletterBtn");
+			Program.Command("type ann@example.org");
+			Program.Command("click OK");
+			Assert.StartsWith("Thanks for subscribing", NGUIManager.Instance().dialogScreen.msg.text);
+			Assert.Equal("ann@example.org\n", File.ReadAllText(Path.Combine(dir, "subscribers.txt")));
 		}
 		finally
 		{
