@@ -158,7 +158,7 @@ public class Program
 			// The label's button is the nearest object up the tree that handles the click.
 			for (Transform t = label.transform; t; t = t.parent)
 			{
-				if (t.GetComponent<UIEventListener>() || t.GetComponent<UIButton>() || t.GetComponent<Collider>())
+				if (t.GetComponent<UIEventListener>() || t.GetComponent<UIButton>() || t.GetComponent<Collider>() || t.GetComponent<ClickMessage>())
 					return t.gameObject;
 			}
 			return label.gameObject;

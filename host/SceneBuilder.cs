@@ -36,6 +36,13 @@ public static class SceneBuilder
 		{ "playAgainBtn", new[] { typeof(UIKeyNavigation) } },
 		{ "SkyMessageTemplate", new[] { typeof(TextMesh), typeof(MeshRenderer) } },
 		{ "SkyMessageTemplate_Intro", new[] { typeof(TextMesh), typeof(MeshRenderer) } },
+		{ "pageParent", new[] { typeof(UIGrid) } },
+		{ "availableBadgeList", new[] { typeof(UIGrid) } },
+		{ "statsList", new[] { typeof(UIGrid) } },
+		{ "mLockedLabel", new[] { typeof(UILabel) } },
+		{ "mTrailLockLabel", new[] { typeof(UILabel) } },
+		{ "btn_Next", new[] { typeof(UILabel) } },
+		{ "btn_Prev", new[] { typeof(UILabel) } },
 	};
 
 	// The type of each of the spawn manager's powerup prefabs, in the order of its settings; the AI ship drops entry 0.
@@ -47,10 +54,49 @@ public static class SceneBuilder
 		{ "mHudTemplate", "TheHUD" },
 	};
 
-	// The data keys that each list's items show in a label, by the list's field name.
+	// The data keys that each list's items show, by the list's field name: in a label, or in the part that listParts gives.
 	static readonly Dictionary<string, string[]> listLabels = new Dictionary<string, string[]>
 	{
 		{ "modeList", new[] { "buttonName" } },
+		{ "abilitiesList", new[] { "name", "description", "icon", "overlay" } },
+		{ "availableBadgeList", new[] { "name", "icon", "overlay" } },
+		{ "m_StoreItems", new[] { "item_name", "item_cost" } },
+	};
+
+	// A list item's parts that are not labels, by the list's field name and data key: an icon, or an overlay shown while the item is assigned.
+	static readonly Dictionary<string, Type[]> listParts = new Dictionary<string, Type[]>
+	{
+		{ "abilitiesList.icon", new[] { typeof(UISprite) } },
+		{ "availableBadgeList.icon", new[] { typeof(UITexture) } },
+		{ "abilitiesList.overlay", Type.EmptyTypes },
+		{ "availableBadgeList.overlay", Type.EmptyTypes },
+	};
+
+	// The handler of its screen that a list's item click reaches with the item, by the list's field name.
+	static readonly Dictionary<string, string> listHandlers = new Dictionary<string, string>
+	{
+		{ "abilitiesList", "onClickAssignAbility" },
+		{ "m_StoreItems", "OnSelectItem" },
+	};
+
+	// Buttons that the scene wires to a handler of their screen, by the path of fields from the manager.
+	static readonly Dictionary<string, string> buttons = new Dictionary<string, string>
+	{
+		{ "screen_Player.btn_Next", "BrowseRight" },
+		{ "screen_Player.btn_Prev", "BrowseLeft" },
+		{ "screen_Player.mLockedLabel", "OnClickLockedShip" },
+		{ "screen_Player.mTrailLockLabel", "OnClickLockedTrail" },
+		{ "screen_BuyDialog.buyButton", "onClickOK" },
+		{ "screen_BuyDialog.cancelButton", "onClickCancel" },
+	};
+
+	// The scene's texts of labels that the code only shows and hides, by the manager's path of fields.
+	static readonly Dictionary<string, string> labelTexts = new Dictionary<string, string>
+	{
+		{ "screen_Player.mLockedLabel", "Ship locked" },
+		{ "screen_Player.mTrailLockLabel", "Trail locked" },
+		{ "screen_Player.btn_Next", "Next page" },
+		{ "screen_Player.btn_Prev", "Previous page" },
 	};
 
 	// Objects that the code clicks by name (NGUIManager.ActivateCodeEvent) to show or hide a screen or a part of it, by the manager's fields.
@@ -142,6 +188,7 @@ public static class SceneBuilder
 		gameStateObj.SetActive(false);
 		GameState game = Link(gameStateObj.AddComponent<GameState>());
 		Link(gameStateObj.AddComponent<RaceTheSunRemoteSettings>());
+		gameStateObj.AddComponent<IAPManager>();
 
 		GameObject guiObj = new GameObject("NGUICamera", typeof(Camera), typeof(UICamera), typeof(AudioListener));
 		guiObj.SetActive(false);
@@ -158,6 +205,7 @@ public static class SceneBuilder
 		game.mPlayerStartPoint.rotation = Quaternion.Euler(0f, 90f, 0f);
 		foreach (Player ship in game.mPlayerPrefab)
 			SetupShip(ship);
+		LinkShipItems(game);
 		PowerupPrefabInfo[] powerups = game.mSpawnManagerPrefab.mPowerupPrefabs;
 		for (int i = 0; i < powerups.Length; i++)
 		{
@@ -167,6 +215,15 @@ public static class SceneBuilder
 		// The GUI's panels lie under the anchor, saved inactive until the code shows them.
 		Setup(gui, 0, anchor.transform, false);
 		SetupHud(gui.gameHUD);
+		SetupShipScreen(gui.screen_Player);
+		foreach (KeyValuePair<string, string> e in buttons)
+		{
+			ClickMessage button = Find(gui, e.Key).AddComponent<ClickMessage>();
+			button.target = Find(gui, e.Key.Split('.')[0]);
+			button.handler = e.Value;
+		}
+		foreach (KeyValuePair<string, string> e in labelTexts)
+			Find(gui, e.Key).GetComponent<UILabel>().text = e.Value;
 		// A hint's parts lie in its parent, which the code shows and hides.
 		foreach (GameObject part in new[] { gui.hintHighlight_Scale, gui.hintHighlight_CircleParent, gui.hintHighlight_Ok, gui.hintHighlight_Text.gameObject })
 		{
@@ -207,6 +264,48 @@ public static class SceneBuilder
 		new GameObject("Booster").transform.SetParent(ship.mBoosterRoot.transform, false);
 		foreach (GameObject trail in ship.GetComponent<TrailTwist>().twistObjects)
 			trail.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+	}
+
+	/// <summary>Each ship template carries the name and description of its entry in the item library, which shows it in the buy dialog.</summary>
+	static void LinkShipItems(GameState game)
+	{
+		List<PurchasableItemLibrary.ItemDefinition> items = game.mItemLibrary.m_Items;
+		for (int i = 0; i < items.Count; i++)
+		{
+			PurchasableItemLibrary.ItemDefinition item = items[i];
+			if (item.m_Type != PurchasableItemLibrary.ItemType.SHIP)
+				continue;
+			Player ship = game.mPlayerPrefab[item.m_Index];
+			ship.shipName = item.m_Name;
+			ship.mShipDescription = item.m_Description;
+			item.m_DisplayPrefab = ship.gameObject;
+			items[i] = item;
+		}
+	}
+
+	/// <summary>
+	/// The Ship screen's parts: an icon in each ability slot, a camera anchor for each page, the pages
+	/// in the grid that slides them, the stats row template, the right wing's badge page, and the
+	/// arrow keys browsing the pages.
+	/// </summary>
+	static void SetupShipScreen(NGUIScreen_Player screen)
+	{
+		foreach (GameObject slot in screen.abilitySlots)
+			new GameObject("icon", typeof(UISprite)).transform.SetParent(slot.transform, false);
+		screen.mPageCameraTransforms = new Transform[4];
+		for (int i = 0; i < screen.mPageCameraTransforms.Length; i++)
+		{
+			screen.mPageCameraTransforms[i] = new GameObject("PageCamera" + i).transform;
+			screen.mPageCameraTransforms[i].SetParent(screen.shipSelectionRoot, false);
+		}
+		foreach (Component page in new Component[] { screen.abilitiesPage.transform, screen.badgesLeftScreen, screen.badgesRightScreen, screen.statsScreen })
+			page.transform.SetParent(screen.pageParent.transform, false);
+		screen.badgesRightScreen.isRightWing = true;
+		NGUI_ListPopulator stats = screen.statsScreen.statsList;
+		new GameObject("StatsTemplate").transform.SetParent(stats.transform, false);
+		foreach (string part in new[] { "stats_name", "stats_description" })
+			new GameObject(part, typeof(UILabel)).transform.SetParent(stats.prefabItem.transform, false);
+		screen.gameObject.AddComponent<HorizontalBrowserInput>().listener = screen;
 	}
 
 	/// <summary>The HUD's multiplier pip template lies in its grid, with the parts the code finds by name.</summary>
@@ -359,17 +458,25 @@ public static class SceneBuilder
 		return null;
 	}
 
-	/// <summary>A list's item is a key-navigable button with a label for each key it shows.</summary>
+	/// <summary>A list's item is a key-navigable button with a part for each key it shows, its click wired to its screen's handler.</summary>
 	static void SetupListItem(NGUI_ListPopulator list)
 	{
 		list.prefabItem.AddComponent<UIButtonKeys>();
+		string handler;
+		if (listHandlers.TryGetValue(list.name, out handler))
+		{
+			ClickMessage click = list.prefabItem.AddComponent<ClickMessage>();
+			click.target = list.transform.parent.gameObject;
+			click.handler = handler;
+		}
 		string[] ids;
 		if (!listLabels.TryGetValue(list.name, out ids))
 			return;
 		list.itemLookup = new NGUI_ListPopulator.ListItemLookup[ids.Length];
 		for (int i = 0; i < ids.Length; i++)
 		{
-			GameObject label = new GameObject(ids[i], typeof(UILabel));
+			Type[] part;
+			GameObject label = new GameObject(ids[i], listParts.TryGetValue(list.name + "." + ids[i], out part) ? part : new[] { typeof(UILabel) });
 			label.transform.SetParent(list.prefabItem.transform, false);
 			list.itemLookup[i] = new NGUI_ListPopulator.ListItemLookup { id = ids[i], objectLink = label };
 		}

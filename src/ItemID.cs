@@ -31,5 +31,9 @@ public enum ItemID
 	StartingMultiplier2,
 	StartingMultiplier3,
 	StartingMultiplier4,
-	StartingMultiplier5
+	StartingMultiplier5,
+	Decal_Sun,
+	Decal_Star,
+	Decal_Bolt,
+	Decal_Tri
 }
