@@ -58,6 +58,12 @@ public class IAPManager : MonoBehaviour, IStoreListener
         }
 
         m_InitializingIAPStore = true;
+        ConfigurationBuilder builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());
+        foreach (PurchasableItemLibrary.IAPDefinition def in GameState.Instance().mItemLibrary.m_InAppPurchase)
+        {
+            builder.AddProduct(def.m_IAPID, def.m_Type == PurchasableItemLibrary.IAPType.NONCONSUMABLE ? ProductType.NonConsumable : ProductType.Consumable);
+        }
+        UnityPurchasing.Initialize(_instance, builder);
     }
 
     public void OnInitialized(IStoreController controller, IExtensionProvider extensions)

@@ -1,5 +1,9 @@
-// Stands in for the Unity IAP billing service types that IAPManager uses. No store is opened here, and no receipt is valid: it answers unpaid.
+// Stands in for the Unity IAP billing service that IAPManager uses: a store that sells the products of
+// its catalog (Assets/Resources/IAPProductCatalog.json, product ID to price) and takes no payment, so every
+// purchase fails unpaid and no receipt is valid.
 using System;
+using System.Collections.Generic;
+using System.Text.Json;
 
 namespace UnityEngine.Purchasing
 {
@@ -21,9 +25,9 @@ namespace UnityEngine.Purchasing
 		AppNotKnown
 	}
 
-	// No purchase is made, so none fails.
 	public enum PurchaseFailureReason
 	{
+		PaymentDeclined
 	}
 
 	public class ProductDefinition
@@ -69,9 +73,12 @@ namespace UnityEngine.Purchasing
 		public Product purchasedProduct;
 	}
 
-	// IAPManager implements it; no store calls it.
 	public interface IStoreListener
 	{
+		void OnInitialized(IStoreController controller, IExtensionProvider extensions);
+		void OnInitializeFailed(InitializationFailureReason error);
+		PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e);
+		void OnPurchaseFailed(Product i, PurchaseFailureReason p);
 	}
 
 	public interface IStoreController
@@ -92,6 +99,87 @@ namespace UnityEngine.Purchasing
 	public interface IExtensionProvider
 	{
 		T GetExtension<T>() where T : IStoreExtension;
+	}
+
+	public class StandardPurchasingModule
+	{
+		public static StandardPurchasingModule Instance()
+		{
+			return new StandardPurchasingModule();
+		}
+	}
+
+	/// <summary>
+	/// The products that the game asks the store for.
+	/// </summary>
+	public class ConfigurationBuilder
+	{
+		internal readonly List<ProductDefinition> products = new List<ProductDefinition>();
+
+		public static ConfigurationBuilder Instance(StandardPurchasingModule module)
+		{
+			return new ConfigurationBuilder();
+		}
+
+		public ConfigurationBuilder AddProduct(string id, ProductType type)
+		{
+			products.Add(new ProductDefinition { id = id, type = type });
+			return this;
+		}
+	}
+
+	public static class UnityPurchasing
+	{
+		/// <summary>
+		/// Opens the store: the products in its catalog are available at their price; with none, it fails.
+		/// </summary>
+		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
+		{
+			TextAsset file = Resources.Load<TextAsset>("IAPProductCatalog");
+			Dictionary<string, string> catalog = file ? JsonSerializer.Deserialize<Dictionary<string, string>>(file.text) : new Dictionary<string, string>();
+			List<Product> products = new List<Product>();
+			bool any = false;
+			foreach (ProductDefinition definition in builder.products)
+			{
+				string price;
+				Product product = new Product { definition = definition, availableToPurchase = catalog.TryGetValue(definition.id, out price) };
+				product.metadata.localizedPriceString = price ?? "";
+				any |= product.availableToPurchase;
+				products.Add(product);
+			}
+			if (!any)
+			{
+				listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
+				return;
+			}
+			Store store = new Store { listener = listener, products = new ProductCollection { all = products.ToArray() } };
+			listener.OnInitialized(store, store);
+		}
+	}
+
+	/// <summary>
+	/// No payment can be made here: every purchase is declined, and there is none to restore.
+	/// </summary>
+	class Store : IStoreController, IExtensionProvider, IAppleExtensions
+	{
+		internal IStoreListener listener;
+
+		public ProductCollection products { get; internal set; }
+
+		public void InitiatePurchase(Product product)
+		{
+			listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
+		}
+
+		public T GetExtension<T>() where T : IStoreExtension
+		{
+			return (T)(object)this;
+		}
+
+		public void RestoreTransactions(Action<bool> callback)
+		{
+			callback(false);
+		}
 	}
 }
 
