@@ -39,10 +39,6 @@ public static class SceneBuilder
 		{ "pageParent", new[] { typeof(UIGrid) } },
 		{ "availableBadgeList", new[] { typeof(UIGrid) } },
 		{ "statsList", new[] { typeof(UIGrid) } },
-		{ "mLockedLabel", new[] { typeof(UILabel) } },
-		{ "mTrailLockLabel", new[] { typeof(UILabel) } },
-		{ "btn_Next", new[] { typeof(UILabel) } },
-		{ "btn_Prev", new[] { typeof(UILabel) } },
 	};
 
 	// The type of each of the spawn manager's powerup prefabs, in the order of its settings; the AI ship drops entry 0.
@@ -58,9 +54,19 @@ public static class SceneBuilder
 	static readonly Dictionary<string, string[]> listLabels = new Dictionary<string, string[]>
 	{
 		{ "modeList", new[] { "buttonName" } },
+		{ "inputButtonList", new[] { "action", "button_0", "button_1" } },
+		{ "newsList", new[] { "headline", "text", "image" } },
 		{ "abilitiesList", new[] { "name", "description", "icon", "overlay" } },
 		{ "availableBadgeList", new[] { "name", "icon", "overlay" } },
 		{ "m_StoreItems", new[] { "item_name", "item_cost" } },
+	};
+
+	// The buttons in a list's items, by the id of the label each shows: the button's object name and the handler of
+	// the list's screen that its click is wired to; the label is the button's child "label".
+	static readonly Dictionary<string, string[]> itemButtons = new Dictionary<string, string[]>
+	{
+		{ "button_0", new[] { "btn_0", "ClickAssignButton0" } },
+		{ "button_1", new[] { "btn_1", "ClickAssignButton1" } },
 	};
 
 	// A list item's parts that are not labels, by the list's field name and data key: an icon, or an overlay shown while the item is assigned.
@@ -72,31 +78,23 @@ public static class SceneBuilder
 		{ "availableBadgeList.overlay", Type.EmptyTypes },
 	};
 
-	// The handler of its screen that a list's item click reaches with the item, by the list's field name.
-	static readonly Dictionary<string, string> listHandlers = new Dictionary<string, string>
+	// The handler of its screen that a click on a list's item reaches with the item, by the list's field name.
+	static readonly Dictionary<string, string> itemHandlers = new Dictionary<string, string>
 	{
 		{ "abilitiesList", "onClickAssignAbility" },
 		{ "m_StoreItems", "OnSelectItem" },
 	};
 
-	// Buttons that the scene wires to a handler of their screen, by the path of fields from the manager.
-	static readonly Dictionary<string, string> buttons = new Dictionary<string, string>
+	// Buttons of the Ship screen and the buy dialog that the scene wires to a handler of their screen, by the manager's
+	// path of fields: the handler and the button's label ("" for none).
+	static readonly Dictionary<string, string[]> screenButtons = new Dictionary<string, string[]>
 	{
-		{ "screen_Player.btn_Next", "BrowseRight" },
-		{ "screen_Player.btn_Prev", "BrowseLeft" },
-		{ "screen_Player.mLockedLabel", "OnClickLockedShip" },
-		{ "screen_Player.mTrailLockLabel", "OnClickLockedTrail" },
-		{ "screen_BuyDialog.buyButton", "onClickOK" },
-		{ "screen_BuyDialog.cancelButton", "onClickCancel" },
-	};
-
-	// The scene's texts of labels that the code only shows and hides, by the manager's path of fields.
-	static readonly Dictionary<string, string> labelTexts = new Dictionary<string, string>
-	{
-		{ "screen_Player.mLockedLabel", "Ship locked" },
-		{ "screen_Player.mTrailLockLabel", "Trail locked" },
-		{ "screen_Player.btn_Next", "Next page" },
-		{ "screen_Player.btn_Prev", "Previous page" },
+		{ "screen_Player.btn_Next", new[] { "BrowseRight", "Next page" } },
+		{ "screen_Player.btn_Prev", new[] { "BrowseLeft", "Previous page" } },
+		{ "screen_Player.mLockedLabel", new[] { "OnClickLockedShip", "Ship locked" } },
+		{ "screen_Player.mTrailLockLabel", new[] { "OnClickLockedTrail", "Trail locked" } },
+		{ "screen_BuyDialog.buyButton", new[] { "onClickOK", "" } },
+		{ "screen_BuyDialog.cancelButton", new[] { "onClickCancel", "" } },
 	};
 
 	// Objects that the code clicks by name (NGUIManager.ActivateCodeEvent) to show or hide a screen or a part of it, by the manager's fields.
@@ -124,6 +122,29 @@ public static class SceneBuilder
 	static readonly Dictionary<string, string> named = new Dictionary<string, string>
 	{
 		{ "HomeBtn", "screen_GameOver" },
+	};
+
+	// Each screen's back button, by the manager's field of the screen: the field that holds the button ("" for a button of
+	// the scene's own) and the screen's handler that its click and Escape call.
+	static readonly Dictionary<string, string[]> backButtons = new Dictionary<string, string[]>
+	{
+		{ "screen_Player", new[] { "", "OnScreenExit" } },
+		{ "screen_Store", new[] { "", "OnScreenExit" } },
+		{ "screen_Options", new[] { "backBtn", "OnScreenExit" } },
+		{ "screen_Worlds", new[] { "backBtn", "OnScreenExit" } },
+		{ "screen_Credits", new[] { "mBackButton", "OnBack" } },
+	};
+
+	// The launch screen's buttons that the scene wires to its handlers, by the button's name.
+	static readonly Dictionary<string, string> launchButtons = new Dictionary<string, string>
+	{
+		{ "editorModeButton", "OnClickedEditorButton" },
+		{ "CreditsBtn", "OnCreditsBtn" },
+		{ "NewsletterBtn", "OnNewsLetterBtn" },
+		{ "DiscordBtn", "OnDiscordBtn" },
+		{ "TwitterBtn", "OnTwitterBtn" },
+		{ "FacebookBtn", "OnFacebookBtn" },
+		{ "MoreGamesBtn", "OnMoreGameBtn" },
 	};
 
 	// Scene objects that other objects' fields link to, by type.
@@ -216,14 +237,13 @@ public static class SceneBuilder
 		Setup(gui, 0, anchor.transform, false);
 		SetupHud(gui.gameHUD);
 		SetupShipScreen(gui.screen_Player);
-		foreach (KeyValuePair<string, string> e in buttons)
+		foreach (KeyValuePair<string, string[]> e in screenButtons)
 		{
-			ClickMessage button = Find(gui, e.Key).AddComponent<ClickMessage>();
-			button.target = Find(gui, e.Key.Split('.')[0]);
-			button.handler = e.Value;
+			GameObject button = Find(gui, e.Key);
+			Wire(button, (Component)gui.GetType().GetField(e.Key.Split('.')[0]).GetValue(gui), e.Value[0]);
+			if (e.Value[1] != "")
+				AddLabel(button, e.Value[1]);
 		}
-		foreach (KeyValuePair<string, string> e in labelTexts)
-			Find(gui, e.Key).GetComponent<UILabel>().text = e.Value;
 		// A hint's parts lie in its parent, which the code shows and hides.
 		foreach (GameObject part in new[] { gui.hintHighlight_Scale, gui.hintHighlight_CircleParent, gui.hintHighlight_Ok, gui.hintHighlight_Text.gameObject })
 		{
@@ -232,6 +252,15 @@ public static class SceneBuilder
 		}
 		foreach (KeyValuePair<string, string> e in named)
 			new GameObject(e.Key).transform.SetParent(Find(gui, e.Value).transform, false);
+		SetupDialogs(gui);
+		foreach (KeyValuePair<string, string[]> e in backButtons)
+			SetupBackButton((NGUIScreen_Base)gui.GetType().GetField(e.Key).GetValue(gui), e.Value[0], e.Value[1]);
+		foreach (KeyValuePair<string, string> e in launchButtons)
+		{
+			Transform button = gui.screen_Launch.transform.Find(e.Key) ?? new GameObject(e.Key).transform;
+			button.SetParent(gui.screen_Launch.transform, false);
+			Wire(button.gameObject, gui.screen_Launch, e.Value);
+		}
 		foreach (KeyValuePair<string, KeyValuePair<string, bool>> e in codeEvents)
 		{
 			GameObject screen = Find(gui, e.Value.Key);
@@ -251,6 +280,72 @@ public static class SceneBuilder
 		foreach (string field in path.Split('.'))
 			owner = owner.GetType().GetField(field).GetValue(owner);
 		return owner is Component ? ((Component)owner).gameObject : (GameObject)owner;
+	}
+
+	/// <summary>
+	/// The dialogs' buttons lie in their grid, each with its label and key navigation; the labels that
+	/// the code leaves alone read as the scene has them. The rating dialog's slider reports its changes.
+	/// </summary>
+	static void SetupDialogs(NGUIManager gui)
+	{
+		NGUIScreen_GenericDialog dialog = gui.dialogScreen;
+		string[] texts = { "OK", "CANCEL", "NO" };
+		GameObject[] buttons = { dialog.okButton, dialog.cancelButton, dialog.noButton };
+		for (int i = 0; i < buttons.Length; i++)
+		{
+			buttons[i].transform.SetParent(dialog.buttonGrid.transform, false);
+			buttons[i].AddComponent<UIKeyNavigation>();
+			AddLabel(buttons[i], texts[i]);
+		}
+		NGUIScreen_RatingDialog rating = gui.ratingDialogScreen;
+		AddLabel(rating.okButton, "OK");
+		AddLabel(rating.cancelButton, "CANCEL");
+		EventDelegate.Add(rating.slider.onChange, rating.OnSliderChange);
+	}
+
+	/// <summary>
+	/// A back button runs the screen's handler on a click and on Escape. A screen that exits plays its
+	/// tween out, and hides once it has finished.
+	/// </summary>
+	static void SetupBackButton(NGUIScreen_Base screen, string field, string handler)
+	{
+		GameObject button = field == "" ? null : Find(screen, field);
+		if (!button)
+		{
+			button = new GameObject("BackBtn");
+			button.transform.SetParent(screen.transform, false);
+		}
+		AddLabel(button, "BACK");
+		button.AddComponent<NGUI_SpecialKeyBinding>();
+		Wire(button, screen, handler);
+		if (handler == "OnScreenExit")
+		{
+			TweenAlpha tween = screen.gameObject.AddComponent<TweenAlpha>();
+			tween.enabled = false;
+			EventDelegate.Add(tween.onFinished, screen.OnTweenOutFinished);
+			EventDelegate.Add(button.GetComponent<UIButton>().onClick, tween.PlayReverse);
+		}
+	}
+
+	/// <summary>A button's click calls the receiver's handler, with the button if the handler takes it.</summary>
+	static void Wire(GameObject button, Component receiver, string handler)
+	{
+		MethodInfo method = receiver.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+		UIButton ui = button.GetComponent<UIButton>() ?? button.AddComponent<UIButton>();
+		if (method.GetParameters().Length == 1)
+		{
+			UIEventListener.VoidDelegate call = (UIEventListener.VoidDelegate)Delegate.CreateDelegate(typeof(UIEventListener.VoidDelegate), receiver, method);
+			EventDelegate.Add(ui.onClick, () => call(button));
+		}
+		else
+			EventDelegate.Add(ui.onClick, (EventDelegate.Callback)Delegate.CreateDelegate(typeof(EventDelegate.Callback), receiver, method));
+	}
+
+	static void AddLabel(GameObject button, string text)
+	{
+		GameObject label = new GameObject("Label", typeof(UILabel));
+		label.transform.SetParent(button.transform, false);
+		label.GetComponent<UILabel>().text = text;
 	}
 
 	/// <summary>The parts of a ship that the code finds by path, one booster for its trail, and blank trail meshes to twist.</summary>
@@ -458,16 +553,20 @@ public static class SceneBuilder
 		return null;
 	}
 
-	/// <summary>A list's item is a key-navigable button with a part for each key it shows, its click wired to its screen's handler.</summary>
+	/// <summary>
+	/// A list's item is a key-navigable button with a label for each key it shows (a texture for an image, or the
+	/// part that listParts gives), or with buttons that show them; its click may reach a handler of its screen.
+	/// </summary>
 	static void SetupListItem(NGUI_ListPopulator list)
 	{
 		list.prefabItem.AddComponent<UIButtonKeys>();
 		string handler;
-		if (listHandlers.TryGetValue(list.name, out handler))
+		if (itemHandlers.TryGetValue(list.name, out handler))
 		{
-			ClickMessage click = list.prefabItem.AddComponent<ClickMessage>();
-			click.target = list.transform.parent.gameObject;
-			click.handler = handler;
+			list.prefabItem.AddComponent<Collider>();
+			ButtonMessage click = list.prefabItem.AddComponent<ButtonMessage>();
+			click.target = list.gameObject.GetComponentsInParent<NGUIScreen_Base>(true)[0];
+			click.functionName = handler;
 		}
 		string[] ids;
 		if (!listLabels.TryGetValue(list.name, out ids))
@@ -475,9 +574,19 @@ public static class SceneBuilder
 		list.itemLookup = new NGUI_ListPopulator.ListItemLookup[ids.Length];
 		for (int i = 0; i < ids.Length; i++)
 		{
+			string[] button;
 			Type[] part;
-			GameObject label = new GameObject(ids[i], listParts.TryGetValue(list.name + "." + ids[i], out part) ? part : new[] { typeof(UILabel) });
+			GameObject label = new GameObject(ids[i], listParts.TryGetValue(list.name + "." + ids[i], out part) ? part : new[] { ids[i] == "image" ? typeof(UITexture) : typeof(UILabel) });
 			label.transform.SetParent(list.prefabItem.transform, false);
+			if (itemButtons.TryGetValue(ids[i], out button))
+			{
+				GameObject buttonObj = new GameObject(button[0], typeof(Collider), typeof(ButtonMessage));
+				buttonObj.transform.SetParent(list.prefabItem.transform, false);
+				buttonObj.GetComponent<ButtonMessage>().target = list.gameObject.GetComponentsInParent<NGUIScreen_Base>(true)[0];
+				buttonObj.GetComponent<ButtonMessage>().functionName = button[1];
+				label.name = "label";
+				label.transform.SetParent(buttonObj.transform, false);
+			}
 			list.itemLookup[i] = new NGUI_ListPopulator.ListItemLookup { id = ids[i], objectLink = label };
 		}
 	}

@@ -21,7 +21,7 @@ public class ShipAndStoreTests : GameTest
 		Program.Command("click NGUIScreen_Player.OnChangeShipBtn");
 		Program.Command("click NGUIScreen_Player.onChangeTrailBtn");
 		Program.Command("click NGUIScreen_Player.onChangeTrailBtn");
-		Program.Command("click NGUIScreen_Player.OnScreenExit");
+		Program.Command("click BACK");
 
 		StartGame();
 		Assert.Equal(1, SaveGame.GetInt("ShipIndex"));
