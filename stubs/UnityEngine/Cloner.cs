@@ -100,7 +100,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>Copies what Unity serializes: public fields not [NonSerialized], and [SerializeField] ones.
-		/// Engine and library stand-ins (this assembly) keep their state in fields of any visibility, so all of theirs are copied.</summary>
+		/// Engine and library stand-ins (this assembly) keep their state in fields of any visibility, so all of theirs but [NonSerialized] run-time values are copied.</summary>
 		static void CopyFields(object source, object target, Dictionary<object, object> map, int depth)
 		{
 			for (Type t = source.GetType(); t != null && t != typeof(object) && t != typeof(Object) && t != typeof(Component) && t != typeof(Behaviour) && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)
@@ -108,7 +108,7 @@ namespace UnityEngine
 				bool engine = t.Assembly == typeof(Object).Assembly;
 				foreach (FieldInfo f in t.GetFields(Fields))
 				{
-					if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false) && !engine)
+					if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false))
 					{
 						continue;
 					}

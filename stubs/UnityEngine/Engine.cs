@@ -70,6 +70,7 @@ namespace UnityEngine
 			s_Objects.RemoveAll(go => go.m_Destroyed);
 			s_Scripts.RemoveAll(mb => mb.m_Destroyed);
 			s_Coroutines.RemoveAll(co => co.m_Done);
+			Physics.s_Colliders.RemoveAll(c => c.m_Destroyed);
 		}
 
 		/// <summary>Destroys every object at once and clears time, scenes, input and the PlayerPrefs cache.</summary>
@@ -84,6 +85,7 @@ namespace UnityEngine
 			}
 			s_Objects.Clear();
 			s_Scripts.Clear();
+			Physics.s_Colliders.Clear();
 			s_PendingStart.Clear();
 			s_Coroutines.Clear();
 			s_DestroyQueue.Clear();
@@ -141,6 +143,10 @@ namespace UnityEngine
 			Component c = (Component)Activator.CreateInstance(type, true);
 			c.m_GameObject = go;
 			go.m_Components.Add(c);
+			if (c is Collider)
+			{
+				Physics.s_Colliders.Add((Collider)c);
+			}
 			MonoBehaviour mb = c as MonoBehaviour;
 			if (mb != null)
 			{
