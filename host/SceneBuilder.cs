@@ -15,16 +15,21 @@ public static class SceneBuilder
 {
 	public const string MAIN_SCENE = "Main";
 	const int MAX_DEPTH = 4;
+	// How far out along the sun pivot's up the sun sits, and the size of the blank cloud mesh.
+	const float SUN_DISTANCE = 10000f;
+	const float CLOUD_SIZE = 100f;
 
 	// Fields that the scene leaves empty: the code sets them at run time or does without.
-	static readonly HashSet<string> leftEmpty = new HashSet<string> { "GameState.editor", "GameState.mMusicGenerator", "Player.StoryMsgs" };
+	static readonly HashSet<string> leftEmpty = new HashSet<string> { "GameState.editor", "GameState.mMusicGenerator", "Player.StoryMsgs",
+		"SpawnObjectScriptBase.myTransform", "SpawnObjectScriptBase.childRenderers", "SpawnObjectScriptBase.childColliders", "SpawnObjectScriptBase.childSpawnables" };
 
 	// Components that the code fetches from a placeholder, by the field's name or the entry's id.
 	static readonly Dictionary<string, Type[]> carries = new Dictionary<string, Type[]>
 	{
 		{ "VRUICamera", new[] { typeof(ColorOverlay) } },
 		{ "PowerupSpawner", new[] { typeof(Powerup_RandomSpawner) } },
-		{ "mCloudPrefabs", new[] { typeof(Cloud), typeof(MeshRenderer) } },
+		{ "mCloudPrefabs", new[] { typeof(Cloud), typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider) } },
+		{ "UnitSphere", new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider) } },
 		{ "mTrailPrefabs", new[] { typeof(TrailData) } },
 		{ "mPlayerPrefab", new[] { typeof(CharacterController), typeof(PlaneShadow), typeof(TrailTwist) } },
 		{ "mGroundBlurPrefab", new[] { typeof(MeshRenderer) } },
@@ -125,7 +130,8 @@ public static class SceneBuilder
 		linked.Clear();
 		templates.Clear();
 		RenderSettings.skybox = new Material(Shader.Find("Skybox"));
-		new GameObject("Directional Light", typeof(Light)).tag = "sunlight";
+		GameObject sunlight = new GameObject("Directional Light", typeof(Light));
+		sunlight.tag = "sunlight";
 
 		GameObject cameraRoot = new GameObject("PlayerCameraRoot");
 		GameObject mainCamera = new GameObject("Main Camera", typeof(Camera), typeof(AudioSource));
@@ -141,7 +147,7 @@ public static class SceneBuilder
 		GameObject gameStateObj = new GameObject("GameState");
 		gameStateObj.SetActive(false);
 		GameState game = Link(gameStateObj.AddComponent<GameState>());
-		Link(gameStateObj.AddComponent<RaceTheSunRemoteSettings>());
+		Link((RaceTheSunRemoteSettings)Add(gameStateObj, typeof(RaceTheSunRemoteSettings), 0));
 
 		GameObject guiObj = new GameObject("NGUICamera", typeof(Camera), typeof(UICamera), typeof(AudioListener));
 		guiObj.SetActive(false);
@@ -163,7 +169,24 @@ public static class SceneBuilder
 		{
 			powerups[i].Prefab.name = powerupTypes[i].ToString();
 			((Powerup)Add(powerups[i].Prefab, typeof(Powerup), 2)).mType = powerupTypes[i];
+			powerups[i].Prefab.AddComponent<SphereCollider>().isTrigger = true;
 		}
+		// The primitive that the world files build their objects from, and the clouds that cast shadows.
+		GameObject sphere = game.mAssetLibrary.FindGameObject("UnitSphere");
+		sphere.layer = GameState.LAYER_BUILDINGS;
+		sphere.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+		SetupMesh(sphere, 1f);
+		foreach (GameObject cloud in game.mSpawnManagerPrefab.mCloudPrefabs)
+		{
+			cloud.layer = GameState.LAYER_CLOUDS;
+			SetupMesh(cloud, CLOUD_SIZE);
+			cloud.GetComponent<MeshCollider>().convex = true;
+			cloud.GetComponent<MeshCollider>().isTrigger = true;
+		}
+		// The sun lies far out along the pivot's up; the light under the pivot shines from it at the ship.
+		game.SunPivotPrefab.mSun.transform.localPosition = new Vector3(0f, SUN_DISTANCE, 0f);
+		sunlight.transform.SetParent(game.SunPivotPrefab.transform, false);
+		sunlight.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
 		// The GUI's panels lie under the anchor, saved inactive until the code shows them.
 		Setup(gui, 0, anchor.transform, false);
 		SetupHud(gui.gameHUD);
@@ -194,6 +217,17 @@ public static class SceneBuilder
 		foreach (string field in path.Split('.'))
 			owner = owner.GetType().GetField(field).GetValue(owner);
 		return owner is Component ? ((Component)owner).gameObject : (GameObject)owner;
+	}
+
+	/// <summary>A blank sphere mesh of that size (its six poles) for the object's filter and collider.</summary>
+	static void SetupMesh(GameObject obj, float size)
+	{
+		Mesh mesh = new Mesh();
+		float r = size / 2f;
+		mesh.vertices = new[] { new Vector3(-r, 0f, 0f), new Vector3(r, 0f, 0f), new Vector3(0f, -r, 0f), new Vector3(0f, r, 0f), new Vector3(0f, 0f, -r), new Vector3(0f, 0f, r) };
+		mesh.RecalculateBounds();
+		obj.GetComponent<MeshFilter>().sharedMesh = mesh;
+		obj.GetComponent<MeshCollider>().sharedMesh = mesh;
 	}
 
 	/// <summary>The parts of a ship that the code finds by path, one booster for its trail, and blank trail meshes to twist.</summary>
@@ -266,7 +300,7 @@ public static class SceneBuilder
 					for (int i = 0; i < list.Count; i++)
 					{
 						if (list[i] == null && field.FieldType.IsArray)
-							list[i] = Placeholder(field.FieldType.GetElementType(), field.Name, false, parent, active, depth + 1);
+							list[i] = Placeholder(field.FieldType.GetElementType(), field.Name, IsPrefab(field.Name), parent, active, depth + 1);
 						else if (IsData(list[i]))
 							Fill(list[i], depth + 1, parent, active, Label(list[i]));
 					}
