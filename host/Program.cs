@@ -229,9 +229,9 @@ public class Program
 			if (!string.IsNullOrEmpty(text.text) && game.mCurrentState == CurrentGameState.GS_Playing)
 				sky.Add(text.text);
 		}
-		// The ship's light level: 1 in the sun, lower in a shadow or after sunset.
+		// The ship's light level (1 in the sun, lower in a shadow or after sunset) and its height.
 		bool racing = game.mCurrentState == CurrentGameState.GS_Playing && game.mPlayer;
 		return "state " + game.mCurrentState + (game.Paused() ? " (paused)" : "") + "; screens: " + screen + " [" + string.Join(" | ", items) + "]"
-			+ (sky.Count > 0 ? "; sky: [" + string.Join(" | ", sky) + "]" : "") + (racing ? "; light " + game.mPlayer.CurrentLightLevel : "");
+			+ (sky.Count > 0 ? "; sky: [" + string.Join(" | ", sky) + "]" : "") + (racing ? "; light " + game.mPlayer.CurrentLightLevel + ", height " + Mathf.Round(game.mPlayer.transform.position.y) : "");
 	}
 }
