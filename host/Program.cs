@@ -229,9 +229,16 @@ public class Program
 			if (!string.IsNullOrEmpty(text.text) && game.mCurrentState == CurrentGameState.GS_Playing)
 				sky.Add(text.text);
 		}
+		// The ship that the Ship screen or the buy dialog shows, with its trail.
+		List<string> preview = new List<string>();
+		foreach (Player ship in Object.FindObjectsOfType<Player>())
+		{
+			if (ship != game.mPlayer && ship.GetComponentInParent<NGUIScreen_Base>())
+				preview.Add(ship.shipName + ", " + ship.GetComponentInChildren<TrailData>().name.Replace("(Clone)", ""));
+		}
 		// The ship's light level (1 in the sun, lower in a shadow or after sunset) and its height.
 		bool racing = game.mCurrentState == CurrentGameState.GS_Playing && game.mPlayer;
 		return "state " + game.mCurrentState + (game.Paused() ? " (paused)" : "") + "; screens: " + screen + " [" + string.Join(" | ", items) + "]"
-			+ (sky.Count > 0 ? "; sky: [" + string.Join(" | ", sky) + "]" : "") + (racing ? "; light " + game.mPlayer.CurrentLightLevel + ", height " + Mathf.Round(game.mPlayer.transform.position.y) : "");
+			+ (sky.Count > 0 ? "; sky: [" + string.Join(" | ", sky) + "]" : "") + (preview.Count > 0 ? "; ship: " + string.Join(" | ", preview) : "") + (racing ? "; light " + game.mPlayer.CurrentLightLevel + ", height " + Mathf.Round(game.mPlayer.transform.position.y) : "");
 	}
 }

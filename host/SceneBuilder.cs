@@ -395,13 +395,18 @@ public static class SceneBuilder
 			trail.AddComponent<MeshFilter>().sharedMesh = new Mesh();
 	}
 
-	/// <summary>Each ship template carries the name and description of its entry in the item library, which shows it in the buy dialog.</summary>
+	/// <summary>
+	/// Each ship template carries the name and description of its entry in the item library, which shows it in
+	/// the buy dialog; a trail template is named after its entry.
+	/// </summary>
 	static void LinkShipItems(GameState game)
 	{
 		List<PurchasableItemLibrary.ItemDefinition> items = game.mItemLibrary.m_Items;
 		for (int i = 0; i < items.Count; i++)
 		{
 			PurchasableItemLibrary.ItemDefinition item = items[i];
+			if (item.m_Type == PurchasableItemLibrary.ItemType.TRAILS)
+				game.mTrailPrefabs[item.m_Index].name = item.m_Name;
 			if (item.m_Type != PurchasableItemLibrary.ItemType.SHIP)
 				continue;
 			Player ship = game.mPlayerPrefab[item.m_Index];
