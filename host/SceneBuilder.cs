@@ -135,6 +135,7 @@ public static class SceneBuilder
 	{
 		{ "screen_Player", new[] { "", "OnScreenExit" } },
 		{ "screen_Store", new[] { "", "OnScreenExit" } },
+		{ "screen_IAPStore", new[] { "", "OnScreenExit" } },
 		{ "screen_Options", new[] { "backBtn", "OnScreenExit" } },
 		{ "screen_Worlds", new[] { "backBtn", "OnScreenExit" } },
 		{ "screen_Credits", new[] { "mBackButton", "OnBack" } },
