@@ -32,12 +32,13 @@ public abstract class GameTest : IDisposable
 		}
 	}
 
-	// Starts the game as a new process would: the inventory's loaded flag, the item lookup and the pickup pools cleared, then the host's start.
+	// Starts the game as a new process would: the inventory's loaded flag, the item lookup, the pickup pools and the in-app store cleared, then the host's start.
 	protected static void StartGame(bool autoTest = false)
 	{
 		typeof(PurchaseInventorySave).GetField("initialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		typeof(PlayerStats).GetField("mItemLookup", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		typeof(Powerup_RandomSpawner).GetField("mPowerupPools", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(IAPManager).GetField("mStoreController", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		Program.Start(autoTest);
 	}
 }
