@@ -258,6 +258,9 @@ public static class SceneBuilder
 			Powerup collectible = (Powerup)Add(collectibles[i], typeof(Powerup), 2);
 			collectible.mType = Powerup.PowerupType.PT_DailyCollectible1 + i;
 			collectibles[i].name = collectible.mType.ToString();
+			SphereCollider trigger = collectibles[i].AddComponent<SphereCollider>();
+			trigger.isTrigger = true;
+			trigger.radius = collectible.defaultCollisionRadius;
 		}
 		StageMelodyInfo[] melodies = game.mMusicGeneratorPrefab.allStageMelodyInfo;
 		for (int i = 0; i < melodies.Length; i++)
