@@ -251,12 +251,13 @@ public static class SceneBuilder
 		game.mPlayerStartPoint.rotation = Quaternion.Euler(0f, 90f, 0f);
 		foreach (Player ship in game.mPlayerPrefab)
 			SetupShip(ship);
-		// The day's three collectibles, which the AI ship tows.
+		// The day's three collectibles, which the AI ship tows; the spawn manager pools hit effects for the pickups only.
 		GameObject[] collectibles = game.mSpawnManagerPrefab.m_DailyCollectiblePrefabs;
 		for (int i = 0; i < collectibles.Length; i++)
 		{
 			Powerup collectible = (Powerup)Add(collectibles[i], typeof(Powerup), 2);
 			collectible.mType = Powerup.PowerupType.PT_DailyCollectible1 + i;
+			collectible.mHitEffect = null;
 			collectibles[i].name = collectible.mType.ToString();
 			SphereCollider trigger = collectibles[i].AddComponent<SphereCollider>();
 			trigger.isTrigger = true;
@@ -270,8 +271,11 @@ public static class SceneBuilder
 		for (int i = 0; i < powerups.Length; i++)
 		{
 			powerups[i].Prefab.name = powerupTypes[i].ToString();
-			((Powerup)Add(powerups[i].Prefab, typeof(Powerup), 2)).mType = powerupTypes[i];
-			powerups[i].Prefab.AddComponent<SphereCollider>().isTrigger = true;
+			Powerup powerup = (Powerup)Add(powerups[i].Prefab, typeof(Powerup), 2);
+			powerup.mType = powerupTypes[i];
+			SphereCollider trigger = powerups[i].Prefab.AddComponent<SphereCollider>();
+			trigger.isTrigger = true;
+			trigger.radius = powerup.defaultCollisionRadius;
 		}
 		// The primitive that the world files build their objects from, and the clouds that cast shadows.
 		GameObject sphere = game.mAssetLibrary.FindGameObject("UnitSphere");
