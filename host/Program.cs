@@ -237,11 +237,28 @@ public class Program
 			if (ship != game.mPlayer && ship.GetComponentInParent<NGUIScreen_Base>())
 				preview.Add(ship.shipName + ", " + ship.GetComponentInChildren<TrailData>().name.Replace("(Clone)", ""));
 		}
-		// The ship's light level (1 in the sun, lower in a shadow or after sunset) and its height, and the music that plays.
+		// The ship's light level (1 in the sun, lower in a shadow or after sunset) and its height, the music that plays, and
+		// the objects that the world's events are moving, with their height.
 		bool racing = game.mCurrentState == CurrentGameState.GS_Playing && game.mPlayer;
 		AudioSource music = game.mMusicGenerator ? game.mMusicGenerator.GetComponent<AudioSource>() : null;
+		List<string> moving = new List<string>();
+		foreach (SpawnObjectScriptBase spawned in Object.FindObjectsOfType<SpawnObjectScriptBase>())
+		{
+			if (racing && spawned.moveInstanceParms != null && (spawned.moveInstanceParms.moving || spawned.moveInstanceParms.rotating))
+				moving.Add(spawned.name + " height " + Mathf.Round(spawned.transform.position.y));
+		}
+		// The day's collectible that the AI ship tows, as seen from the ship: how far ahead and to the left (+z).
+		string towed = "";
+		foreach (Powerup collectible in Object.FindObjectsOfType<Powerup>())
+		{
+			if (racing && collectible.mType >= Powerup.PowerupType.PT_DailyCollectible1 && collectible.mType <= Powerup.PowerupType.PT_DailyCollectible3)
+			{
+				Vector3 offset = collectible.transform.position - game.mPlayer.transform.position;
+				towed = "; collectible " + Mathf.Round(offset.x) + " ahead, " + Mathf.Round(offset.z) + " left";
+			}
+		}
 		return "state " + game.mCurrentState + (game.Paused() ? " (paused)" : "") + "; screens: " + screen + " [" + string.Join(" | ", items) + "]"
 			+ (sky.Count > 0 ? "; sky: [" + string.Join(" | ", sky) + "]" : "") + (preview.Count > 0 ? "; ship: " + string.Join(" | ", preview) : "") + (racing ? "; light " + game.mPlayer.CurrentLightLevel + ", height " + Mathf.Round(game.mPlayer.transform.position.y) : "")
-			+ (racing && music && music.isPlaying ? "; music: " + music.clip.name : "");
+			+ (racing && music && music.isPlaying ? "; music: " + music.clip.name : "") + (moving.Count > 0 ? "; moving: " + string.Join(" | ", moving) : "") + towed;
 	}
 }
