@@ -263,6 +263,7 @@ public static class SceneBuilder
 			trigger.isTrigger = true;
 			trigger.radius = collectible.defaultCollisionRadius;
 		}
+		// The stage melodies' blank clips are told apart by their stage.
 		StageMelodyInfo[] melodies = game.mMusicGeneratorPrefab.allStageMelodyInfo;
 		for (int i = 0; i < melodies.Length; i++)
 			melodies[i].mMusicTrack.name = "StageMelody" + i;
