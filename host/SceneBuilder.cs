@@ -99,8 +99,8 @@ public static class SceneBuilder
 		{ "m_StoreItems", "OnSelectItem" },
 	};
 
-	// Buttons of the Ship screen and the buy dialog that the scene wires to a handler of their screen, by the manager's
-	// path of fields: the handler and the button's label ("" for none).
+	// Buttons that the scene wires to a handler of their screen (or of the screen before the handler's dot), by the
+	// manager's path of fields: the handler and the button's label ("" for none).
 	static readonly Dictionary<string, string[]> screenButtons = new Dictionary<string, string[]>
 	{
 		{ "screen_Player.btn_Next", new[] { "BrowseRight", "Next page" } },
@@ -109,6 +109,8 @@ public static class SceneBuilder
 		{ "screen_Player.mTrailLockLabel", new[] { "OnClickLockedTrail", "Trail locked" } },
 		{ "screen_BuyDialog.buyButton", new[] { "onClickOK", "" } },
 		{ "screen_BuyDialog.cancelButton", new[] { "onClickCancel", "" } },
+		{ "screen_GameOver.mStoreBtn", new[] { "OnClickStore", "Store" } },
+		{ "screen_GameOver.configureShipBtn", new[] { "screen_Player.EnableScreen", "Change Ship" } },
 	};
 
 	// Objects that the code clicks by name (NGUIManager.ActivateCodeEvent) to show or hide a screen or a part of it, by the manager's fields.
@@ -298,13 +300,19 @@ public static class SceneBuilder
 		Setup(gui, 0, anchor.transform, false);
 		SetupHud(gui.gameHUD);
 		SetupShipScreen(gui.screen_Player);
+		// The game-over screen's button to the Ship screen is its objectives panel's.
+		gui.screen_GameOver.configureShipBtn = gui.screen_Objectives.configureShipBtn;
 		foreach (KeyValuePair<string, string[]> e in screenButtons)
 		{
 			GameObject button = Find(gui, e.Key);
-			Wire(button, (Component)gui.GetType().GetField(e.Key.Split('.')[0]).GetValue(gui), e.Value[0]);
+			string[] handler = e.Value[0].Contains(".") ? e.Value[0].Split('.') : new[] { e.Key.Split('.')[0], e.Value[0] };
+			Wire(button, (Component)gui.GetType().GetField(handler[0]).GetValue(gui), handler[1]);
 			if (e.Value[1] != "")
 				AddLabel(button, e.Value[1]);
 		}
+		// The game-over buttons that a hint locks the selection to are key-navigable.
+		gui.screen_GameOver.mStoreBtn.AddComponent<UIButtonKeys>();
+		gui.screen_GameOver.configureShipBtn.AddComponent<UIButtonKeys>();
 		// A hint's parts lie in its parent, which the code shows and hides.
 		foreach (GameObject part in new[] { gui.hintHighlight_Scale, gui.hintHighlight_CircleParent, gui.hintHighlight_Ok, gui.hintHighlight_Text.gameObject })
 		{
