@@ -51,6 +51,19 @@ public static class SceneBuilder
 	static readonly Dictionary<string, string[]> listLabels = new Dictionary<string, string[]>
 	{
 		{ "modeList", new[] { "buttonName" } },
+		{ "buttonGrid", new[] { "buttonName" } },
+	};
+
+	// The parts of a world's preview that the browser's item data fills, by their data key.
+	static readonly Dictionary<string, Type> previewParts = new Dictionary<string, Type>
+	{
+		{ "name", typeof(UILabel) },
+		{ "author", typeof(UILabel) },
+		{ "description", typeof(UILabel) },
+		{ "createdby", typeof(UISprite) },
+		{ "lockicon", typeof(UISprite) },
+		{ "showBadge", typeof(UISprite) },
+		{ "texture", typeof(UITexture) },
 	};
 
 	// Objects that the code clicks by name (NGUIManager.ActivateCodeEvent) to show or hide a screen or a part of it, by the manager's fields.
@@ -158,6 +171,7 @@ public static class SceneBuilder
 		game.mPlayerStartPoint.rotation = Quaternion.Euler(0f, 90f, 0f);
 		foreach (Player ship in game.mPlayerPrefab)
 			SetupShip(ship);
+		SetupEditor(game);
 		PowerupPrefabInfo[] powerups = game.mSpawnManagerPrefab.mPowerupPrefabs;
 		for (int i = 0; i < powerups.Length; i++)
 		{
@@ -167,6 +181,7 @@ public static class SceneBuilder
 		// The GUI's panels lie under the anchor, saved inactive until the code shows them.
 		Setup(gui, 0, anchor.transform, false);
 		SetupHud(gui.gameHUD);
+		SetupWorlds(gui.screen_Worlds);
 		// A hint's parts lie in its parent, which the code shows and hides.
 		foreach (GameObject part in new[] { gui.hintHighlight_Scale, gui.hintHighlight_CircleParent, gui.hintHighlight_Ok, gui.hintHighlight_Text.gameObject })
 		{
@@ -217,6 +232,50 @@ public static class SceneBuilder
 		foreach (string part in new[] { "ActiveVisual", "UnactiveVisual", "Activate", "Filled" })
 			new GameObject(part, typeof(UISprite), typeof(UIEventListener)).transform.SetParent(pip.transform, false);
 		hud.multiplierPipPrefab = pip;
+	}
+
+	/// <summary>
+	/// The worlds screen: the browser's preview lies in the root that slides the previews, with the parts its item
+	/// data fills; the button grid lists its buttons; the arrow keys and the prev/next buttons browse.
+	/// </summary>
+	static void SetupWorlds(NGUIScreen_Worlds screen)
+	{
+		WorldBrowser browser = screen.worldBrowser;
+		GameObject root = new GameObject("PreviewRoot");
+		root.transform.SetParent(browser.transform, false);
+		browser.previewPrefab = new GameObject("WorldPreview");
+		browser.previewPrefab.transform.SetParent(root.transform, false);
+		List<NGUI_ListPopulator.ListItemLookup> lookup = new List<NGUI_ListPopulator.ListItemLookup>();
+		foreach (KeyValuePair<string, Type> part in previewParts)
+		{
+			GameObject obj = new GameObject(part.Key, part.Value);
+			obj.transform.SetParent(browser.previewPrefab.transform, false);
+			lookup.Add(new NGUI_ListPopulator.ListItemLookup { id = part.Key, objectLink = obj });
+		}
+		browser.itemLookup = lookup.ToArray();
+		Add(screen.buttonGrid.gameObject, typeof(NGUI_ListPopulator), 1);
+		screen.gameObject.AddComponent<HorizontalBrowserInput>().listener = screen;
+		EventDelegate.Add(browser.btn_Prev.AddComponent<UIButton>().onClick, browser.OnWorld_Prev);
+		EventDelegate.Add(browser.btn_Next.AddComponent<UIButton>().onClick, browser.OnWorld_Next);
+	}
+
+	/// <summary>
+	/// The editor's ground covers the pattern grid on the ground layer, for the placing ray; its preview rig holds
+	/// the camera that the editor renders previews with.
+	/// </summary>
+	static void SetupEditor(GameState game)
+	{
+		float size = SpawnPatternUtils.mGridSize;
+		Mesh ground = new Mesh();
+		ground.vertices = new[] { Vector3.zero, new Vector3(size, 0f, 0f), new Vector3(0f, 0f, size), new Vector3(size, 0f, size) };
+		ground.RecalculateBounds();
+		game.groundPrefab.AddComponent<MeshFilter>().sharedMesh = ground;
+		game.groundPrefab.AddComponent<MeshRenderer>();
+		game.groundPrefab.AddComponent<MeshCollider>().sharedMesh = ground;
+		game.groundPrefab.layer = GameState.LAYER_GROUND;
+		GameObject cameraRoot = new GameObject("CameraRoot");
+		cameraRoot.transform.SetParent(game.objectPreviewPrefab.transform, false);
+		new GameObject("EditorPreviewCamera", typeof(Camera)).transform.SetParent(cameraRoot.transform, false);
 	}
 
 	static T Link<T>(T component) where T : Component

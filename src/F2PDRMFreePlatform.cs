@@ -10,8 +10,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 /// <summary>
-/// Offline platform: game data goes to a local XML file, and the online, cloud, stats and UGC calls
-/// return fixed values or finish immediately.
+/// Offline platform: game data goes to a local XML file, user worlds and the cloud are the local
+/// user-worlds folder, and the online and stats calls return fixed values or finish immediately.
 /// </summary>
 public class F2PDRMFreePlatform : MonoBehaviour, IPlatform {
 
@@ -20,13 +20,15 @@ public class F2PDRMFreePlatform : MonoBehaviour, IPlatform {
 	}
 
 
+	// Offline, the cloud is the local user-worlds folder: its paths are local files.
 	public bool CloudFileExists(string fileName)
     {
-        return false;
+        return File.Exists(fileName);
     }
 
     public bool DeleteCloudFile(string fileName)
     {
+        File.Delete(fileName);
         return true;
     }
 	
@@ -149,8 +151,12 @@ public class F2PDRMFreePlatform : MonoBehaviour, IPlatform {
         yield return null;
 	}
 
+	/// <summary>
+	/// A user world is a local file already: it is played from its folder.
+	/// </summary>
 	public IEnumerator DownloadAndPlayUGCLevel( WorldInfo info, Action onSuccess, Action onFail )
 	{
+		GameState.Instance().EnterGameMode(info, null, () => onSuccess(), () => onFail());
 		yield return null;
 	}
 
@@ -169,9 +175,30 @@ public class F2PDRMFreePlatform : MonoBehaviour, IPlatform {
         
     }
 
+    /// <summary>
+    /// Hands over at once the built-in worlds that the mode shows, then the worlds saved in the
+    /// user-worlds folder, by file name; the user-worlds mode lists only those.
+    /// </summary>
     public void DownloadUGCWorldInfos(WorldBrowseMode mode, System.Action<WorldInfo> onWorldInfoFetched)
     {
-       
+        if (mode != WorldBrowseMode.UserWorlds)
+        {
+            foreach (LocalWorldData world in GameState.Instance().mAllGameTypes)
+            {
+                if (mode == WorldBrowseMode.LevelEditor ? world.showInEditorSelection : world.showInMainMenu)
+                    onWorldInfoFetched(world);
+            }
+        }
+        if (mode != WorldBrowseMode.BuiltIn)
+        {
+            string[] files = Directory.GetFiles(GameState.USER_WORLD_DIR, "*.xml");
+            Array.Sort(files, StringComparer.Ordinal);
+            foreach (string file in files)
+            {
+                string name = Path.GetFileNameWithoutExtension(file);
+                onWorldInfoFetched(new LocalWorldData(name, "", name, GameState.USER_WORLD_DIR, false, true, false, ItemID.Undefined, false));
+            }
+        }
     }
 
     public IEnumerator DuplicateUGCLevel(WorldInfo world, String targetFileName, Action OnComplete, Action OnFail )
@@ -189,14 +216,47 @@ public class F2PDRMFreePlatform : MonoBehaviour, IPlatform {
         return "";
     }
 
+    /// <summary>
+    /// The editor mode offers new, edit, duplicate, delete for a user world and play; the other
+    /// modes play, and rate or delete a user world.
+    /// </summary>
     public List<Hashtable> GetButtonDataForWorldInfo(WorldInfo worldInfo, WorldBrowseMode screenMode)
     {
-        return new List<Hashtable>();
+        NGUIScreen_Worlds screen = NGUIManager.Instance().screen_Worlds;
+        List<Hashtable> buttons = new List<Hashtable>();
+        bool userWorld = !worldInfo.IsBuiltInWorld();
+        if (screenMode == WorldBrowseMode.LevelEditor)
+        {
+            AddButtonData(buttons, "menuWorlds_new", screen.OnClick_New);
+            AddButtonData(buttons, "menuWorlds_edit", screen.OnClick_Edit);
+            AddButtonData(buttons, "menuWorlds_duplicate", screen.OnClick_Duplicate);
+            if (userWorld)
+                AddButtonData(buttons, "menuWorlds_delete", screen.OnClick_Delete);
+            AddButtonData(buttons, "menuWorlds_play", screen.OnClick_Play);
+        }
+        else
+        {
+            AddButtonData(buttons, "menuWorlds_play", screen.OnClick_Play);
+            if (userWorld)
+            {
+                AddButtonData(buttons, "menuWorlds_rate", screen.OnClick_Rate);
+                AddButtonData(buttons, "menuWorlds_delete", screen.OnClick_Delete);
+            }
+        }
+        return buttons;
+    }
+
+    void AddButtonData(List<Hashtable> buttons, string buttonKey, UIEventListener.VoidDelegate callback)
+    {
+        Hashtable entryData = new Hashtable();
+        entryData["buttonName"] = StringManager.GetString(buttonKey, true);
+        entryData["OnClick"] = callback;
+        buttons.Add(entryData);
     }
     
     public string GetCloudDirectory()
     {
-        return "";
+        return GameState.USER_WORLD_DIR + "/";
     }
     
     public int GetDailyLeaderboardHistoryCount()
@@ -417,8 +477,14 @@ public class F2PDRMFreePlatform : MonoBehaviour, IPlatform {
         yield return null;
 	}
 	
+	/// <summary>
+	/// Offline, a rating stays on this machine: it is averaged into the world's info.
+	/// </summary>
 	public IEnumerator SubmitUserRating(WorldInfo info, float rating)
     {
+        Debug.Log("Rated " + info.name + ": " + rating);
+        info.rating = (info.rating * info.numRatings + rating) / (info.numRatings + 1);
+        info.numRatings++;
         yield return null;
 	}
 	
