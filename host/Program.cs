@@ -100,6 +100,10 @@ public class Program
 		case "type":
 			Type(arg);
 			break;
+		case "mouse":
+			string[] xy = arg.Split(' ');
+			Input.SetMousePosition(new Vector3(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture), 0f));
+			break;
 		case "screen":
 			break;
 		default:
@@ -151,7 +155,13 @@ public class Program
 		GameObject named = GameObject.Find(target);
 		if (named)
 			return named;
-		foreach (UILabel label in Object.FindObjectsOfType<UILabel>())
+		// The screen on top comes first: its buttons lie over those of the screens beneath.
+		List<UILabel> labels = new List<UILabel>();
+		NGUIScreen_Base top = NGUIManager.TopMostScreen();
+		if (top)
+			labels.AddRange(top.GetComponentsInChildren<UILabel>());
+		labels.AddRange(Object.FindObjectsOfType<UILabel>());
+		foreach (UILabel label in labels)
 		{
 			if (label.text != target)
 				continue;
@@ -168,6 +178,11 @@ public class Program
 
 	static void Type(string text)
 	{
+		if (GUI.hasFocus)
+		{
+			GUI.Type(text);
+			return;
+		}
 		GameObject selected = UICamera.selectedObject;
 		UIInput field = selected ? selected.GetComponent<UIInput>() : null;
 		if (!field)
@@ -206,6 +221,7 @@ public class Program
 				sky.Add(text.text);
 		}
 		return "state " + game.mCurrentState + (game.Paused() ? " (paused)" : "") + "; screens: " + screen + " [" + string.Join(" | ", items) + "]"
-			+ (sky.Count > 0 ? "; sky: [" + string.Join(" | ", sky) + "]" : "");
+			+ (sky.Count > 0 ? "; sky: [" + string.Join(" | ", sky) + "]" : "")
+			+ (GUI.texts.Length > 0 ? "; editor: [" + string.Join(" | ", GUI.texts) + "]" : "");
 	}
 }

@@ -1,4 +1,4 @@
-// Stands in for the Unity engine: automatic-layout GUI (nothing is laid out or drawn; fields return the value given, a button is true on the frame the host clicks its text).
+// Stands in for the Unity engine: automatic-layout GUI (nothing is laid out or drawn; the controls take the host's clicks and typing as GUI's do).
 namespace UnityEngine
 {
 	/// <summary>Nothing is laid out, so an option holds nothing.</summary>
@@ -15,19 +15,19 @@ namespace UnityEngine
 		public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption(); }
 		public static GUILayoutOption ExpandHeight(bool expand) { return new GUILayoutOption(); }
 
-		public static void Label(string text, params GUILayoutOption[] options) { }
+		public static void Label(string text, params GUILayoutOption[] options) { GUI.DrawLabel(text); }
 
 		public static void Box(string text, params GUILayoutOption[] options) { }
 		public static void Box(string text, GUIStyle style, params GUILayoutOption[] options) { }
 
-		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.TakeClick(text); }
-		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.TakeClick(text); }
+		public static bool Button(string text, params GUILayoutOption[] options) { return GUI.DrawButton(text); }
+		public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) { return GUI.DrawButton(text); }
 
-		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return value; }
+		public static bool Toggle(bool value, string text, params GUILayoutOption[] options) { return GUI.DrawToggle(value, text); }
 
-		public static string TextField(string text, params GUILayoutOption[] options) { return text; }
+		public static string TextField(string text, params GUILayoutOption[] options) { return GUI.DrawField(text); }
 
-		public static float VerticalSlider(float value, float topValue, float bottomValue, params GUILayoutOption[] options) { return value; }
+		public static float VerticalSlider(float value, float topValue, float bottomValue, params GUILayoutOption[] options) { return GUI.DrawSlider(value, topValue, bottomValue); }
 
 		public static void Space(float pixels) { }
 		public static void FlexibleSpace() { }
