@@ -390,9 +390,9 @@ public class NGUIScreen_Worlds : NGUIScreen_Base, WorldBrowserListener
           return errorResult;
         }
 
-        // The source world is loaded from its own folder. The copy is always written to
-        // USER_WORLD_DIR.
-        WorldSaveData worldSaveData = WorldSaveLoad.LoadFromFile(info.localFile.name, true, info.localFile.folder);
+        // The source world is read from its own folder as written, without a full load's
+        // optimizing pass. The copy is always written to USER_WORLD_DIR.
+        WorldSaveData worldSaveData = WorldSaveLoad.LoadFromFile(info.localFile.name, true, info.localFile.folder, false);
         if (worldSaveData != null)
         {
           // We just copied this world's data, it can't possibly be the same world now!
