@@ -176,18 +176,15 @@ public class F2PDRMFreePlatform : MonoBehaviour, IPlatform {
     }
 
     /// <summary>
-    /// Hands over at once the built-in worlds that the mode shows, then the worlds saved in the
-    /// user-worlds folder, by file name; the user-worlds mode lists only those.
+    /// Hands over at once the built-in worlds that the mode shows (the editor's or the main
+    /// menu's), then, but for the built-in mode, the worlds saved in the user-worlds folder.
     /// </summary>
     public void DownloadUGCWorldInfos(WorldBrowseMode mode, System.Action<WorldInfo> onWorldInfoFetched)
     {
-        if (mode != WorldBrowseMode.UserWorlds)
+        foreach (LocalWorldData world in GameState.Instance().mAllGameTypes)
         {
-            foreach (LocalWorldData world in GameState.Instance().mAllGameTypes)
-            {
-                if (mode == WorldBrowseMode.LevelEditor ? world.showInEditorSelection : world.showInMainMenu)
-                    onWorldInfoFetched(world);
-            }
+            if (mode == WorldBrowseMode.LevelEditor ? world.showInEditorSelection : world.showInMainMenu)
+                onWorldInfoFetched(world);
         }
         if (mode != WorldBrowseMode.BuiltIn)
         {
