@@ -15,16 +15,21 @@ public static class SceneBuilder
 {
 	public const string MAIN_SCENE = "Main";
 	const int MAX_DEPTH = 4;
+	// How far out along the sun pivot's up the sun sits, and the size of the blank cloud mesh.
+	const float SUN_DISTANCE = 10000f;
+	const float CLOUD_SIZE = 100f;
 
 	// Fields that the scene leaves empty: the code sets them at run time or does without.
-	static readonly HashSet<string> leftEmpty = new HashSet<string> { "GameState.editor", "GameState.mMusicGenerator", "Player.StoryMsgs" };
+	static readonly HashSet<string> leftEmpty = new HashSet<string> { "GameState.editor", "GameState.mMusicGenerator", "Player.StoryMsgs",
+		"SpawnObjectScriptBase.myTransform", "SpawnObjectScriptBase.childRenderers", "SpawnObjectScriptBase.childColliders", "SpawnObjectScriptBase.childSpawnables" };
 
 	// Components that the code fetches from a placeholder, by the field's name or the entry's id.
 	static readonly Dictionary<string, Type[]> carries = new Dictionary<string, Type[]>
 	{
 		{ "VRUICamera", new[] { typeof(ColorOverlay) } },
 		{ "PowerupSpawner", new[] { typeof(Powerup_RandomSpawner) } },
-		{ "mCloudPrefabs", new[] { typeof(Cloud), typeof(MeshRenderer) } },
+		{ "mCloudPrefabs", new[] { typeof(Cloud), typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider) } },
+		{ "UnitSphere", new[] { typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider) } },
 		{ "mTrailPrefabs", new[] { typeof(TrailData) } },
 		{ "mPlayerPrefab", new[] { typeof(CharacterController), typeof(PlaneShadow), typeof(TrailTwist) } },
 		{ "mGroundBlurPrefab", new[] { typeof(MeshRenderer) } },
@@ -36,6 +41,9 @@ public static class SceneBuilder
 		{ "playAgainBtn", new[] { typeof(UIKeyNavigation) } },
 		{ "SkyMessageTemplate", new[] { typeof(TextMesh), typeof(MeshRenderer) } },
 		{ "SkyMessageTemplate_Intro", new[] { typeof(TextMesh), typeof(MeshRenderer) } },
+		{ "pageParent", new[] { typeof(UIGrid) } },
+		{ "availableBadgeList", new[] { typeof(UIGrid) } },
+		{ "statsList", new[] { typeof(UIGrid) } },
 	};
 
 	// The type of each of the spawn manager's powerup prefabs, in the order of its settings; the AI ship drops entry 0.
@@ -47,13 +55,16 @@ public static class SceneBuilder
 		{ "mHudTemplate", "TheHUD" },
 	};
 
-	// The data keys that each list's items show in a label, by the list's field name.
+	// The data keys that each list's items show, by the list's field name: in a label, or in the part that listParts gives.
 	static readonly Dictionary<string, string[]> listLabels = new Dictionary<string, string[]>
 	{
 		{ "modeList", new[] { "buttonName" } },
 		{ "buttonGrid", new[] { "buttonName" } },
 		{ "inputButtonList", new[] { "action", "button_0", "button_1" } },
 		{ "newsList", new[] { "headline", "text", "image" } },
+		{ "abilitiesList", new[] { "name", "description", "icon", "overlay" } },
+		{ "availableBadgeList", new[] { "name", "icon", "overlay" } },
+		{ "m_StoreItems", new[] { "item_name", "item_cost" } },
 	};
 
 	// The buttons in a list's items, by the id of the label each shows: the button's object name and the handler of
@@ -62,6 +73,34 @@ public static class SceneBuilder
 	{
 		{ "button_0", new[] { "btn_0", "ClickAssignButton0" } },
 		{ "button_1", new[] { "btn_1", "ClickAssignButton1" } },
+	};
+
+	// A list item's parts that are not labels, by the list's field name and data key: an icon, or an overlay shown while the item is assigned.
+	static readonly Dictionary<string, Type[]> listParts = new Dictionary<string, Type[]>
+	{
+		{ "abilitiesList.icon", new[] { typeof(UISprite) } },
+		{ "availableBadgeList.icon", new[] { typeof(UITexture) } },
+		{ "abilitiesList.overlay", Type.EmptyTypes },
+		{ "availableBadgeList.overlay", Type.EmptyTypes },
+	};
+
+	// The handler of its screen that a click on a list's item reaches with the item, by the list's field name.
+	static readonly Dictionary<string, string> itemHandlers = new Dictionary<string, string>
+	{
+		{ "abilitiesList", "onClickAssignAbility" },
+		{ "m_StoreItems", "OnSelectItem" },
+	};
+
+	// Buttons of the Ship screen and the buy dialog that the scene wires to a handler of their screen, by the manager's
+	// path of fields: the handler and the button's label ("" for none).
+	static readonly Dictionary<string, string[]> screenButtons = new Dictionary<string, string[]>
+	{
+		{ "screen_Player.btn_Next", new[] { "BrowseRight", "Next page" } },
+		{ "screen_Player.btn_Prev", new[] { "BrowseLeft", "Previous page" } },
+		{ "screen_Player.mLockedLabel", new[] { "OnClickLockedShip", "Ship locked" } },
+		{ "screen_Player.mTrailLockLabel", new[] { "OnClickLockedTrail", "Trail locked" } },
+		{ "screen_BuyDialog.buyButton", new[] { "onClickOK", "" } },
+		{ "screen_BuyDialog.cancelButton", new[] { "onClickCancel", "" } },
 	};
 
 	// The parts of a world's preview that the browser's item data fills, by their data key.
@@ -109,6 +148,7 @@ public static class SceneBuilder
 	{
 		{ "screen_Player", new[] { "", "OnScreenExit" } },
 		{ "screen_Store", new[] { "", "OnScreenExit" } },
+		{ "screen_IAPStore", new[] { "", "OnScreenExit" } },
 		{ "screen_Options", new[] { "backBtn", "OnScreenExit" } },
 		{ "screen_Worlds", new[] { "backBtn", "OnScreenExit" } },
 		{ "screen_Credits", new[] { "mBackButton", "OnBack" } },
@@ -171,7 +211,8 @@ public static class SceneBuilder
 		linked.Clear();
 		templates.Clear();
 		RenderSettings.skybox = new Material(Shader.Find("Skybox"));
-		new GameObject("Directional Light", typeof(Light)).tag = "sunlight";
+		GameObject sunlight = new GameObject("Directional Light", typeof(Light));
+		sunlight.tag = "sunlight";
 
 		GameObject cameraRoot = new GameObject("PlayerCameraRoot");
 		GameObject mainCamera = new GameObject("Main Camera", typeof(Camera), typeof(AudioSource));
@@ -187,7 +228,8 @@ public static class SceneBuilder
 		GameObject gameStateObj = new GameObject("GameState");
 		gameStateObj.SetActive(false);
 		GameState game = Link(gameStateObj.AddComponent<GameState>());
-		Link(gameStateObj.AddComponent<RaceTheSunRemoteSettings>());
+		Link((RaceTheSunRemoteSettings)Add(gameStateObj, typeof(RaceTheSunRemoteSettings), 0));
+		gameStateObj.AddComponent<IAPManager>();
 
 		GameObject guiObj = new GameObject("NGUICamera", typeof(Camera), typeof(UICamera), typeof(AudioListener));
 		guiObj.SetActive(false);
@@ -205,16 +247,42 @@ public static class SceneBuilder
 		foreach (Player ship in game.mPlayerPrefab)
 			SetupShip(ship);
 		SetupEditor(game);
+		LinkShipItems(game);
 		PowerupPrefabInfo[] powerups = game.mSpawnManagerPrefab.mPowerupPrefabs;
 		for (int i = 0; i < powerups.Length; i++)
 		{
 			powerups[i].Prefab.name = powerupTypes[i].ToString();
 			((Powerup)Add(powerups[i].Prefab, typeof(Powerup), 2)).mType = powerupTypes[i];
+			powerups[i].Prefab.AddComponent<SphereCollider>().isTrigger = true;
 		}
+		// The primitive that the world files build their objects from, and the clouds that cast shadows.
+		GameObject sphere = game.mAssetLibrary.FindGameObject("UnitSphere");
+		sphere.layer = GameState.LAYER_BUILDINGS;
+		sphere.GetComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+		SetupMesh(sphere, 1f);
+		foreach (GameObject cloud in game.mSpawnManagerPrefab.mCloudPrefabs)
+		{
+			cloud.layer = GameState.LAYER_CLOUDS;
+			SetupMesh(cloud, CLOUD_SIZE);
+			cloud.GetComponent<MeshCollider>().convex = true;
+			cloud.GetComponent<MeshCollider>().isTrigger = true;
+		}
+		// The sun lies far out along the pivot's up; the light under the pivot shines from it at the ship.
+		game.SunPivotPrefab.mSun.transform.localPosition = new Vector3(0f, SUN_DISTANCE, 0f);
+		sunlight.transform.SetParent(game.SunPivotPrefab.transform, false);
+		sunlight.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
 		// The GUI's panels lie under the anchor, saved inactive until the code shows them.
 		Setup(gui, 0, anchor.transform, false);
 		SetupHud(gui.gameHUD);
 		SetupWorlds(gui.screen_Worlds);
+		SetupShipScreen(gui.screen_Player);
+		foreach (KeyValuePair<string, string[]> e in screenButtons)
+		{
+			GameObject button = Find(gui, e.Key);
+			Wire(button, (Component)gui.GetType().GetField(e.Key.Split('.')[0]).GetValue(gui), e.Value[0]);
+			if (e.Value[1] != "")
+				AddLabel(button, e.Value[1]);
+		}
 		// A hint's parts lie in its parent, which the code shows and hides.
 		foreach (GameObject part in new[] { gui.hintHighlight_Scale, gui.hintHighlight_CircleParent, gui.hintHighlight_Ok, gui.hintHighlight_Text.gameObject })
 		{
@@ -251,6 +319,17 @@ public static class SceneBuilder
 		foreach (string field in path.Split('.'))
 			owner = owner.GetType().GetField(field).GetValue(owner);
 		return owner is Component ? ((Component)owner).gameObject : (GameObject)owner;
+	}
+
+	/// <summary>A blank sphere mesh of that size (its six poles) for the object's filter and collider.</summary>
+	static void SetupMesh(GameObject obj, float size)
+	{
+		Mesh mesh = new Mesh();
+		float r = size / 2f;
+		mesh.vertices = new[] { new Vector3(-r, 0f, 0f), new Vector3(r, 0f, 0f), new Vector3(0f, -r, 0f), new Vector3(0f, r, 0f), new Vector3(0f, 0f, -r), new Vector3(0f, 0f, r) };
+		mesh.RecalculateBounds();
+		obj.GetComponent<MeshFilter>().sharedMesh = mesh;
+		obj.GetComponent<MeshCollider>().sharedMesh = mesh;
 	}
 
 	/// <summary>
@@ -330,6 +409,53 @@ public static class SceneBuilder
 		new GameObject("Booster").transform.SetParent(ship.mBoosterRoot.transform, false);
 		foreach (GameObject trail in ship.GetComponent<TrailTwist>().twistObjects)
 			trail.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+	}
+
+	/// <summary>
+	/// Each ship template carries the name and description of its entry in the item library, which shows it in
+	/// the buy dialog; a trail template is named after its entry.
+	/// </summary>
+	static void LinkShipItems(GameState game)
+	{
+		List<PurchasableItemLibrary.ItemDefinition> items = game.mItemLibrary.m_Items;
+		for (int i = 0; i < items.Count; i++)
+		{
+			PurchasableItemLibrary.ItemDefinition item = items[i];
+			if (item.m_Type == PurchasableItemLibrary.ItemType.TRAILS)
+				game.mTrailPrefabs[item.m_Index].name = item.m_Name;
+			if (item.m_Type != PurchasableItemLibrary.ItemType.SHIP)
+				continue;
+			Player ship = game.mPlayerPrefab[item.m_Index];
+			ship.shipName = item.m_Name;
+			ship.mShipDescription = item.m_Description;
+			item.m_DisplayPrefab = ship.gameObject;
+			items[i] = item;
+		}
+	}
+
+	/// <summary>
+	/// The Ship screen's parts: an icon in each ability slot, a camera anchor for each page, the pages
+	/// in the grid that slides them, the stats row template, the right wing's badge page, and the
+	/// arrow keys browsing the pages.
+	/// </summary>
+	static void SetupShipScreen(NGUIScreen_Player screen)
+	{
+		foreach (GameObject slot in screen.abilitySlots)
+			new GameObject("icon", typeof(UISprite)).transform.SetParent(slot.transform, false);
+		screen.mPageCameraTransforms = new Transform[4];
+		for (int i = 0; i < screen.mPageCameraTransforms.Length; i++)
+		{
+			screen.mPageCameraTransforms[i] = new GameObject("PageCamera" + i).transform;
+			screen.mPageCameraTransforms[i].SetParent(screen.shipSelectionRoot, false);
+		}
+		foreach (Component page in new Component[] { screen.abilitiesPage.transform, screen.badgesLeftScreen, screen.badgesRightScreen, screen.statsScreen })
+			page.transform.SetParent(screen.pageParent.transform, false);
+		screen.badgesRightScreen.isRightWing = true;
+		NGUI_ListPopulator stats = screen.statsScreen.statsList;
+		new GameObject("StatsTemplate").transform.SetParent(stats.transform, false);
+		foreach (string part in new[] { "stats_name", "stats_description" })
+			new GameObject(part, typeof(UILabel)).transform.SetParent(stats.prefabItem.transform, false);
+		screen.gameObject.AddComponent<HorizontalBrowserInput>().listener = screen;
 	}
 
 	/// <summary>The HUD's multiplier pip template lies in its grid, with the parts the code finds by name.</summary>
@@ -433,7 +559,7 @@ public static class SceneBuilder
 					for (int i = 0; i < list.Count; i++)
 					{
 						if (list[i] == null && field.FieldType.IsArray)
-							list[i] = Placeholder(field.FieldType.GetElementType(), field.Name, false, parent, active, depth + 1);
+							list[i] = Placeholder(field.FieldType.GetElementType(), field.Name, IsPrefab(field.Name), parent, active, depth + 1);
 						else if (IsData(list[i]))
 							Fill(list[i], depth + 1, parent, active, Label(list[i]));
 					}
@@ -527,12 +653,20 @@ public static class SceneBuilder
 	}
 
 	/// <summary>
-	/// A list's item is a key-navigable button with a label for each key it shows (a texture for an image), or with
-	/// buttons that show them.
+	/// A list's item is a key-navigable button with a label for each key it shows (a texture for an image, or the
+	/// part that listParts gives), or with buttons that show them; its click may reach a handler of its screen.
 	/// </summary>
 	static void SetupListItem(NGUI_ListPopulator list)
 	{
 		list.prefabItem.AddComponent<UIButtonKeys>();
+		string handler;
+		if (itemHandlers.TryGetValue(list.name, out handler))
+		{
+			list.prefabItem.AddComponent<Collider>();
+			ButtonMessage click = list.prefabItem.AddComponent<ButtonMessage>();
+			click.target = list.gameObject.GetComponentsInParent<NGUIScreen_Base>(true)[0];
+			click.functionName = handler;
+		}
 		string[] ids;
 		if (!listLabels.TryGetValue(list.name, out ids))
 			return;
@@ -540,7 +674,8 @@ public static class SceneBuilder
 		for (int i = 0; i < ids.Length; i++)
 		{
 			string[] button;
-			GameObject label = new GameObject(ids[i], ids[i] == "image" ? typeof(UITexture) : typeof(UILabel));
+			Type[] part;
+			GameObject label = new GameObject(ids[i], listParts.TryGetValue(list.name + "." + ids[i], out part) ? part : new[] { ids[i] == "image" ? typeof(UITexture) : typeof(UILabel) });
 			label.transform.SetParent(list.prefabItem.transform, false);
 			if (itemButtons.TryGetValue(ids[i], out button))
 			{
