@@ -21,7 +21,8 @@ public static class SceneBuilder
 
 	// Fields that the scene leaves empty: the code sets them at run time or does without.
 	static readonly HashSet<string> leftEmpty = new HashSet<string> { "GameState.editor", "GameState.mMusicGenerator", "Player.StoryMsgs",
-		"SpawnObjectScriptBase.myTransform", "SpawnObjectScriptBase.childRenderers", "SpawnObjectScriptBase.childColliders", "SpawnObjectScriptBase.childSpawnables" };
+		"SpawnObjectScriptBase.myTransform", "SpawnObjectScriptBase.childRenderers", "SpawnObjectScriptBase.childColliders", "SpawnObjectScriptBase.childSpawnables",
+		"NGUIScreen_ObjectivesPanel.objectiveRootObjects" };
 
 	// Components that the code fetches from a placeholder, by the field's name or the entry's id.
 	static readonly Dictionary<string, Type[]> carries = new Dictionary<string, Type[]>
@@ -41,6 +42,14 @@ public static class SceneBuilder
 		{ "playAgainBtn", new[] { typeof(UIKeyNavigation) } },
 		{ "SkyMessageTemplate", new[] { typeof(TextMesh), typeof(MeshRenderer) } },
 		{ "SkyMessageTemplate_Intro", new[] { typeof(TextMesh), typeof(MeshRenderer) } },
+		{ "m_RoundTrisParent", new[] { typeof(UIEventListener) } },
+		{ "m_RoundTrisCounter", new[] { typeof(UIEventListener) } },
+		{ "m_ExtraTrisLabelTemplate", new[] { typeof(UIEventListener) } },
+		{ "totalTris", new[] { typeof(UIEventListener) } },
+		{ "PipPrefab", new[] { typeof(UISprite) } },
+		{ "xpTallyContainer", new[] { typeof(UIGrid) } },
+		{ "m_DailyRewardIcons", new[] { typeof(UIEventListener) } },
+		{ "panels", new[] { typeof(UIPanel) } },
 		{ "pageParent", new[] { typeof(UIGrid) } },
 		{ "availableBadgeList", new[] { typeof(UIGrid) } },
 		{ "statsList", new[] { typeof(UIGrid) } },
@@ -127,6 +136,12 @@ public static class SceneBuilder
 		{ "Pause_Activate", new KeyValuePair<string, bool>("gameHUD.cameraModeLabel", true) },
 		{ "Pause_Deactivate", new KeyValuePair<string, bool>("gameHUD.cameraModeLabel", false) },
 		{ "DeathScreen_RestartBtn_Activate", new KeyValuePair<string, bool>("screen_GameOver.playAgainBtn", true) },
+		{ "DeathScreen_Left_Activate", new KeyValuePair<string, bool>("screen_GameOver", true) },
+		{ "DeathScreen_Right_Activate", new KeyValuePair<string, bool>("screen_Objectives", true) },
+		{ "DoHighscoreAnim", new KeyValuePair<string, bool>("screen_GameOver.highscoreBanner", true) },
+		{ "Levelup_ItemSlideIn", new KeyValuePair<string, bool>("screen_Levelup", true) },
+		{ "UserWorldMsg_Activate", new KeyValuePair<string, bool>("userWorldMsg_WorldName", true) },
+		{ "UserWorldMsg_Deactivate", new KeyValuePair<string, bool>("userWorldMsg_WorldName", false) },
 	};
 
 	// The names that the code finds a placeholder by, by the field's name.
@@ -136,10 +151,12 @@ public static class SceneBuilder
 		{ "scoreLabel", "ScoreLabel" },
 	};
 
-	// Objects that the code finds by name, by the manager's field of the screen they lie in.
+	// Objects that the code finds by name, each with a label, by the manager's field of the screen they lie in.
 	static readonly Dictionary<string, string> named = new Dictionary<string, string>
 	{
 		{ "HomeBtn", "screen_GameOver" },
+		{ "NextLevelLabel", "screen_Objectives" },
+		{ "LevelUpHeader", "screen_Levelup" },
 	};
 
 	// Each screen's back button, by the manager's field of the screen: the field that holds the button ("" for a button of
@@ -219,6 +236,7 @@ public static class SceneBuilder
 		mainCamera.tag = "MainCamera";
 		mainCamera.transform.SetParent(cameraRoot.transform, false);
 		Add(mainCamera, typeof(ScreenOverlayManager), 0);
+		cameraRoot.AddComponent<_CameraShake>().cameras.Add(mainCamera.GetComponent<Camera>());
 
 		GameObject horizonRoot = new GameObject("HorizonObjRoot");
 		GameObject horizon = new GameObject("Horizon", typeof(MeshRenderer));
@@ -246,14 +264,33 @@ public static class SceneBuilder
 		game.mPlayerStartPoint.rotation = Quaternion.Euler(0f, 90f, 0f);
 		foreach (Player ship in game.mPlayerPrefab)
 			SetupShip(ship);
+		// The day's three collectibles, which the AI ship tows; the spawn manager pools hit effects for the pickups only.
+		GameObject[] collectibles = game.mSpawnManagerPrefab.m_DailyCollectiblePrefabs;
+		for (int i = 0; i < collectibles.Length; i++)
+		{
+			Powerup collectible = (Powerup)Add(collectibles[i], typeof(Powerup), 2);
+			collectible.mType = Powerup.PowerupType.PT_DailyCollectible1 + i;
+			collectible.mHitEffect = null;
+			collectibles[i].name = collectible.mType.ToString();
+			SphereCollider trigger = collectibles[i].AddComponent<SphereCollider>();
+			trigger.isTrigger = true;
+			trigger.radius = collectible.defaultCollisionRadius;
+		}
+		// The stage melodies' blank clips are told apart by their stage.
+		StageMelodyInfo[] melodies = game.mMusicGeneratorPrefab.allStageMelodyInfo;
+		for (int i = 0; i < melodies.Length; i++)
+			melodies[i].mMusicTrack.name = "StageMelody" + i;
 		SetupEditor(game);
 		LinkShipItems(game);
 		PowerupPrefabInfo[] powerups = game.mSpawnManagerPrefab.mPowerupPrefabs;
 		for (int i = 0; i < powerups.Length; i++)
 		{
 			powerups[i].Prefab.name = powerupTypes[i].ToString();
-			((Powerup)Add(powerups[i].Prefab, typeof(Powerup), 2)).mType = powerupTypes[i];
-			powerups[i].Prefab.AddComponent<SphereCollider>().isTrigger = true;
+			Powerup powerup = (Powerup)Add(powerups[i].Prefab, typeof(Powerup), 2);
+			powerup.mType = powerupTypes[i];
+			SphereCollider trigger = powerups[i].Prefab.AddComponent<SphereCollider>();
+			trigger.isTrigger = true;
+			trigger.radius = powerup.defaultCollisionRadius;
 		}
 		// The primitive that the world files build their objects from, and the clouds that cast shadows.
 		GameObject sphere = game.mAssetLibrary.FindGameObject("UnitSphere");
@@ -289,8 +326,10 @@ public static class SceneBuilder
 			part.transform.SetParent(gui.hintHighlight_Parent.transform, false);
 			part.SetActive(true);
 		}
+		gui.userWorldMsg_Author.transform.SetParent(gui.userWorldMsg_WorldName.transform, false);
+		SetupObjectives(gui);
 		foreach (KeyValuePair<string, string> e in named)
-			new GameObject(e.Key).transform.SetParent(Find(gui, e.Value).transform, false);
+			Part(Find(gui, e.Value).transform, e.Key, typeof(UILabel));
 		SetupDialogs(gui);
 		foreach (KeyValuePair<string, string[]> e in backButtons)
 			SetupBackButton((NGUIScreen_Base)gui.GetType().GetField(e.Key).GetValue(gui), e.Value[0], e.Value[1]);
@@ -512,6 +551,47 @@ public static class SceneBuilder
 		new GameObject("EditorPreviewCamera", typeof(Camera)).transform.SetParent(cameraRoot.transform, false);
 	}
 
+	/// <summary>
+	/// The objectives panel lies in the game-over screen. Its Objective_0 lies in its table, with the parts that the code finds
+	/// by path and the slide-out that reports its end to the panel; its pip template has a sprite and an "Activate" part; each
+	/// ability root has an icon. The level-up screen shows the item card, and its NEXT button goes to the panel.
+	/// </summary>
+	static void SetupObjectives(NGUIManager gui)
+	{
+		NGUIScreen_ObjectivesPanel panel = gui.screen_Objectives;
+		panel.transform.SetParent(gui.screen_GameOver.transform, false);
+		GameObject objective = panel.objective_0;
+		objective.name = "Objective_0";
+		objective.transform.SetParent(panel.objectivesTable.transform, false);
+		Transform button = Part(Part(objective.transform, "Animroot"), "Button");
+		Part(button, "Label", typeof(UILabel));
+		Part(button, "rewardgrid", typeof(UIGrid));
+		Part(objective.transform, "event_slideIn", typeof(UIEventListener));
+		Transform slideOut = Part(objective.transform, "event_slideOut", typeof(TweenAlpha), typeof(UIButton));
+		TweenAlpha tween = slideOut.GetComponent<TweenAlpha>();
+		tween.enabled = false;
+		tween.onFinished.Add(new EventDelegate(panel, "ObjectiveLerpOutComplete"));
+		slideOut.GetComponent<UIButton>().onClick.Add(new EventDelegate(tween, "PlayForward"));
+		Part(panel.PipPrefab.transform, "Activate", typeof(UIEventListener));
+		foreach (GameObject root in panel.abilityIconRoots)
+			Part(root.transform, "icon", typeof(UISprite));
+
+		NGUIScreen_Levelup levelup = gui.screen_Levelup;
+		Transform card = Part(levelup.transform, "LevelupItemInfoParent");
+		Part(card, "texture", typeof(UITexture));
+		Part(card, "ItemInfoHeader", typeof(UILabel));
+		Part(card, "ItemInfoDesc", typeof(UILabel));
+		AddLabel(levelup.nextBtn, "NEXT");
+		Wire(levelup.nextBtn, panel, "LevelUpNextButton");
+	}
+
+	static Transform Part(Transform parent, string name, params Type[] components)
+	{
+		GameObject part = new GameObject(name, components);
+		part.transform.SetParent(parent, false);
+		return part.transform;
+	}
+
 	static T Link<T>(T component) where T : Component
 	{
 		linked[typeof(T)] = component;
@@ -641,7 +721,11 @@ public static class SceneBuilder
 			if (type == typeof(Material))
 				return new Material(Shader.Find(""));
 			ConstructorInfo ctor = type.GetConstructor(Type.EmptyTypes);
-			return ctor == null || type.IsAbstract ? null : ctor.Invoke(null);
+			if (ctor == null || type.IsAbstract)
+				return null;
+			Object asset = (Object)ctor.Invoke(null);
+			asset.name = name;
+			return asset;
 		}
 		if (type.IsDefined(typeof(SerializableAttribute), false) && type.GetConstructor(Type.EmptyTypes) != null)
 		{
