@@ -100,6 +100,10 @@ public class Program
 		case "type":
 			Type(arg);
 			break;
+		case "mouse":
+			string[] xy = arg.Split(' ');
+			Input.SetMousePosition(new Vector3(float.Parse(xy[0], System.Globalization.CultureInfo.InvariantCulture), float.Parse(xy[1], System.Globalization.CultureInfo.InvariantCulture), 0f));
+			break;
 		case "screen":
 			break;
 		default:
@@ -190,6 +194,11 @@ public class Program
 
 	static void Type(string text)
 	{
+		if (GUI.hasFocus)
+		{
+			GUI.Type(text);
+			return;
+		}
 		GameObject selected = UICamera.selectedObject;
 		UIInput field = selected ? selected.GetComponent<UIInput>() : null;
 		if (!field)
@@ -259,6 +268,7 @@ public class Program
 		}
 		return "state " + game.mCurrentState + (game.Paused() ? " (paused)" : "") + "; screens: " + screen + " [" + string.Join(" | ", items) + "]"
 			+ (sky.Count > 0 ? "; sky: [" + string.Join(" | ", sky) + "]" : "") + (preview.Count > 0 ? "; ship: " + string.Join(" | ", preview) : "") + (racing ? "; light " + game.mPlayer.CurrentLightLevel + ", height " + Mathf.Round(game.mPlayer.transform.position.y) : "")
-			+ (racing && music && music.isPlaying ? "; music: " + music.clip.name : "") + (moving.Count > 0 ? "; moving: " + string.Join(" | ", moving) : "") + towed;
+			+ (racing && music && music.isPlaying ? "; music: " + music.clip.name : "") + (moving.Count > 0 ? "; moving: " + string.Join(" | ", moving) : "") + towed
+			+ (GUI.texts.Length > 0 ? "; editor: [" + string.Join(" | ", GUI.texts) + "]" : "");
 	}
 }
