@@ -1,5 +1,5 @@
 // Stands in for the Unity IAP billing service that IAPManager uses: a store that sells the products of
-// its catalog (Assets/Resources/IAPProductCatalog.json, product ID to price) and takes no payment, so every
+// its catalog (Assets/Resources/IAPProductCatalog.json, product ID to price, "*" for any other) and takes no payment, so every
 // purchase fails unpaid and no receipt is valid.
 using System;
 using System.Collections.Generic;
@@ -131,7 +131,8 @@ namespace UnityEngine.Purchasing
 	public static class UnityPurchasing
 	{
 		/// <summary>
-		/// Opens the store: the products in its catalog are available at their price; with none, it fails.
+		/// Opens the store: the products in its catalog are available at their price ("*" prices the others);
+		/// with none, it fails.
 		/// </summary>
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
@@ -142,7 +143,7 @@ namespace UnityEngine.Purchasing
 			foreach (ProductDefinition definition in builder.products)
 			{
 				string price;
-				Product product = new Product { definition = definition, availableToPurchase = catalog.TryGetValue(definition.id, out price) };
+				Product product = new Product { definition = definition, availableToPurchase = catalog.TryGetValue(definition.id, out price) || catalog.TryGetValue("*", out price) };
 				product.metadata.localizedPriceString = price ?? "";
 				any |= product.availableToPurchase;
 				products.Add(product);

@@ -30,7 +30,7 @@ public class WorldEditorTests : GameTest
 		Program.Command("key Mouse0");
 		Program.Command("click SAVE");
 
-		string file = Path.Combine(dir, "RaceTheSunWorlds", "Canyon.xml");
+		string file = Path.Combine(GameState.USER_WORLD_DIR, "Canyon.xml");
 		WorldDefinition saved;
 		using (Stream stream = File.OpenRead(file))
 		{
@@ -49,7 +49,7 @@ public class WorldEditorTests : GameTest
 		Program.Command("click Duplicate");
 		Program.Command("type Gorge");
 		Program.Command("click OK");
-		string copy = Path.Combine(dir, "RaceTheSunWorlds", "Gorge.xml");
+		string copy = Path.Combine(GameState.USER_WORLD_DIR, "Gorge.xml");
 		Assert.Equal(File.ReadAllText(file), File.ReadAllText(copy));
 		Assert.Equal("Gorge", browser.selectedWorldInfo.localFile.name);
 		Program.Command("click Delete");
