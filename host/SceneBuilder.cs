@@ -397,7 +397,7 @@ public static class SceneBuilder
 		NGUIScreen_RatingDialog rating = gui.ratingDialogScreen;
 		AddLabel(rating.okButton, "OK");
 		AddLabel(rating.cancelButton, "CANCEL");
-		EventDelegate.Add(rating.slider.onChange, rating.OnSliderChange);
+		rating.slider.onChange.Add(new EventDelegate(rating, "OnSliderChange"));
 	}
 
 	/// <summary>
@@ -419,23 +419,16 @@ public static class SceneBuilder
 		{
 			TweenAlpha tween = screen.gameObject.AddComponent<TweenAlpha>();
 			tween.enabled = false;
-			EventDelegate.Add(tween.onFinished, screen.OnTweenOutFinished);
-			EventDelegate.Add(button.GetComponent<UIButton>().onClick, tween.PlayReverse);
+			tween.onFinished.Add(new EventDelegate(screen, "OnTweenOutFinished"));
+			button.GetComponent<UIButton>().onClick.Add(new EventDelegate(tween, "PlayReverse"));
 		}
 	}
 
-	/// <summary>A button's click calls the receiver's handler, with the button if the handler takes it.</summary>
+	/// <summary>A button's click calls the receiver's handler, as the scene's event delegate names it.</summary>
 	static void Wire(GameObject button, Component receiver, string handler)
 	{
-		MethodInfo method = receiver.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 		UIButton ui = button.GetComponent<UIButton>() ?? button.AddComponent<UIButton>();
-		if (method.GetParameters().Length == 1)
-		{
-			UIEventListener.VoidDelegate call = (UIEventListener.VoidDelegate)Delegate.CreateDelegate(typeof(UIEventListener.VoidDelegate), receiver, method);
-			EventDelegate.Add(ui.onClick, () => call(button));
-		}
-		else
-			EventDelegate.Add(ui.onClick, (EventDelegate.Callback)Delegate.CreateDelegate(typeof(EventDelegate.Callback), receiver, method));
+		ui.onClick.Add(new EventDelegate((MonoBehaviour)receiver, handler));
 	}
 
 	static void AddLabel(GameObject button, string text)
@@ -536,8 +529,8 @@ public static class SceneBuilder
 		browser.itemLookup = lookup.ToArray();
 		Add(screen.buttonGrid.gameObject, typeof(NGUI_ListPopulator), 1);
 		screen.gameObject.AddComponent<HorizontalBrowserInput>().listener = screen;
-		EventDelegate.Add(browser.btn_Prev.AddComponent<UIButton>().onClick, browser.OnWorld_Prev);
-		EventDelegate.Add(browser.btn_Next.AddComponent<UIButton>().onClick, browser.OnWorld_Next);
+		Wire(browser.btn_Prev, browser, "OnWorld_Prev");
+		Wire(browser.btn_Next, browser, "OnWorld_Next");
 	}
 
 	/// <summary>
@@ -755,9 +748,7 @@ public static class SceneBuilder
 		if (itemHandlers.TryGetValue(list.name, out handler))
 		{
 			list.prefabItem.AddComponent<Collider>();
-			ButtonMessage click = list.prefabItem.AddComponent<ButtonMessage>();
-			click.target = list.gameObject.GetComponentsInParent<NGUIScreen_Base>(true)[0];
-			click.functionName = handler;
+			Message(list.prefabItem, list, handler);
 		}
 		string[] ids;
 		if (!listLabels.TryGetValue(list.name, out ids))
@@ -771,15 +762,21 @@ public static class SceneBuilder
 			label.transform.SetParent(list.prefabItem.transform, false);
 			if (itemButtons.TryGetValue(ids[i], out button))
 			{
-				GameObject buttonObj = new GameObject(button[0], typeof(Collider), typeof(ButtonMessage));
-				buttonObj.transform.SetParent(list.prefabItem.transform, false);
-				buttonObj.GetComponent<ButtonMessage>().target = list.gameObject.GetComponentsInParent<NGUIScreen_Base>(true)[0];
-				buttonObj.GetComponent<ButtonMessage>().functionName = button[1];
+				GameObject buttonObj = Part(list.prefabItem.transform, button[0], typeof(Collider)).gameObject;
+				Message(buttonObj, list, button[1]);
 				label.name = "label";
 				label.transform.SetParent(buttonObj.transform, false);
 			}
 			list.itemLookup[i] = new NGUI_ListPopulator.ListItemLookup { id = ids[i], objectLink = label };
 		}
+	}
+
+	/// <summary>A click on a list's item, or on a button in it, reaches the handler of the list's screen with it.</summary>
+	static void Message(GameObject obj, NGUI_ListPopulator list, string handler)
+	{
+		ButtonMessage click = obj.AddComponent<ButtonMessage>();
+		click.target = list.gameObject.GetComponentsInParent<NGUIScreen_Base>(true)[0];
+		click.functionName = handler;
 	}
 
 	static bool IsPrefab(string fieldName)
