@@ -256,16 +256,30 @@ public class Program
 			if (racing && spawned.moveInstanceParms != null && (spawned.moveInstanceParms.moving || spawned.moveInstanceParms.rotating))
 				moving.Add(spawned.name + " height " + Mathf.Round(spawned.transform.position.y));
 		}
-		// The day's collectible that the AI ship tows, as seen from the ship: how far ahead and to the left (+z).
+		// The day's collectible that the AI ship tows and the nearest pickups ahead, as seen from the ship: how far ahead
+		// and to the left (+z).
 		string towed = "";
-		foreach (Powerup collectible in Object.FindObjectsOfType<Powerup>())
+		List<KeyValuePair<float, string>> ahead = new List<KeyValuePair<float, string>>();
+		foreach (Powerup pickup in Object.FindObjectsOfType<Powerup>())
 		{
-			if (racing && collectible.mType >= Powerup.PowerupType.PT_DailyCollectible1 && collectible.mType <= Powerup.PowerupType.PT_DailyCollectible3)
-			{
-				Vector3 offset = collectible.transform.position - game.mPlayer.transform.position;
-				towed = "; collectible " + Mathf.Round(offset.x) + " ahead, " + Mathf.Round(offset.z) + " left";
-			}
+			Vector3 offset = racing ? pickup.transform.position - game.mPlayer.transform.position : Vector3.zero;
+			string seen = Mathf.Round(offset.x) + " ahead, " + Mathf.Round(offset.z) + " left";
+			if (pickup.mType >= Powerup.PowerupType.PT_DailyCollectible1 && pickup.mType <= Powerup.PowerupType.PT_DailyCollectible3)
+				towed = racing ? "; collectible " + seen : "";
+			else if (offset.x > 0f)
+				ahead.Add(new KeyValuePair<float, string>(offset.magnitude, pickup.mType + " " + seen));
 		}
+		ahead.Sort((a, b) => a.Key.CompareTo(b.Key));
+		List<string> nearest = new List<string>();
+		foreach (KeyValuePair<float, string> pickup in ahead)
+		{
+			// The nearest three of each kind.
+			string kind = pickup.Value.Substring(0, pickup.Value.IndexOf(' ') + 1);
+			if (nearest.FindAll(n => n.StartsWith(kind)).Count < 3)
+				nearest.Add(pickup.Value);
+		}
+		if (nearest.Count > 0)
+			towed += "; pickups: " + string.Join(" | ", nearest);
 		return "state " + game.mCurrentState + (game.Paused() ? " (paused)" : "") + "; screens: " + screen + " [" + string.Join(" | ", items) + "]"
 			+ (sky.Count > 0 ? "; sky: [" + string.Join(" | ", sky) + "]" : "") + (preview.Count > 0 ? "; ship: " + string.Join(" | ", preview) : "") + (racing ? "; light " + game.mPlayer.CurrentLightLevel + ", height " + Mathf.Round(game.mPlayer.transform.position.y) : "")
 			+ (racing && music && music.isPlaying ? "; music: " + music.clip.name : "") + (moving.Count > 0 ? "; moving: " + string.Join(" | ", moving) : "") + towed

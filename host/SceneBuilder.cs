@@ -317,6 +317,8 @@ public static class SceneBuilder
 		SetupShipScreen(gui.screen_Player);
 		// The game-over screen's button to the Ship screen is its objectives panel's.
 		gui.screen_GameOver.configureShipBtn = gui.screen_Objectives.configureShipBtn;
+		// The launch menu's items lie in the grid of its list.
+		gui.screen_Launch.modeListContainerGrid = gui.screen_Launch.modeList.gameObject;
 		foreach (KeyValuePair<string, string[]> e in screenButtons)
 		{
 			GameObject button = Find(gui, e.Key);
@@ -335,6 +337,7 @@ public static class SceneBuilder
 			part.SetActive(true);
 		}
 		gui.userWorldMsg_Author.transform.SetParent(gui.userWorldMsg_WorldName.transform, false);
+		gui.screen_Options.LogInOutLabel.transform.SetParent(gui.screen_Options.LogInOutButton.transform, false);
 		SetupObjectives(gui);
 		foreach (KeyValuePair<string, string> e in named)
 			Part(Find(gui, e.Value).transform, e.Key, typeof(UILabel));
@@ -381,7 +384,7 @@ public static class SceneBuilder
 
 	/// <summary>
 	/// The dialogs' buttons lie in their grid, each with its label and key navigation; the labels that
-	/// the code leaves alone read as the scene has them. The rating dialog's slider reports its changes.
+	/// the code leaves alone read as the scene has them. The rating dialog's slider reports its changes and takes keys.
 	/// </summary>
 	static void SetupDialogs(NGUIManager gui)
 	{
@@ -398,6 +401,7 @@ public static class SceneBuilder
 		AddLabel(rating.okButton, "OK");
 		AddLabel(rating.cancelButton, "CANCEL");
 		rating.slider.onChange.Add(new EventDelegate(rating, "OnSliderChange"));
+		rating.slider.gameObject.AddComponent<UIKeyNavigation>();
 	}
 
 	/// <summary>
