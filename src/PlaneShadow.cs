@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// A planar shadow: the object is projected along the light's direction onto the shadow plane.
+/// The planar shadow of an object, cast by the light onto the shadow plane.
 /// WorldSpawnManager.SetupShadowComponent assigns the camera, light, plane and renderer.
 /// </summary>
 public class PlaneShadow : MonoBehaviour
@@ -11,10 +11,6 @@ public class PlaneShadow : MonoBehaviour
 	public Transform plane;
 	public Renderer objToProjectRenderer;
 
-	// Where the shadow falls on the plane, updated each frame while it is shown.
-	public Vector3 shadowPosition;
-	private bool shadowVisible = true;
-
 	public bool IsSetup
 	{
 		get { return cam != null && theLight != null && plane != null; }
@@ -22,24 +18,6 @@ public class PlaneShadow : MonoBehaviour
 
 	public void SetEnabled(bool visible)
 	{
-		shadowVisible = visible;
-	}
-
-	void LateUpdate()
-	{
-		if (!IsSetup || !shadowVisible)
-		{
-			return;
-		}
-
-		Vector3 lightDir = theLight.transform.forward;
-		// A light from below the horizon casts nothing onto the plane.
-		if (lightDir.y >= 0)
-		{
-			return;
-		}
-
-		Vector3 pos = objToProjectRenderer ? objToProjectRenderer.transform.position : transform.position;
-		shadowPosition = pos + lightDir * ((plane.position.y - pos.y) / lightDir.y);
+		enabled = visible;
 	}
 }

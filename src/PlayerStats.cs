@@ -1118,7 +1118,7 @@ public class PlayerStats : MonoBehaviour
         
         for (int i = 0; i < currentLevelDef.mUnlocks.Length; i++)
         {
-            // INVALID entries are placeholders and are not indexed into the unlock table.
+            // Undefined entries are placeholders and are not indexed into the unlock table.
             if (currentLevelDef.mUnlocks[i] != ItemID.Undefined)
             {
                 // Every level-ups should correspond to a new item unlock, we should also set items to unlocked appropriately.

@@ -248,7 +248,7 @@ public class WorldBrowser : MonoBehaviour, IHorizontalDraggable
 			}
 
 			// While the precache flag is dirty, every world is requested again, not only
-			// NotStarted ones.
+			// NotPrecached ones.
 			if (previewInfo.precacheMetadataState == WorldInfo.PrecacheState.NotPrecached || bWorldListPrecacheIsDirty)
 			{
 				Platform.PrecacheWorldInfoDetails(previewInfo, this.WorldInfoPrecached);

@@ -30,7 +30,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Serialization
 {
-	// A script names this namespace in a using directive; nothing in it is called.
+	// WorldSpawnManager names this namespace in a using directive, which needs a type in it; nothing uses the type.
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public sealed class FormerlySerializedAsAttribute : Attribute
 	{

@@ -40,42 +40,29 @@ namespace UnityEngine
 		public float maxDistance = 500f;
 
 		bool m_Playing;
-		bool m_Paused;
 		float m_StartTime;
-		float m_PausedAt;
 
 		float Elapsed
 		{
-			get { return (m_Paused ? m_PausedAt : Time.unscaledTime - m_StartTime) * Mathf.Abs(pitch); }
+			get { return (Time.unscaledTime - m_StartTime) * Mathf.Abs(pitch); }
 		}
 
 		float ClipLength { get { return clip != null ? clip.length : 0f; } }
 
 		public bool isPlaying
 		{
-			get { return m_Playing && !m_Paused && clip != null && (loop || Elapsed < ClipLength); }
+			get { return m_Playing && clip != null && (loop || Elapsed < ClipLength); }
 		}
 
 		public void Play()
 		{
 			m_Playing = true;
-			m_Paused = false;
 			m_StartTime = Time.unscaledTime;
 		}
 
 		public void Stop()
 		{
 			m_Playing = false;
-			m_Paused = false;
-		}
-
-		public void Pause()
-		{
-			if (m_Playing && !m_Paused)
-			{
-				m_PausedAt = Time.unscaledTime - m_StartTime;
-				m_Paused = true;
-			}
 		}
 
 		/// <summary>A one-shot does not change the source's clip or play state.</summary>
