@@ -107,7 +107,7 @@ public class AIShip : SpawnObjectScriptBase
 
 		Vector3 oldPos = transform.position;
 
-		m_CurrentSteerValue = CalculateSteering( transform.position, m_CurrentSteerValue );
+		UpdateSteering();
 		mTurnAccel = m_TurnAccelMax * m_CurrentSteerValue;
 
 		float distAhead = transform.position.x - m_Player.transform.position.x;

@@ -6,13 +6,15 @@ public class DropObjectHelper : MonoBehaviour {
 
 	private bool bMoving = false;
 	private Vector3 mVelocity;
+	private Transform mParent;
 
 	/// <summary>
-	/// Detaches first, then restarts the coroutine so a second drop never runs two integrations on
-	/// the same object.
+	/// Keeps the parent for measuring its speed and detaches first, then restarts the coroutine so a
+	/// second drop never runs two integrations on the same object.
 	/// </summary>
 	public void DoDrop(GE_DropObject parameters) {
 
+		mParent = transform.parent;
 		transform.parent = null;
 
 		StopCoroutine("DoDrop_Internal");
@@ -23,12 +25,12 @@ public class DropObjectHelper : MonoBehaviour {
 	private IEnumerator DoDrop_Internal(GE_DropObject parameters) {
 		
 		bMoving = true;
+		mVelocity = Vector3.zero;
 
-		// The parent was cleared in DoDrop before this coroutine started, so this lookup finds no
-		// parent and the velocity is left unchanged.
+		// The parent was kept in DoDrop before it was cleared, so its speed can still be measured.
 		if(parameters.addParentVelocityFactor > 0.0f) {
 
-			Transform parentTransform = transform.parent;
+			Transform parentTransform = mParent;
 			if(parentTransform) {
 
 				Vector3 startPos = parentTransform.position;

@@ -1066,6 +1066,7 @@ public class GameState : MonoBehaviour
         }
 
         StartCoroutine(ReturedToMenuCleanup(loadedWorldSceneName));
+        loadedWorldSceneName = null;
     }
 
 
@@ -1074,7 +1075,7 @@ public class GameState : MonoBehaviour
         // The scene is unloaded before unused assets are released so its assets count as unused.
         if (unloadSceneName != null)
         {
-            yield return SceneManager.UnloadSceneAsync(loadedWorldSceneName);
+            yield return SceneManager.UnloadSceneAsync(unloadSceneName);
         }
 
         yield return Resources.UnloadUnusedAssets();
@@ -1493,6 +1494,10 @@ public class GameState : MonoBehaviour
             {
                 Debug.LogError("Couldn't find precached worldDef for :" + worldInfo.localFile.name);
 
+                SetVRViewBlockEnabled(false);
+                NGUIManager.Instance().DialogClose();
+                if (onFailed != null)
+                    onFailed();
                 yield break;
             }
 
@@ -1910,8 +1915,8 @@ public class GameState : MonoBehaviour
 
         SetVRViewBlockEnabled(true);
 
-        // Nothing here calls OnFinishedSetup, so this loop keeps waiting and the lines after it
-        // are never reached.
+        // No device setup step is here: the device that XR loaded is read below.
+        OnFinishedSetup();
         while (!finishedSetup)
             yield return null;
 

@@ -84,7 +84,7 @@ public class MovementManager : MonoBehaviour
 		Vector3 movingStartPos = movingTransform.localPosition;
 
 		Vector3 moveStartOffset = movingStartPos;
-		moveInstance.moveTargetTransform = targetObject.transform;
+		moveInstance.moveTargetTransform = targetObject ? targetObject.transform : null;
 
 		if (targetObject && targetObject != moveObject.gameObject)
 		{
@@ -239,7 +239,7 @@ public class MovementManager : MonoBehaviour
 				//offset the startoffset if not self target
 				if (targetTransform != null && targetTransform != movingTransform)
 				{
-					moveStartOffset = targetTransform.localPosition + instance.moveStartOffsetPos;
+					moveStartOffset = targetTransform.position + instance.moveStartOffsetPos;
 				}
 				//update target position if not self target
 				if (!moveTargetIsSelf)
@@ -292,6 +292,10 @@ public class MovementManager : MonoBehaviour
 		{
 			//recalculate the target pos
 			instance.targetPosition = CalcTargetPosWorld(targetTransform, targetOffset, targetOffsetSpace);
+			if (movingTransformHasParent)
+			{
+				instance.targetPosition = movingTransform.parent.transform.InverseTransformPoint(instance.targetPosition);
+			}
 
 			//accelerate is a special case, accelerates until reaching the target and stops
 			Vector3 deltaPosition = instance.targetPosition - movingTransform.localPosition;
@@ -310,7 +314,7 @@ public class MovementManager : MonoBehaviour
 				}
 			
 				//set the position
-				instance.movingObject.myTransform.localPosition = movingTransform.position + instance.velocity * deltaTime;
+				instance.movingObject.myTransform.localPosition = movingTransform.localPosition + instance.velocity * deltaTime;
 				UpdateFacingRotation(instance.movementParms, instance.velocity, movingTransform);
 			}
 		}

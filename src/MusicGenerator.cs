@@ -379,7 +379,7 @@ public class MusicGenerator : MonoBehaviour {
             source.Play();
 			FadeMusic(0.2f, 5);
 
-			FadeMusic(0.0f, 1.0f);
+			FadeMusic(0.0f, 1.0f, 2);
         }
         else
         {

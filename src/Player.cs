@@ -785,11 +785,11 @@ public class Player : MonoBehaviour {
 		
 		if (mGlowMesh) {
 			shipGlowMaterial = mGlowMesh.material;
+			mGlowMesh.material = shipGlowMaterial;
 		} else {
 			Debug.Log("mGlowMesh was null!");
 		}
 		
-		mGlowMesh.material = shipGlowMaterial;
 		
 		
 		trailTwister = GetComponent<TrailTwist>();
@@ -1793,6 +1793,7 @@ public class Player : MonoBehaviour {
 		}
 		
 		GameObject camPivot = new GameObject("DeathSequenceObject");
+		GameState.Instance().spawnManager.AddRoundCleanupObj(camPivot);
 		camPivot.transform.position = myT.position;
 		camPivot.transform.parent = myT;
 		mCamera.parent = camPivot.transform;
@@ -1868,6 +1869,7 @@ public class Player : MonoBehaviour {
                 // Hits less than 0.1 seconds apart are one glance, so stats, sounds and shakes
                 // fire once per scrape.
                 bool consecutiveHit = Time.time - mLastGlanceTime < 0.1f;
+                mLastGlanceTime = Time.time;
 
                 Vector3 dropShipPos = myT.position + (myT.rotation * character.center);
 				Vector3 impactNormal = (hit.point - dropShipPos);
@@ -1958,7 +1960,6 @@ public class Player : MonoBehaviour {
 				
                 if (!consecutiveHit && !inShieldCoroutine)
                 {
-                    mLastGlanceTime = Time.time;
                     StatsLogic().UpdateStat(Stats(), PlayerStatType.Collisions, 1);
                     if (!Dead() && Sound_ScrapeBuilding) {
                     	this.MusicGenerator().PlayOneShotFX(Sound_ScrapeBuilding,

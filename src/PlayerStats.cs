@@ -1268,10 +1268,10 @@ public class PlayerStats : MonoBehaviour
     public void ForceToLevelWithObjectives(PlayerCurrentStats stats, int level)
     {
         // while the stats aren't at the level we want them, just keep cycling through objectives -- this is a cheat/dev tool anyway, so doing it like this gives the exact state that would result from just playing the game
-        while (stats.Level < level)
+        while (stats.Level < level && !IsMaxLevel(stats))
         {
             // Each pass completes up to 3, 2 and 1 objectives in slots 0, 1 and 2. The loop ends
-            // only once the requested level is reached.
+            // once the requested level or the maximum level is reached.
             CompleteSomeObjectives(stats, 0, 3, level);
             CompleteSomeObjectives(stats, 1, 2, level);
             CompleteSomeObjectives(stats, 2, 1, level);

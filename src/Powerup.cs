@@ -217,7 +217,7 @@ public class Powerup : SpawnObjectScriptBase
 			Powerup_RandomSpawner.RecyclePowerup(mySpawnerPrefabIndex, this.gameObject);
 		}
 		else if ((int)this.mType >= (int)Powerup.PowerupType.PT_DailyCollectible1 &&
-				 (int)this.mType < (int)Powerup.PowerupType.PT_DailyCollectible3)
+				 (int)this.mType <= (int)Powerup.PowerupType.PT_DailyCollectible3)
 		{
 			Destroy(this.gameObject); //don't recycle collectibles
 		}

@@ -188,7 +188,7 @@ public class Powerup_RandomSpawner : SpawnObjectScriptBase
 		Powerup pu = powerup.GetComponent<Powerup>();
 		//Only recycle normal ones for now
 		if ((int)pu.mType >= (int)Powerup.PowerupType.PT_DailyCollectible1 &&
-			(int)pu.mType < (int)Powerup.PowerupType.PT_DailyCollectible3)
+			(int)pu.mType <= (int)Powerup.PowerupType.PT_DailyCollectible3)
 		{
 			Destroy(powerup);
 			return;
@@ -344,13 +344,14 @@ public class Powerup_RandomSpawner : SpawnObjectScriptBase
 		{
 			if (forceSpawnPrefab == -1)
 			{
-				// Each candidate is tested in turn against its share of the total weight; the last
+				// One draw over the total weight picks the candidate whose share it falls in; the last
 				// one is the fallback, so a valid list always yields a pick.
+				float pick = GameRandom.Range(0.0f, totalWeight);
 				for (int i = 0; i < validPowerupIndices.Count; i++)
 				{
-					float frequency = powerupPrefabs[validPowerupIndices[i]].mFrequency / totalWeight;
+					pick -= powerupPrefabs[validPowerupIndices[i]].mFrequency;
 					if (i == validPowerupIndices.Count - 1 ||
-						GameRandom.Range(0.0f, 1.0f) < frequency)
+						pick < 0.0f)
 					{
 						prefabIndex = validPowerupIndices[i];
 						break;

@@ -561,7 +561,8 @@ public class SunPivot : MonoBehaviour
 
 	public float GetCurrentIntensity()
 	{
-		float num = worldDef.sunLightDefaultIntensity;
+		// Shadow halves the default, as Update sets it.
+		float num = worldDef.sunLightDefaultIntensity * (inShadow ? 0.5f : 1f);
 		for (int i = 0; i < mLightAndColorOverrides.Count; i++)
 		{
 			LightOverrideInstance lightOverrideInstance = mLightAndColorOverrides[i];

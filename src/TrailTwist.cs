@@ -12,6 +12,8 @@ public class TrailTwist : MonoBehaviour
 
 	private Vector3[][] newVertPos;
 
+	private float[] origWidth;
+
 	public Transform rootTransform;
 
 	public MeshFilter[] newMeshes;
@@ -27,6 +29,7 @@ public class TrailTwist : MonoBehaviour
 		origVertPos = new Vector3[twistObjects.Length][];
 		newVertPos = new Vector3[twistObjects.Length][];
 		newMeshes = new MeshFilter[twistObjects.Length];
+		origWidth = new float[twistObjects.Length];
 		for (int i = 0; i < twistObjects.Length; i++)
 		{
 			MeshFilter component = twistObjects[i].GetComponent<MeshFilter>();
@@ -34,6 +37,7 @@ public class TrailTwist : MonoBehaviour
 			{
 				newMeshes[i] = component;
 				Vector3[] vertices = component.sharedMesh.vertices;
+				origWidth[i] = component.sharedMesh.bounds.extents.x * 2f;
 				origVertPos[i] = new Vector3[vertices.Length];
 				newVertPos[i] = new Vector3[vertices.Length];
 				for (int j = 0; j < vertices.Length; j++)
@@ -59,15 +63,15 @@ public class TrailTwist : MonoBehaviour
 	{
 		for (int i = 0; i < twistObjects.Length; i++)
 		{
-			// Stops at the first object without a mesh filter, leaving later ones untwisted.
+			// Skips an object without a mesh filter and twists the later ones.
 			if (origVertPos[i] == null)
 			{
 				Debug.Log("Couldn't find origVertPos for TrailTwist.origVertPos " + i);
-				break;
+				continue;
 			}
 			MeshFilter meshFilter = newMeshes[i];
 			Transform trailTwistObj = twistObjects[i].transform;
-			float num = meshFilter.mesh.bounds.extents.x * 2f;
+			float num = origWidth[i];
 			for (int j = 0; j < origVertPos[i].Length; j++)
 			{
 				Vector3 vector = origVertPos[i][j];

@@ -82,4 +82,16 @@ public class CollisionTests : GameTest
 		}
 		return null;
 	}
+
+	[Fact]
+	public void ABuildingBetweenTheShipAndTheSunDimsTheSunlight()
+	{
+		StartGame();
+		Program.Command("click NGUIScreen_Launch.OnClickedPlayButton");
+		Player ship = GameState.Instance().mPlayer;
+		SunPivot sun = GameState.Instance().sunPivot;
+		Steer(() => BuildingLane(ship.transform.position), () => sun.InShadow());
+		Assert.True(sun.InShadow());
+		Assert.Equal(GameState.Instance().worldDef.sunLightDefaultIntensity * 0.5f, sun.mSunLight.intensity);
+	}
 }
