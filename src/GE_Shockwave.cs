@@ -35,7 +35,7 @@ public class GE_Shockwave : GameEventBase
 		}
 
 		GameObject sourceObj = FindObjectFromLink(sourceObject, obj, contextID);
-		Transform playerT = GameState.Instance().mPlayer.transform;
+		Transform playerT = GameState.Instance().mPlayer ? GameState.Instance().mPlayer.transform : null;
 		GameObject explosionObj = null;
 
 		if (sourceObj)
@@ -115,7 +115,7 @@ public class GE_Shockwave : GameEventBase
 		// Saved so a later hit can tell whether the source was recycled into another chunk.
 		int sourceScriptableChunkIdx = sourceScriptable.spawnedChunkIdx;
 		float timeLeft = duration;
-		Vector3 lastPlayerPos = playerT.position;
+		Vector3 lastPlayerPos = playerT ? playerT.position : Vector3.zero;
 
 		while (timeLeft >= 0.0f)
 		{
@@ -195,14 +195,14 @@ public class GE_Shockwave : GameEventBase
 	}
 
 	/// <summary>
-	/// Clamps the closest point on the segment to the ends; a zero-length segment divides by zero,
-	/// giving NaN for u.
+	/// Clamps the closest point on the segment to the ends; a zero-length segment, a player standing
+	/// still, is tested at its start point.
 	/// </summary>
 	bool DoesLineSegmentIntersectSphere(Vector3 LinePointStart, Vector3 LinePointEnd, Vector3 SphereCenter, float SphereRadius)
 	{
 		Vector3 LSE = LinePointEnd - LinePointStart;
 		float LineMagnitudeSquared = LSE.sqrMagnitude;
-		float u = (((SphereCenter.x - LinePointStart.x) * LSE.x) + ((SphereCenter.y - LinePointStart.y) * LSE.y) + ((SphereCenter.z - LinePointStart.z) * LSE.z)) / LineMagnitudeSquared;
+		float u = LineMagnitudeSquared > 0.0f ? (((SphereCenter.x - LinePointStart.x) * LSE.x) + ((SphereCenter.y - LinePointStart.y) * LSE.y) + ((SphereCenter.z - LinePointStart.z) * LSE.z)) / LineMagnitudeSquared : 0.0f;
 		if (u < 0.0f)
 			u = 0.0f;
 		if (u > 1.0f)

@@ -87,7 +87,10 @@ public class GameEventBase
 				{
 					Debug.LogError("Player was null in GameEventBase.FindObjectFromLink! This shouldn't happen. sourceObj:" + sourceObj.name);
 				}
-				result = GameState.Instance().mPlayer.gameObject;
+				else
+				{
+					result = GameState.Instance().mPlayer.gameObject;
+				}
 				break;
 			case GameObjectType.NamedObject:
 				result = GameObject.Find(link.optionalObjectName + contextID);
@@ -193,6 +196,7 @@ public class GameEventBase
 					// Stop after removing a row so the loop never reads past the shortened list
 					// this frame.
 					conditions.conditions.RemoveAt(i);
+					GUILayout.EndHorizontal();
 					break;
 				}
 

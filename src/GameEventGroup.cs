@@ -68,8 +68,8 @@ public class GameEventGroup : GameEventBase {
 					yield break;
 				}
 
-				// A child whose requirements fail still costs one frame, so every pass through the
-				// list takes at least as many frames as it has children.
+				// A child that is missing or whose requirements fail still costs one frame, so every
+				// pass through the list takes at least as many frames as it has children.
 				if(e != null) {
 					if(e.MeetsRequirements()) {
 						// Each child coroutine is started on the source and awaited, so children
@@ -77,8 +77,13 @@ public class GameEventGroup : GameEventBase {
 						yield return source.StartCoroutine(e.Execute(source, contextID));
 					} else
 						yield return null;
-				}
+				} else
+					yield return null;
 			}
+
+			// An empty list also waits a frame, so a repeating group never loops within one frame.
+			if(events.Count == 0)
+				yield return null;
 
 			// repeatCount starts at 0, so with Count the list runs repeatVal times: for repeatVal
 			// 3, checks at 0 and 1 pass and the check at 2 fails.
@@ -216,16 +221,19 @@ public class GameEventGroup : GameEventBase {
 								// the list becomes empty.
 								events.RemoveAt(eventIndex);
 								selectedChildIndex = Mathf.Clamp(selectedChildIndex, 0, events.Count-1);
+								GUILayout.EndHorizontal();
 								break;
 							} else if(eventIndex > 0 && GUILayout.Button("^", "ListButtonMod", GUILayout.Width(30))) {
 								events.Remove(t);
 								events.Insert(eventIndex-1, t);
 								selectedChildIndex -= 1;
+								GUILayout.EndHorizontal();
 								break;
 							} else if(eventIndex < numEvents-1 && GUILayout.Button("v", "ListButtonMod", GUILayout.Width(30))) {
 								events.Remove(t);
 								events.Insert(eventIndex+1, t);
 								selectedChildIndex += 1;
+								GUILayout.EndHorizontal();
 								break;
 							}
 						}

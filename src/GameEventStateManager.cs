@@ -210,8 +210,8 @@ public class GameEventStateManager : MonoBehaviour
 			evt = evt.FindDirectChild(pieces[i]);
 		}
 
-		// couldn't find it, so check shared world
-		if (evt == null)
+		// couldn't find it, so check shared world, when it loaded
+		if (evt == null && sharedEventContainer != null)
 		{
 			evt = sharedEventContainer.gameEvents.rootGroup;
 

@@ -173,25 +173,25 @@ public class SpawnableEditor : MonoBehaviour
 						z = Mathf.Min( -0.1f, z + scroll );
 						previewCamera.transform.localPosition = new Vector3( pos.x, pos.y, z );
 					}
+				}
 
-					  //need this position to be on the scale that we set in the texture
-					if( Input.GetMouseButton( 0 ) ) 
-					{ 
-						Vector2 dragging = mouseInViewport - previewWindowMousePosLast;
+				  //need this position to be on the scale that we set in the texture
+				if( Input.GetMouseButton( 0 ) && viewportRect.Contains( mouseInViewport ) ) 
+				{ 
+					Vector2 dragging = mouseInViewport - previewWindowMousePosLast;
 
-						// A zero last position marks the start of a drag, so the first frame only
-						// records the position instead of jumping.
-						if( dragging != Vector2.zero && previewWindowMousePosLast != Vector2.zero )
-						{
-							editor.RotatePreviewCamera( dragging, previewCamera );
-						}
-
-						previewWindowMousePosLast = mouseInViewport;
-					}
-					else
+					// A zero last position marks the start of a drag, so the first frame only
+					// records the position instead of jumping.
+					if( dragging != Vector2.zero && previewWindowMousePosLast != Vector2.zero )
 					{
-						previewWindowMousePosLast = Vector2.zero;
+						editor.RotatePreviewCamera( dragging, previewCamera );
 					}
+
+					previewWindowMousePosLast = mouseInViewport;
+				}
+				else
+				{
+					previewWindowMousePosLast = Vector2.zero;
 				}
 
 			GUILayout.BeginHorizontal();
@@ -355,6 +355,9 @@ public class SpawnableEditor : MonoBehaviour
 								// changed.
 								SelectCurrentChild( i );
 								UpdateSpawnObject();		// remove from preview
+								GUI.color = Color.white;
+								GUILayout.EndVertical();
+								GUILayout.EndHorizontal();
 								break;	// we're outside the list bounds at this point.. go out before the loop mucks anything up
 							}
 							GUI.color = Color.white;

@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -33,5 +34,40 @@ public class ProgressionTests : GameTest
 		Vector3 start = spawned.transform.position;
 		Program.Run(3f, () => spawned.transform.position != start);
 		Assert.NotEqual(start, spawned.transform.position);
+	}
+
+	[Fact]
+	public void ShockwaveHitsAShipStandingStill()
+	{
+		StartGame();
+		Program.Command("click NGUIScreen_Launch.OnClickedPlayButton");
+		// Once the sun has set the ship stays where it stopped.
+		Program.Run(300f, () => GameState.Instance().mCurrentState == CurrentGameState.GS_GameOver);
+		Program.Run(2f);
+		Vector3 ship = GameState.Instance().mPlayer.transform.position;
+
+		SpawnObjectScriptBase source = new GameObject("Blast").AddComponent<SpawnObjectScriptBase>();
+		source.transform.position = ship + new Vector3(100, 0, 0);
+		GE_Shockwave wave = new GE_Shockwave();
+		wave.sourceObject.type = GameObjectType.EventSource;
+		wave.endRadius = 1000;
+		wave.hitPlayerEventID = "Rumble";
+		Assert.False(ThinksquirrelSoftware.Utilities.CameraShake.isShaking);
+		GameEventStateManager.Instance().ExecuteEvent(wave, source);
+		Program.Run(2f, () => ThinksquirrelSoftware.Utilities.CameraShake.isShaking);
+		Assert.Equal(ship, GameState.Instance().mPlayer.transform.position);
+		Assert.True(ThinksquirrelSoftware.Utilities.CameraShake.isShaking);
+	}
+
+	[Fact]
+	public void RepeatingEmptyEventGroupLetsTheFrameEnd()
+	{
+		StartGame();
+		Program.Command("click NGUIScreen_Launch.OnClickedPlayButton");
+		SpawnObjectScriptBase source = new GameObject("Idle").AddComponent<SpawnObjectScriptBase>();
+		GameEventGroup group = new GameEventGroup("Idle");
+		group.bRepeat = true;
+		// Started on a thread, so a group that never yields fails the wait instead of hanging the run.
+		Assert.True(Task.Run(() => GameEventStateManager.Instance().ExecuteEvent(group, source)).Wait(5000));
 	}
 }
