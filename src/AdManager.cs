@@ -36,7 +36,7 @@ public class AdManager : MonoBehaviour
 
 	public static void InitAds()
 	{
-		// With no network the flag stays false, so InitalizeThenPlayAd keeps yielding each frame.
+		// With no network the flag stays false, so InitalizeThenPlayAd tries again each frame.
 		if ( Application.internetReachability == NetworkReachability.NotReachable ) // no internet. bail silently.
 		{
 			return;
@@ -59,6 +59,7 @@ public class AdManager : MonoBehaviour
 		while ( !mInitalized )
 		{
 			yield return null;
+			InitAds();
 		}
 		// clean out ngui retardedness
 		NGUIManager.Instance().DialogClose();
@@ -86,10 +87,10 @@ public class AdManager : MonoBehaviour
 			return -1;
 		}
 
-		// AD_RESET_TIME hours after the last watch, compared by hour of day only.
+		// Whole hours, rounded up, until AD_RESET_TIME hours after the last watch; 0 or less once passed.
 		DateTime lastAdTime = new DateTime( lastTime ).AddHours( AD_RESET_TIME );
 
-		return lastAdTime.Hour - DateTime.Now.Hour;
+		return (int)Math.Ceiling( ( lastAdTime - DateTime.Now ).TotalHours );
 	}
 	public static void WatchedAdForTris()
 	{

@@ -274,27 +274,23 @@ public class ControllerProfiles {
         xbox360wirelessProfile.HumanReadableName = "XBOX One (Wireless)";
         xbox360wirelessProfile.ID = "360wireless";
         xbox360wirelessProfile.Keywords = new string[] { "xbox one", "Controller (XBOX One For Windows)" };
-        // Button numbers differ from the wired profile, but the glyphs reuse the 360_ sprites.
+        // Button numbers are the wired profile's, as are the 360_ glyphs; the d-pad comes as axes 6 and 7.
         xbox360wirelessProfile.ButtonMappings = new Dictionary<KeyCode, string>()
         {
-            {KeyCode.JoystickButton16, "360_a"},
-            {KeyCode.JoystickButton17, "360_b"},
-            {KeyCode.JoystickButton18, "360_x"},
-            {KeyCode.JoystickButton19, "360_y"},
+            {KeyCode.JoystickButton0, "360_a"},
+            {KeyCode.JoystickButton1, "360_b"},
+            {KeyCode.JoystickButton2, "360_x"},
+            {KeyCode.JoystickButton3, "360_y"},
 
-            {KeyCode.JoystickButton13, "360_lb"},
-            {KeyCode.JoystickButton14, "360_rb"},
+            {KeyCode.JoystickButton4, "360_lb"},
+            {KeyCode.JoystickButton5, "360_rb"},
 
-            {KeyCode.JoystickButton10, "360_Back"},
-            {KeyCode.JoystickButton9, "360_Alt_Start"},
+            {KeyCode.JoystickButton6, "360_Back"},
+            {KeyCode.JoystickButton7, "360_Alt_Start"},
 
-            {KeyCode.JoystickButton11, "360_stick_l"},
-            {KeyCode.JoystickButton12, "360_stick_r"},
+            {KeyCode.JoystickButton8, "360_stick_l"},
+            {KeyCode.JoystickButton9, "360_stick_r"},
 
-            {KeyCode.JoystickButton5, "360_dpad_u"},
-            {KeyCode.JoystickButton6, "360_dpad_d"},
-            {KeyCode.JoystickButton7, "360_dpad_l"},
-            {KeyCode.JoystickButton8, "360_dpad_r"},
             {KeyCode.JoystickButton15, "360_bigbutton"}
         };
         xbox360wirelessProfile.AxisMappings = new Dictionary<string, string>()

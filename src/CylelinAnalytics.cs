@@ -112,18 +112,17 @@ public class CylelinAnalytics : MonoBehaviour
 
 
     /// <summary>
-    /// Reloading here means time counted since the last save is thrown away when play restarts.
+    /// Saves the running total before reloading it, so only its fraction of a second is lost.
     /// </summary>
-    public static void StartPlaying() { playtimeSeconds = SaveGame.GetInt("playtimeSeconds", 0); playing = true; }
+    public static void StartPlaying() { SavePlaytime(); playtimeSeconds = SaveGame.GetInt("playtimeSeconds", 0); playing = true; }
     public static void StopPlaying() { playing = false; }
 
     /// <summary>
-    /// Clears key "playtime", not "playtimeSeconds", so the saved total survives until the next
-    /// SavePlaytime overwrites it.
+    /// Clears the saved total as well, so StartSession and StartPlaying reload zero.
     /// </summary>
     public static void ResetPlaytime()
     {
-        SaveGame.SetInt("playtime", 0);
+        SaveGame.SetInt("playtimeSeconds", 0);
         playtimeSeconds = 0;
         startPlayTime = Time.time;
     }

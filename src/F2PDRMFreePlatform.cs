@@ -106,7 +106,7 @@ public class F2PDRMFreePlatform : MonoBehaviour, IPlatform {
 
     /// <summary>
     /// Writes the whole dictionary as a list of key/value pairs, replacing the previous file.
-    /// onComplete is never invoked by this method.
+    /// onComplete is invoked once the file is written, not when the save fails.
     /// </summary>
     public IEnumerator DoSaveLocal(Dictionary<string, System.Object> data, System.Action onComplete)
     {
@@ -129,6 +129,8 @@ public class F2PDRMFreePlatform : MonoBehaviour, IPlatform {
             if (buffer != null)
             {
                 File.WriteAllBytes(saveFileLocation, buffer);
+                if (onComplete != null)
+                    onComplete();
                 // A yield inside a try with a catch clause is not allowed in C#, so only yield
                 // break is used there.
                 yield break;

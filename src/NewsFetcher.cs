@@ -69,16 +69,24 @@ public class NewsFetcher : MonoBehaviour
 			Debug.Log("Get latests news Failed for some reason.");
 			if (listener != null)
 				listener.OnNewsFailed(www.error);
+			www.Dispose();
 			yield break;
 		}
 
 
 		string newsContents = www.text;
+		www.Dispose();
 
 
 		if (newsContents != null)
 		{
-			IList advertIDArray = (IList)Json.Deserialize(newsContents);
+			IList advertIDArray = Json.Deserialize(newsContents) as IList;
+			if (advertIDArray == null)
+			{
+				if (listener != null)
+					listener.OnNewsFailed("news is not a JSON array");
+				yield break;
+			}
 
 			List<NewsItem> parsedNews = new List<NewsItem>(advertIDArray.Count);
 			int foundNewsCount = 0;

@@ -328,6 +328,7 @@ public class RTSInput : MonoBehaviour
         cInput.ChangeKey("MenuPageLeft", cInput.GetText("MenuPageLeft", 1), mappings["MenuPageLeft"]);
         cInput.ChangeKey("MenuPageRight", cInput.GetText("MenuPageRight", 1), mappings["MenuPageRight"]);
         cInput.ChangeKey("CameraToggle", cInput.GetText("CameraToggle", 1), mappings["CameraToggle"]);
+        cInput.ChangeKey("VRCamReset", cInput.GetText("VRCamReset", 1), mappings["VRCamReset"]);
 
     }
 

@@ -442,6 +442,14 @@ public class SaveGame : MonoBehaviour
 			string progressStat = PlayerStats.STATNAME_OBJECTIVE_PROGRESS + i;
 			string slotStat = PlayerStats.STATNAME_OBJECTIVE_SLOT + i;
 			
+			// a slot missing on either side was merged above with its progress like any other key
+			object localTmp = null;
+			local.TryGetValue(slotStat, out localTmp);
+			if(tmp == null || localTmp == null)
+			{
+				continue;
+			}
+			
 			int currentSlot = (int)result[slotStat];	
 			int localSlot = (int)local[slotStat];
 			int remoteSlot = (int)remote[slotStat];
@@ -468,11 +476,13 @@ public class SaveGame : MonoBehaviour
 		string lvlStat = PlayerStats.STATNAME_LEVEL;
 		string xpStat = PlayerStats.STATNAME_XP_TO_NEXT_LEVEL;
 		
-		int localLvl = (int)local[lvlStat];
-		int remoteLvl = (int)remote[lvlStat];
+		// a missing level or xp counts as 0
+		object tmpVal = null;
+		int localLvl = local.TryGetValue(lvlStat, out tmpVal) && tmpVal != null ? (int)tmpVal : 0;
+		int remoteLvl = remote.TryGetValue(lvlStat, out tmpVal) && tmpVal != null ? (int)tmpVal : 0;
 	
-		int localXP = (int)local[xpStat];
-		int remoteXP = (int)remote[xpStat];
+		int localXP = local.TryGetValue(xpStat, out tmpVal) && tmpVal != null ? (int)tmpVal : 0;
+		int remoteXP = remote.TryGetValue(xpStat, out tmpVal) && tmpVal != null ? (int)tmpVal : 0;
 		
 		// use the remote xp if the remote level is higher
 		if(remoteLvl > localLvl)

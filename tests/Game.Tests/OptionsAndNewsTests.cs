@@ -92,4 +92,18 @@ public class OptionsAndNewsTests : GameTest
 			server.Stop();
 		}
 	}
+
+	[Fact]
+	public void WirelessPadProfileShowsItsButtonGlyphs()
+	{
+		StartGame();
+		Program.Command("click NGUIScreen_Launch.OnClickedOptionsButton");
+		Program.Command("click NGUIScreen_Options.onClickProfile_Next");
+		Program.Command("click NGUIScreen_Options.onClickProfile_Next");
+		Transform rows = NGUIManager.Instance().screen_Options.inputButtonList.transform;
+		Assert.Equal("XBOX One (Wireless)", NGUIManager.Instance().screen_Options.controllerProfileLabel.text);
+		// Row 0 is Jump, row 7 Pause.
+		Assert.Equal("[c][FFFFFF]360_a[-][/c]", rows.Find("0/btn_1/label").GetComponent<UILabel>().text);
+		Assert.Equal("[c][FFFFFF]360_Alt_Start[-][/c]", rows.Find("7/btn_1/label").GetComponent<UILabel>().text);
+	}
 }

@@ -72,4 +72,35 @@ public class SaveTests : GameTest
 		Assert.True(PurchaseInventorySave.PlayerOwnsShip(2));
 		Assert.Equal(1, PurchaseInventorySave.GetInt("gameversion", 0));
 	}
+
+	[Fact]
+	public void LocalSaveReportsCompletion()
+	{
+		StartGame();
+		bool called = false;
+		GameState.Instance().StartCoroutine(Platform.DoSaveLocal(SaveGame.LocalSaveData(), () => called = true));
+		Engine.Step(Program.FRAME_TIME);
+		Assert.True(called);
+	}
+
+	// The in-app store's ad row shows the hours left of the saved ad watch's cooldown, counted across days.
+	[Theory]
+	[InlineData(-25, "Free")]
+	[InlineData(-1, "1 hr")]
+	public void SavedAdWatchCooldownCountsWholeDates(int hoursAgo, string shown)
+	{
+		Environment.SetEnvironmentVariable("GAME_NET_REDIRECT", "http://127.0.0.1:9");
+		try
+		{
+			StartGame();
+			SaveGame.SetLong("lastAdForTri", DateTime.Now.AddHours(hoursAgo).Ticks);
+			Program.Command("click Store");
+			Program.Command("click NGUIScreen_Store.OnClickAddTri");
+			Assert.Equal(new[] { "Free Tris", shown }, NGUIManager.Instance().screen_IAPStore.m_StoreItems.transform.GetChild(3).GetComponentsInChildren<UILabel>().Select(l => l.text));
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("GAME_NET_REDIRECT", null);
+		}
+	}
 }
