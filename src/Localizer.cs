@@ -19,6 +19,11 @@ public class Localizer : MonoBehaviour
 	{
 		OnLanguageChanged();	
 	}
+
+	void OnDestroy()
+	{
+		StringManager.OnLoadStrings -= ( OnLanguageChanged );
+	}
 	
 	void OnLanguageChanged ()
 	{

@@ -59,12 +59,12 @@ public class NGUIManager : MonoBehaviour
 			// changes do not move or re-enable it.
 			if (!relayInfoInitialized)
 			{
-				relayInfoPrefab.SetActive(false);		
-				// do we want to show the relay info?
-				relayInfoPrefab.transform.parent = null;
+				runInfoPrefab.SetActive(false);		
+				// do we want to show the run info?
+				runInfoPrefab.transform.parent = null;
 				relayInfoInitialized = true;
 			}
-			return relayInfoPrefab;
+			return runInfoPrefab;
 		}
 
 		[System.NonSerialized]
@@ -523,7 +523,7 @@ public class NGUIManager : MonoBehaviour
         {
             if (lockedButtonSelection)
             {
-                UIButtonKeys uiButKeys = lockedButtonSelection.GetComponent<UIButtonKeys>();
+                UIKeyNavigation uiButKeys = lockedButtonSelection.GetComponent<UIKeyNavigation>();
                 uiButKeys.onLeft = lockedButtonKeyDirections[0];
                 uiButKeys.onRight = lockedButtonKeyDirections[1];
                 uiButKeys.onUp = lockedButtonKeyDirections[2];
@@ -541,10 +541,9 @@ public class NGUIManager : MonoBehaviour
 
         private IEnumerator MonitorSelectionLock()
         {
-            GameObject selected = controllerSelectedObject;
             while (lockedButtonSelection != null)
             {
-                if (selected != lockedButtonSelection)
+                if (controllerSelectedObject != lockedButtonSelection)
                 {
                     SetSelectedObject(lockedButtonSelection);
                 }

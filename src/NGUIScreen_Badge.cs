@@ -149,8 +149,8 @@ public class NGUIScreen_Badge : MonoBehaviour
                 ItemID itemID = decalList[x];
                 ItemUnlock unlock = statsLogic.GetItemUnlock(itemID);
 
-                // Decals with no unlock entry are left out, so list positions can drift from
-                // decalList positions when any lookup returns null.
+                // Decals with no unlock entry are left out, so a row's position counts only the
+                // decals that have one.
                 if (unlock != null)
                 {
                     string displayTitle = "LOCKED";
@@ -213,9 +213,9 @@ public class NGUIScreen_Badge : MonoBehaviour
         PlayerStats statsLogic = GameState.Instance().mStatsLogic;
         PlayerCurrentStats stats = GameState.Instance().mStats;
 
-        // The clicked child's name is parsed as an index into decalList, so the populator must
-        // name children by their position.
-        ItemID itemID = decalList[int.Parse(gobj.name)];
+        // The clicked child's name is parsed as its row position, so the populator must name
+        // children by their position; rows skip the decals with no unlock entry.
+        ItemID itemID = decalList.FindAll(d => statsLogic.GetItemUnlock(d) != null)[int.Parse(gobj.name)];
         ItemUnlock item = statsLogic.GetItemUnlock(itemID);
 
         if(isRightWing)

@@ -81,11 +81,14 @@ public class NGUIScreen_GameOver : NGUIScreen_Base
         if (kCurrentGameState != CurrentGameState.GS_GameOver)
             return;
 
-        int triCount = GameState.Instance().GetTriCount();
         // The tri count already includes this round's collection, so it is subtracted here to show
         // the pre-round total that the end sequence later counts up from.
-        triCount -= ThePlayer().roundStats.trisCollected;
-        totalTris.text = "tri-emoticon " + triCount.ToString("n0");
+        if (kRTS)
+        {
+            int triCount = kRTS.GetTriCount();
+            triCount -= ThePlayer().roundStats.trisCollected;
+            totalTris.text = "tri-emoticon " + triCount.ToString("n0");
+        }
 
         if (RaceTheSunRemoteSettings.GetInt("VirtualItemDiscountPrecent") > 0)
             m_StoreDiscountLabel.SetActive(true);
@@ -689,6 +692,7 @@ public class NGUIScreen_GameOver : NGUIScreen_Base
         m_RoundTrisParent.gameObject.SetActive(true);
         m_RoundTrisParent.gameObject.SendMessage("OnPress", true);
         m_RoundTrisCounter.text = "tri-emoticon:0";
+        m_TriCountUpCurrentValue = 0;
         yield return new WaitForSeconds(0.75f);
         float triCountUpTime = 0.75f;
 
@@ -726,6 +730,7 @@ public class NGUIScreen_GameOver : NGUIScreen_Base
             m_RoundTrisParent.gameObject.SetActive(true);
             m_RoundTrisParent.gameObject.SendMessage("OnPress", true);
             m_RoundTrisCounter.text = "tri-emoticon:0";
+            m_TriCountUpCurrentValue = 0;
             yield return new WaitForSeconds(0.75f);
             float triCountUpTime = 0.75f; // This is so we can lock the timing of the count-up lerps to this value
 
@@ -847,6 +852,7 @@ public class NGUIScreen_GameOver : NGUIScreen_Base
 
             if (timeSinceSound > m_TriCountUpSoundDelay && m_TriCountUpSound)
             {
+                timeSinceSound = 0.0f;
                 ThePlayer().MusicGenerator().PlayOneShotFX(m_TriCountUpSound, Camera.main.GetComponent<AudioSource>());
             }
 

@@ -135,7 +135,7 @@ public class NGUIScreen_GenericDialog : NGUIScreen_Base
 									StringDialogMessageValidate 	onOK, 
 									GenericDialogMessage	onCancel )
 	{
-		DialogType type = showCancel? DialogType.OK_CANCEL: DialogType.OK;
+		DialogType type = showOK? ( showCancel? DialogType.OK_CANCEL: DialogType.OK ): ( showCancel? DialogType.CANCEL: DialogType.NO_BUTTONS );
 
 		// onOK is passed as null because OK is routed through onOKInputMessage, which is set only
 		// after DoDialog returns.
@@ -166,10 +166,8 @@ public class NGUIScreen_GenericDialog : NGUIScreen_Base
 
 	void onClickOK( GameObject obj )
 	{
-		this.gameObject.SetActive( false );
-
 		// If the handler returns a non-empty string, that string becomes the prompt text as an
-		// error message. An empty string means the input was accepted.
+		// error message and the dialog stays open. An empty string means the input was accepted.
 		if( onOKInputMessage != null )
 		{
 			StringDialogMessageValidate inputHandler = onOKInputMessage;

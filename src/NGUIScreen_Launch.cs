@@ -326,8 +326,8 @@ public class NGUIScreen_Launch : NGUIScreen_Base, LatestNewsListener
 			profileButton.onDown = gamerTextBtnKeys.gameObject;
 			gamerTextBtnKeys.onUp = profileButton.gameObject;
 
-			// The handler is added with += on every refresh, so repeated calls attach
-			// OnProfileClicked more than once.
+			// Removed before it is added, so repeated refreshes attach OnProfileClicked only once.
+			UIEventListener.Get (gamerTextBtnKeys.gameObject).onClick -= Platform.OnProfileClicked;
 			UIEventListener.Get (gamerTextBtnKeys.gameObject).onClick += Platform.OnProfileClicked;
 			
 		}
@@ -606,6 +606,7 @@ public class NGUIScreen_Launch : NGUIScreen_Base, LatestNewsListener
 				NGUIManager.Instance().Dialog("Newsletter", "Thanks for subscribing, check your email to confirm your subscription.", DialogType.OK);
 			}
 		}
+		www.Dispose();
 		yield return null;
 	}
 

@@ -507,9 +507,9 @@ public class NGUIScreen_Leaderboards : NGUIScreen_Base
             }));
 
             // Moves to the page that holds the player's rank. Example with 50 rows: rank 123 gives
-            // 1 + 50*2 = 101, which is ranks 101-150. A rank of 0 or one not found stays on page
-            // 1. Rank 50 gives 51, not 1.
-            rankIndex = 1 + HIGHSCORE_LIMIT * Mathf.FloorToInt((float)foundRank / (float)HIGHSCORE_LIMIT);
+            // 1 + 50*2 = 101, which is ranks 101-150, and rank 50 gives 1. A rank of 0 or one not
+            // found stays on page 1.
+            rankIndex = 1 + HIGHSCORE_LIMIT * Mathf.FloorToInt((float)Mathf.Max(foundRank - 1, 0) / (float)HIGHSCORE_LIMIT);
         }
 
         int endIndex = rankIndex + HIGHSCORE_LIMIT - 1;

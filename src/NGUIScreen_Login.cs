@@ -40,7 +40,7 @@ public class NGUIScreen_Login : NGUIScreen_Base
         if (enteredUsername && enteredPassword)
         {
             enteredUsername.GetComponent<UILabel>().text = defaultUsername;
-            enteredPassword.GetComponent<UILabel>().text = defaultPassword;
+            passwordInput.value = defaultPassword;
         }
 
         // With a stored username and password the dialog logs in at once, and stays open only to

@@ -671,13 +671,14 @@ public class NGUIScreen_ObjectivesPanel : NGUIScreen_Base
 	
 	public void RefreshDailyRewardIcons()
 	{
-		// Daily challenges unlock at level 3.
-		bool isUnlocked = ThePlayer().Stats().Level >= 3; // unlock at level 3
+		// Daily challenges unlock at level 3; with no player they show as locked with none found.
+		Player p = ThePlayer();
+		bool isUnlocked = p && p.Stats().Level >= 3; // unlock at level 3
 		
 		m_DailyChallengedLockMsg.SetActive(!isUnlocked);
 		m_DailyChalengeUnlockedMsg.SetActive(isUnlocked);
 		
-		int todaysRoll = ThePlayer().GetCollectibleCountForToday();
+		int todaysRoll = p ? p.GetCollectibleCountForToday() : 0;
 		
 		for(int i = 0; i < m_DailyRewardIcons.Length; ++i) {
 			// Icons are lit for the first todaysRoll entries. Example: a roll of 2 lights icons 0

@@ -262,8 +262,10 @@ public class NGUIScreen_Player : NGUIScreen_Base, IHorizontalDraggable
 		page = Mathf.Clamp(page, 0, pages.Length - 1);
 		if (page != currentPage)
 		{
-			mShipCamera.transform.SetParent(mPageCameraTransforms[page]);
-			mShipCamera.transform.SetPositionAndRotation(mPageCameraTransforms[page].position, mPageCameraTransforms[page].rotation);
+			// The stats page keeps the last anchor when the right badge page is left out.
+			Transform pageCamera = mPageCameraTransforms[pages[page] == statsScreen.gameObject ? mPageCameraTransforms.Length - 1 : page];
+			mShipCamera.transform.SetParent(pageCamera);
+			mShipCamera.transform.SetPositionAndRotation(pageCamera.position, pageCamera.rotation);
 			pages[page].SetActive(true);
 			UIPanel componentInChildren = pages[page].GetComponentInChildren<UIPanel>();
 			if ((bool)componentInChildren)

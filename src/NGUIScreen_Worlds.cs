@@ -398,12 +398,13 @@ public class NGUIScreen_Worlds : NGUIScreen_Base, WorldBrowserListener
           // We just copied this world's data, it can't possibly be the same world now!
           worldSaveData.worldDef.communitySharedID = "";
 
-          // The copy is added to the browser even if the save failed. In that case the returned
+          // The copy is added to the browser only if the save worked. Otherwise the returned
           // message appears as the dialog's validation error.
           bool saveResult = WorldSaveLoad.SaveToFile(targetFileName, GameState.USER_WORLD_DIR, worldSaveData);
           GameUtilities.SaveDefaultTexture(targetFileName);
           LocalWorldData info2 = new LocalWorldData(targetFileName, "", targetFileName, GameState.USER_WORLD_DIR, false, true, false, ItemID.Undefined, false);
-          worldBrowser.AddOrUpdateWorldInfo(info2, true);
+          if (saveResult)
+            worldBrowser.AddOrUpdateWorldInfo(info2, true);
 
           if (!saveResult)
           {

@@ -58,7 +58,7 @@ public class NGUI_ListKeepSelectedVisible : MonoBehaviour
 
 			Bounds b = NGUIMath.CalculateRelativeWidgetBounds( draggablePanel.transform, UICamera.selectedObject.transform );
 			
-			UIPanel panel = GetComponent<UIPanel>();
+			UIPanel panel = draggablePanel.GetComponent<UIPanel>();
 			Vector3 pos = panel.CalculateConstrainOffset( b.min, b.max, true );
 
 			// Locks the correction to the scroll axis so the list never drifts sideways.
@@ -74,7 +74,7 @@ public class NGUI_ListKeepSelectedVisible : MonoBehaviour
 			// Skips tiny offsets, so an item that is already visible is left alone.
 			if ( pos.sqrMagnitude > 0.000001f )
 			{
-				SpringPanel.Begin( panel.gameObject, mTrans.localPosition + pos, 13f );
+				SpringPanel.Begin( panel.gameObject, panel.transform.localPosition + pos, 13f );
 				lastFollowed = UICamera.selectedObject;
 			}
 		}

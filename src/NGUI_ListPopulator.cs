@@ -157,11 +157,11 @@ public class NGUI_ListPopulator : MonoBehaviour {
 			table.enabled = true;
 			table.Reposition();
 		} else if ( grid ) {
-			// Cell height is the total divided by the count plus the padding, capped at the
-			// original. For example, 500/5 + 10 = 110.
+			// Cell height is the button height above plus the padding, capped at the original, so
+			// the cells span the total. For example, (500 + 10)/5 = 102.
 			if ( scaleToTotalSize != 0 ) {
 				int numItems = Data.Count;
-				float heightPerItem = ( scaleToTotalSize / numItems) + scalePadding;
+				float heightPerItem = ( scaleToTotalSize + scalePadding ) / numItems;
 				grid.cellHeight = Mathf.Min( originalCellHeight, heightPerItem );
 			}
 
@@ -227,11 +227,11 @@ public class NGUI_ListPopulator : MonoBehaviour {
 				if ( lookupItem.objectLink &&
 					 lookupItem.objectLink.transform.IsChildOf( prefabTransform ) ) {
 					
-					Transform trans = lookupItem.objectLink.transform.parent;
-					string path = lookupItem.objectLink.name;
+					Transform trans = lookupItem.objectLink.transform;
+					string path = "";
 
 					while ( trans != prefabTransform ) {
-						path = trans.name + "/" + path;
+						path = path == "" ? trans.name : trans.name + "/" + path;
 						trans = trans.parent;
 					}
 					
@@ -313,6 +313,7 @@ public class NGUI_ListPopulator : MonoBehaviour {
 		
 		if (widgetObj == null) { //this goes missing sometimes during scene transitions.
 			Debug.Log( "Tried to fetch remote data with null object" );
+			www.Dispose();
 			yield break;
 		}
 		
@@ -325,6 +326,7 @@ public class NGUI_ListPopulator : MonoBehaviour {
 		} else {
 			Debug.Log ( "Couldn't find remote data at: " + dataURL );
 		}
+		www.Dispose();
 	}
 
 }

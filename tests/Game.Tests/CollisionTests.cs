@@ -44,7 +44,7 @@ public class CollisionTests : GameTest
 	}
 
 	// Holds the arrow key toward the target's side (left is +z), frame by frame, until done or the round ends.
-	static void Steer(Func<float?> targetZ, Func<bool> done)
+	internal static void Steer(Func<float?> targetZ, Func<bool> done)
 	{
 		Player ship = GameState.Instance().mPlayer;
 		Program.Run(120f, () =>
@@ -60,7 +60,7 @@ public class CollisionTests : GameTest
 	}
 
 	// The side of the nearest point ahead that the ship can still steer to.
-	static float? NearestAhead(Player ship, IEnumerable<Vector3> points)
+	internal static float? NearestAhead(Player ship, IEnumerable<Vector3> points)
 	{
 		Vector3 s = ship.transform.position;
 		return points.Where(p => p.x > s.x + 30f && Mathf.Abs(p.z - s.z) < (p.x - s.x) * 0.25f).OrderBy(p => p.x).Select(p => (float?)p.z).FirstOrDefault();
