@@ -157,8 +157,8 @@ public class NGUI_ListPopulator : MonoBehaviour {
 			table.enabled = true;
 			table.Reposition();
 		} else if ( grid ) {
-			// Cell height is the button height above plus the padding, capped at the original, so
-			// the cells span the total. For example, (500 + 10)/5 = 102.
+			// Cell height is a button's height plus the padding, capped at the original, so the
+			// buttons and the paddings between them span the total. For example, (500 + 10)/5 = 102.
 			if ( scaleToTotalSize != 0 ) {
 				int numItems = Data.Count;
 				float heightPerItem = ( scaleToTotalSize + scalePadding ) / numItems;
