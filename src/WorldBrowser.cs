@@ -450,10 +450,11 @@ public class WorldBrowser : MonoBehaviour, IHorizontalDraggable
 		{
 			previewObj.name = worldIndex.ToString();
 			previewObj.transform.parent = previewObjRoot.transform;
-			previewObj.transform.localPosition = new Vector3(worldIndex * previewObjectSpacing, 0f, 0f);
 			previewObj.transform.localRotation = Quaternion.identity;
 			previewObj.transform.localScale = Vector3.one;
 		}
+		// Placed by its index each time, so the previews after a removed world move up a slot.
+		previewObj.transform.localPosition = new Vector3(worldIndex * previewObjectSpacing, 0f, 0f);
 		
 		// Only the selection and its direct neighbours stay active. With selection 4, previews 3,
 		// 4 and 5 are shown.

@@ -133,7 +133,7 @@ public class WorldEditor : MonoBehaviour
 			return null;
 		}
 
-		if (worldDef != null && currentClassIdx < worldDef.ObjectDefinitions.Count && worldDef.ObjectDefinitions[currentClassIdx] != null)
+		if (worldDef != null && IsValidObjectDefIndex(currentClassIdx) && worldDef.ObjectDefinitions[currentClassIdx] != null)
 		{
 			return worldDef.ObjectDefinitions[currentClassIdx].prefab;
 		}
@@ -372,7 +372,7 @@ public class WorldEditor : MonoBehaviour
 		
 		// An out-of-range class index gets the error prefab, so a broken reference is still
 		// visible in the grid rather than silently dropped.
-		if (classIdx >= worldDef.ObjectDefinitions.Count)
+		if (!IsValidObjectDefIndex(classIdx))
 		{
 			Debug.LogWarning("Pattern has building that references object index " + classIdx + " but there aren't that many object definitions for this world.");
 			prefab = spawnErrorPrefab;
@@ -432,7 +432,7 @@ public class WorldEditor : MonoBehaviour
 			
 			int newClassIdx = currentClassIdx;
 			
-			if (Input.GetKeyDown(KeyCode.RightArrow))
+			if (classCount > 0 && Input.GetKeyDown(KeyCode.RightArrow))
 			{
 				// Wraps forward through the class list, so with 5 classes pressing Right at index
 				// 4 goes to 0.
@@ -472,8 +472,6 @@ public class WorldEditor : MonoBehaviour
 			lastMousePos = Input.mousePosition;
 			
 			bool mouseDown = Input.GetMouseButtonDown(0);
-			// avoid multiple clicks on the same space
-			bool mouseHeldAndMoved = Input.GetMouseButton(0) && (GridPointsAreEqual(lastGridPoint, currentPoint) == false);
 			
 			Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
 			RaycastHit rayHit;
@@ -530,6 +528,8 @@ public class WorldEditor : MonoBehaviour
 						
 						currentPoint.row = row;
 						currentPoint.col = col;
+						// avoid multiple clicks on the same space
+						bool mouseHeldAndMoved = Input.GetMouseButton(0) && (GridPointsAreEqual(lastGridPoint, currentPoint) == false);
 						
 						if (mouseDown || mouseHeldAndMoved)
 						{
@@ -593,7 +593,7 @@ public class WorldEditor : MonoBehaviour
 		
 		currentClassIdx = classIdx;
 
-		if (currentClassIdx < classCount)
+		if (currentClassIdx >= 0 && currentClassIdx < classCount)
 		{
 			currentPlacementObjectName = iconList_Spawnables[currentClassIdx].id;
 		}
@@ -701,7 +701,7 @@ public class WorldEditor : MonoBehaviour
 			if(building)
 			{
 				Vector3 offset = Vector3.zero;
-				if (objectClassIdx < worldDef.ObjectDefinitions.Count)
+				if (IsValidObjectDefIndex(objectClassIdx))
 				{
 					offset = worldDef.ObjectDefinitions[objectClassIdx].offset.ToVector();
 				}
@@ -726,7 +726,7 @@ public class WorldEditor : MonoBehaviour
 		{
 			// Out-of-range class indices add nothing, so broken references don't count toward the
 			// complexity limit.
-			if (p.spawnObjects[i].classIdx < worldDef.ObjectDefinitions.Count)
+			if (IsValidObjectDefIndex(p.spawnObjects[i].classIdx))
 			{
 				complexity += worldDef.ObjectDefinitions[p.spawnObjects[i].classIdx].complexity;
 			}
@@ -1922,7 +1922,8 @@ public class WorldEditor : MonoBehaviour
 			for (int i=0; i<pattern.spawnObjects.Count; ++i)
 			{
 				// step 1, figure out what the object id it's referred to was that we deleted
-				string storedId = mSpawnObjectIdReference[pattern.spawnObjects[i].classIdx];
+				string storedId;
+				mSpawnObjectIdReference.TryGetValue(pattern.spawnObjects[i].classIdx, out storedId);
 				
 				// step 2, figure out what the new index is for that item id
 				int newIndex = FindSpawnableIndex(storedId);
@@ -1930,8 +1931,8 @@ public class WorldEditor : MonoBehaviour
 				// step 3; update the reference with the new index
 				pattern.spawnObjects[i].classIdx = newIndex;
 				
-				// A reference to the deleted class finds no id match and is left at -1, which
-				// later drawing code treats as no valid object definition.
+				// A reference to the deleted class, or one already at -1, finds no id match and is left
+				// at -1, which later drawing code treats as no valid object definition.
 				if (newIndex < 0)
 				{
 					Debug.Log("Error when trying to fixup class indices: object in spawn pattern has invalid class index!");
@@ -2185,12 +2186,13 @@ public class WorldEditor : MonoBehaviour
 		ClearPattern();
 		
 		WorldDefinition editedWorld = worldDef;
-		DeleteBuildings();
 		
 		ChunkSpawnPattern pattern = editedWorld.patterns.mPatterns[0];
 		
 		// enter pattern edit mode (creates stable existing structure for us to work with..
 		SetState(WorldEditorState.PatternEditor);
+		// the current pattern that SetState spawned gives way to pattern 0
+		DeleteBuildings();
 		
 		for(int i=0; i<pattern.spawnObjects.Count; i++)
 		{
@@ -2200,7 +2202,8 @@ public class WorldEditor : MonoBehaviour
 			
 			if(building)
 			{
-				building.transform.position = GetWorldPosition(pattern.spawnObjects[i].gridIdx, groundReference.transform.position) + worldDef.ObjectDefinitions[objectClassIdx].offset.ToVector();
+				Vector3 offset = IsValidObjectDefIndex(objectClassIdx) ? worldDef.ObjectDefinitions[objectClassIdx].offset.ToVector() : Vector3.zero;
+				building.transform.position = GetWorldPosition(pattern.spawnObjects[i].gridIdx, groundReference.transform.position) + offset;
 				mSpawnedBuildingsByGridIdx[pattern.spawnObjects[i].gridIdx] = building;
 			}
 		}

@@ -376,9 +376,9 @@ public class WorldSaveLoad {
 					// Indices are reassigned after merging so each script's classIdx matches its
 					// slot in ObjectDefinitions.
 					script.classIdx = i;
-					// A default Bounds starts at the origin, so the radius also covers the
-					// distance from the origin to the renderers.
-					Bounds fullBounds = new Bounds();
+					// The bounds start at the template's own position, so the radius does not
+					// reach back to the origin from where the template is parked.
+					Bounds fullBounds = new Bounds(prefab.transform.position, Vector3.zero);
 					for (int j = 0; j < script.childRenderers.Length; j++)	{
 						Renderer r = script.childRenderers[j];
 						if (r) {
@@ -445,8 +445,8 @@ public class WorldSaveLoad {
 			noError = false;
 		}
 
-		// If the main path cannot be opened, the data goes to a ".alternate" file next to it; the
-		// method still returns true.
+		// If the main path cannot be opened, the data goes to a ".alternate" file next to it and
+		// the method returns false.
 		if(!noError)
 		{
 			Debug.Log ("writing alternate save file due to error: " + path + ".alternate");
@@ -454,7 +454,7 @@ public class WorldSaveLoad {
 		}
 		WriteXMLToStream (data, stream);
 		stream.Close ();
-		return true;
+		return noError;
 	}
 	
 	

@@ -1345,7 +1345,7 @@ public class WorldSpawnManager : MonoBehaviour
         int numRemain = currentStageGridRemaining;
 
         // calc distance to next spawn boundary
-        float progressUntilGridBoundary = GridSize() - (player.transform.position.x / GridSize());
+        float progressUntilGridBoundary = GridSize() - (player.transform.position.x % GridSize());
 
         player.transform.position += Vector3.right * (progressUntilGridBoundary + (numRemain * GridSize()));
         currentStageGridRemaining = 1;
@@ -1694,7 +1694,7 @@ public class WorldSpawnManager : MonoBehaviour
 
     /// <summary>
     /// Fades a new cloud from near fog color to the cloud color over one second using its own
-    /// material copy, then puts back the shared cloud material.
+    /// material copy, then puts back the shared cloud material and destroys the copy.
     /// </summary>
     IEnumerator BlendInCloud(GameObject cloud)
     {
@@ -1716,6 +1716,7 @@ public class WorldSpawnManager : MonoBehaviour
         {
             cloud.GetComponent<Renderer>().material = mCloudMaterial;
         }
+        Destroy(mat);
     }
 
     byte[] GetChunkSpawnFootprint(int chunkIndex)
@@ -2361,7 +2362,7 @@ public class WorldSpawnManager : MonoBehaviour
     {
         int numSlices = mChunkSubgridSubdivisions;
         int indexOffset = numSlices * row;
-        // Objects are listed in grid index order; the first one past this bound ends the row.
+        // Objects are listed in grid index order; the first one at or past this bound ends the row.
         int endIndex = indexOffset + (numSlices);
 
         int chosenPatternIndex = mChunks[chunkIndex].mPatternIdx;
@@ -2388,7 +2389,7 @@ public class WorldSpawnManager : MonoBehaviour
             int patternGridIdx = chosenPattern.spawnObjects[idxToCheck].gridIdx;
             bool selfDisabled = chosenPattern.spawnObjects[idxToCheck].disabled;
 
-            if (patternGridIdx > endIndex)
+            if (patternGridIdx >= endIndex)
             {
                 break;      // we're outside of the row, so stop checking!
             }
