@@ -791,7 +791,6 @@ public class Player : MonoBehaviour {
 		}
 		
 		
-		
 		trailTwister = GetComponent<TrailTwist>();
 
 		if (mTurnJets) {

@@ -21,6 +21,18 @@ public class ProgressionTests : GameTest
 		Assert.True(GameState.Instance().GetTriCount() >= GameState.Instance().mStatsLogic.mLevelDefs[0].triReward);
 	}
 
+	// The Options screen's level prompt plays the objectives through every level's data to the top level.
+	[Fact]
+	public void LevelPromptReachesTheTopLevel()
+	{
+		StartGame();
+		foreach (string line in new[] { "click NGUIScreen_Launch.OnClickedOptionsButton", "hold L", "hold U", "type 24", "release L", "release U", "click OK" })
+		{
+			Program.Command(line);
+		}
+		Assert.Equal(PlayerStats.GetMaxLevel(), GameState.Instance().mStats.Level);
+	}
+
 	[Fact]
 	public void BasicWorldEventMovesItsObjectDuringARound()
 	{
