@@ -14,20 +14,13 @@ public class WorldEditorTests : GameTest
 	public void NewWorldIsEditedSavedListedDuplicatedAndPlayed()
 	{
 		StartGame();
-		Program.Command("click editorModeButton");
-		Program.Command("click New");
-		Program.Command("type Canyon");
-		Program.Command("click OK");
-		Program.Command("click CANCEL");
+		NewCanyonWorld();
 		Assert.Equal(CurrentGameState.GS_EditMode, GameState.Instance().mCurrentState);
 
 		Program.Command("click World Name");
 		Program.Command("type Canyon Run");
 		Program.Command("click Objects");
-		Program.Command("click ADD");
-		Program.Command("click Name:");
-		Program.Command("type Tower");
-		Program.Command("click Create");
+		AddObject("Tower");
 		Program.Command("click <- BACK");
 		Program.Command("click Patterns");
 		Program.Command("click New");
@@ -78,11 +71,7 @@ public class WorldEditorTests : GameTest
 	public void DeletedWorldsPreviewSlotIsTakenByTheNext()
 	{
 		StartGame();
-		Program.Command("click editorModeButton");
-		Program.Command("click New");
-		Program.Command("type Canyon");
-		Program.Command("click OK");
-		Program.Command("click CANCEL");
+		NewCanyonWorld();
 		Program.Command("click BACK");
 		Program.Command("click NO");
 		Program.Command("click Duplicate");
@@ -106,11 +95,7 @@ public class WorldEditorTests : GameTest
 	public void PatternsKeepWorkingWhenTheirObjectsAreDeleted()
 	{
 		StartGame();
-		Program.Command("click editorModeButton");
-		Program.Command("click New");
-		Program.Command("type Canyon");
-		Program.Command("click OK");
-		Program.Command("click CANCEL");
+		NewCanyonWorld();
 		Program.Command("click Patterns");
 		StringWriter log = new StringWriter();
 		TextWriter console = Console.Out;
@@ -122,10 +107,7 @@ public class WorldEditorTests : GameTest
 		Program.Command("click Objects");
 		foreach (string name in new[] { "Tower", "Spire" })
 		{
-			Program.Command("click ADD");
-			Program.Command("click Name:");
-			Program.Command("type " + name);
-			Program.Command("click Create");
+			AddObject(name);
 			Program.Command("click <- BACK");
 		}
 		Program.Command("click Patterns");
@@ -164,16 +146,9 @@ public class WorldEditorTests : GameTest
 	public void PlayedPatternSpawnsEachObjectOnce()
 	{
 		StartGame();
-		Program.Command("click editorModeButton");
-		Program.Command("click New");
-		Program.Command("type Canyon");
-		Program.Command("click OK");
-		Program.Command("click CANCEL");
+		NewCanyonWorld();
 		Program.Command("click Objects");
-		Program.Command("click ADD");
-		Program.Command("click Name:");
-		Program.Command("type Tower");
-		Program.Command("click Create");
+		AddObject("Tower");
 		Program.Command("click Event:");
 		Program.Command("type Glow");
 		Program.Command("click <- BACK");
@@ -191,6 +166,25 @@ public class WorldEditorTests : GameTest
 		Assert.NotEmpty(spawned);
 		Assert.Equal(spawned.Length, spawned.Select(o => o.transform.position).Distinct().Count());
 		Assert.True(GameState.Instance().worldDef.ObjectDefinitions[0].prefab.GetComponent<SpawnObjectScriptBase>().radius < 10f);
+	}
+
+	// From the launch screen: a new world named Canyon, the editor's help dialog declined.
+	static void NewCanyonWorld()
+	{
+		Program.Command("click editorModeButton");
+		Program.Command("click New");
+		Program.Command("type Canyon");
+		Program.Command("click OK");
+		Program.Command("click CANCEL");
+	}
+
+	// In the objects panel: a new object with the given name.
+	static void AddObject(string name)
+	{
+		Program.Command("click ADD");
+		Program.Command("click Name:");
+		Program.Command("type " + name);
+		Program.Command("click Create");
 	}
 
 	static int[] SavedClasses(string file)
