@@ -717,10 +717,6 @@ public class GameState : MonoBehaviour
 
         if (mStats == null) Debug.LogError("GameState.mStats was null at the end of DoLoadSequence()");
 
-        // The start time is moved back by two seconds, so timeDiff is at least 2 and the wait
-        // below is at most 2 seconds; e.g. if the work since took 0.5s, timeDiff is 2.5 and the
-        // wait is 1.5s.
-        startTime = Time.realtimeSinceStartup - 2;
         RTSInput.TestForNewController();
 
         // Wait for splash screen duration...

@@ -162,8 +162,8 @@ public class MusicGenerator : MonoBehaviour {
 
 			float	gridSize = SpawnPatternUtils.mGridSize;
 			float gridStart = ((int)((player.transform.position.x) / gridSize)) * gridSize;
-			float playerPosInGrid = player.transform.position.x - gridStart;
-			ProcessPlayerMovement(mLastPlayerPos, player.transform.position, playerPosInGrid, gridSize);
+			ProcessPlayerMovement(mLastPlayerPos, player.transform.position, gridStart, gridSize);
+			mLastPlayerPos = player.transform.position;
 		}
     }
 
@@ -407,8 +407,8 @@ public class MusicGenerator : MonoBehaviour {
         // Fires when the player crosses one of ChunkSubdivisions segments in the grid chunk;
         // ChunkSubdivisions must not be 0.
         float segment = chunkSize / (float)ChunkSubdivisions;
-		float startDist = -frameStartPos.x - chunkStartDist;
-		float endDist = -frameEndPos.x - chunkStartDist;
+		float startDist = frameStartPos.x - chunkStartDist;
+		float endDist = frameEndPos.x - chunkStartDist;
 
         int startDistSubdiv = (int)(startDist / segment);
         int endDistSubdiv = (int)(endDist / segment);

@@ -72,6 +72,8 @@ public class SunPivot : MonoBehaviour
 
 	private GameObject horizonRoot;
 
+	private bool forceRefresh;
+
 	public void Init()
 	{
 		defaultSkyboxMat = Object.Instantiate(RenderSettings.skybox);
@@ -116,15 +118,17 @@ public class SunPivot : MonoBehaviour
 
 	private void Update()
 	{
-		if (Time.timeScale <= 0f)
+		if (Time.timeScale <= 0f && !forceRefresh)
 		{
 			return;
 		}
-		// Runs on even frames only; num is measured from the last run, so it spans both frames.
-		if (Time.frameCount % 2 != 0)
+		// Runs on even frames only (or once when ResetRound forces it); num is measured from the
+		// last run, so it spans both frames.
+		if (Time.frameCount % 2 != 0 && !forceRefresh)
 		{
 			return;
 		}
+		forceRefresh = false;
 		float num = Time.time - lastUpdateTime;
 		lastUpdateTime = Time.time;
 		if (GameState.Instance().sunPivot != this)
@@ -358,6 +362,7 @@ public class SunPivot : MonoBehaviour
 		ResetTime();
 		lastUpdateTime = Time.time;
 		// Forces one immediate refresh so lighting matches the new world before the first frame.
+		forceRefresh = true;
 		Update();
 		horizonRoot.transform.rotation = Quaternion.Euler(0f, worldDef.sunRotationAroundUp, 0f);
 	}
