@@ -311,17 +311,17 @@ public class F2PDRMFreePlatform : MonoBehaviour, IPlatform {
     /// </summary>
     public IEnumerator GetServerInfo(OnServerInfoFetched infoFetched, OnServerInfoFailedDelegate failed)
     {
-        int num;
+        int dateCode;
         TimeSpan timeLeft;
         DateTime dtcurrent;
         DateTime dtreset;
-        GameUtilities.CalculateGenericDateInfo(out num, out timeLeft, out dtcurrent, out dtreset);
+        GameUtilities.CalculateGenericDateInfo(out dateCode, out timeLeft, out dtcurrent, out dtreset);
         CurrentServerInfo serverinfo = new CurrentServerInfo()
         {
-            dateCode = num,
+            dateCode = dateCode,
             currentLeaderboardDate = dtcurrent,
             m_GlobalResetTime = dtreset,
-            leaderboardIndex = (num - 3) % GetDailyLeaderboardHistoryCount(),
+            leaderboardIndex = (dateCode - 3) % GetDailyLeaderboardHistoryCount(),
             leaderboardDailyCount = GetDailyLeaderboardHistoryCount(),
             dateTimeLeft = (long)timeLeft.TotalMilliseconds
         };
