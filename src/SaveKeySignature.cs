@@ -22,11 +22,11 @@ public class SaveKeySignature
             case SaveKeyType.Float:
                 return (float)0;
             case SaveKeyType.Int:
-                return (int)0;
+                return 0;
             case SaveKeyType.Long:
                 return (long)0;
             case SaveKeyType.String:
-                return (string)"";
+                return "";
         }
 
         return null;
