@@ -70,7 +70,7 @@ public class RTSInput : MonoBehaviour
         string menuaction = "None";
         string gobackmenu = "None";
         string savedControllerProfile = "None";
-        string pauseTest = "None";
+        string pauseBind = "None";
         string menuPageLeft = "None";
         string menuPageRight = "None";
         string cameraToggle = "None";
@@ -126,7 +126,7 @@ public class RTSInput : MonoBehaviour
             Dictionary<string, string> map = ControllerProfiles.GetDefaultMappingForProfile(profile);
             menuaction = map["Action"];
             gobackmenu = map["MenuBack"];
-            pauseTest = map["Pause"];
+            pauseBind = map["Pause"];
             leftBind = map["Left"];
             rightBind = map["Right"];
             upBind = map["Up"];
@@ -174,7 +174,7 @@ public class RTSInput : MonoBehaviour
         // MenuBack and Pause have no keyboard key by default. InitializeInput also strips Escape
         // from them if it is still bound there.
         cInput.SetKey("MenuBack", "None", gobackmenu);
-        cInput.SetKey("Pause", "None", pauseTest);
+        cInput.SetKey("Pause", "None", pauseBind);
         
         cInput.SetKey("Screenshot", "Slash");
 
