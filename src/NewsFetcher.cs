@@ -80,17 +80,17 @@ public class NewsFetcher : MonoBehaviour
 
 		if (newsContents != null)
 		{
-			IList advertIDArray = Json.Deserialize(newsContents) as IList;
-			if (advertIDArray == null)
+			IList advertArray = Json.Deserialize(newsContents) as IList;
+			if (advertArray == null)
 			{
 				if (listener != null)
 					listener.OnNewsFailed("news is not a JSON array");
 				yield break;
 			}
 
-			List<NewsItem> parsedNews = new List<NewsItem>(advertIDArray.Count);
+			List<NewsItem> parsedNews = new List<NewsItem>(advertArray.Count);
 			int foundNewsCount = 0;
-			foreach (IDictionary advert in advertIDArray)
+			foreach (IDictionary advert in advertArray)
 			{
 				// Each entry must carry id, headline, text, linkurl and imageurl as strings; any
 				// other type throws on the cast.
