@@ -292,7 +292,7 @@ public static class Platform
     /// The wrapper's parameter order differs from the platform call; targetFileName is moved ahead
     /// of the callbacks.
     /// </summary>
-    public static IEnumerator DuplidateUGCLevel( WorldInfo world, Action onComplete, Action onFail, string targetFileName )
+    public static IEnumerator DuplicateUGCLevel( WorldInfo world, Action onComplete, Action onFail, string targetFileName )
     {
         yield return ( _platform as MonoBehaviour ).StartCoroutine( _platform.DuplicateUGCLevel( world, targetFileName, onComplete, onFail) );
     }
