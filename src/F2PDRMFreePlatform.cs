@@ -285,7 +285,7 @@ public class F2PDRMFreePlatform : MonoBehaviour, IPlatform {
         return 0;
     }
 
-    public List<WorldInfo> GetLocaUserlUGCLevelInfo()
+    public List<WorldInfo> GetLocalUserUGCLevelInfo()
     {
         return new List<WorldInfo>();
     }

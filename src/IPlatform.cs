@@ -52,7 +52,7 @@ public interface IPlatform
 	IEnumerator SubmitUserVote(bool vote);
 	IEnumerator SubmitUserRating(WorldInfo info, float rating);
 	string[] GetTags();
-	List<WorldInfo> GetLocaUserlUGCLevelInfo();
+	List<WorldInfo> GetLocalUserUGCLevelInfo();
 	IEnumerator UnsubscribeFromLevel(WorldInfo info, Action<WorldInfo> onComplete, Action onFail);
 	IEnumerator DownloadAndPlayUGCLevel(WorldInfo info, Action onSuccess, Action onFail);
 	bool VisitUGCItemHomepage(WorldInfo info);

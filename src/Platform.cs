@@ -254,9 +254,9 @@ public static class Platform
         return _platform.GetTags();
     }
 
-    public static List<WorldInfo> GetLocaUserlUGCLevelInfo()
+    public static List<WorldInfo> GetLocalUserUGCLevelInfo()
     {
-        return _platform.GetLocaUserlUGCLevelInfo();
+        return _platform.GetLocalUserUGCLevelInfo();
     }
     /// <summary>
     /// Fire-and-forget: started on the platform object and not awaited; results arrive only through
