@@ -205,12 +205,12 @@ public class NGUIScreen_Player : NGUIScreen_Base, IHorizontalDraggable
 
 		m_PreviewObject = UnityEngine.Object.Instantiate(GameState.Instance().mPlayerPrefab[index], m_PreviewRoot.transform.position, m_PreviewRoot.transform.rotation, m_PreviewRoot.transform);
 
-        Player component = m_PreviewObject.GetComponent<Player>();
-		component.SetupTrails(mTrailIndex);
+        Player preview = m_PreviewObject.GetComponent<Player>();
+		preview.SetupTrails(mTrailIndex);
 		// Camera anchors 1 and 2 aim at the projectors, so those page indices are tied to the
 		// badge pages.
-		mPageCameraTransforms[1].LookAt(component.leftProjector.transform);
-		mPageCameraTransforms[2].LookAt(component.rightProjector.transform);
+		mPageCameraTransforms[1].LookAt(preview.leftProjector.transform);
+		mPageCameraTransforms[2].LookAt(preview.rightProjector.transform);
 		// The preview has to sit on the GUI ship layer so only the ship camera renders it.
 		SetLayerRecursively(m_PreviewObject.gameObject, GameState.LAYER_GUISHIP);
 	}
@@ -267,10 +267,10 @@ public class NGUIScreen_Player : NGUIScreen_Base, IHorizontalDraggable
 			mShipCamera.transform.SetParent(pageCamera);
 			mShipCamera.transform.SetPositionAndRotation(pageCamera.position, pageCamera.rotation);
 			pages[page].SetActive(true);
-			UIPanel componentInChildren = pages[page].GetComponentInChildren<UIPanel>();
-			if ((bool)componentInChildren)
+			UIPanel panel = pages[page].GetComponentInChildren<UIPanel>();
+			if (panel)
 			{
-				componentInChildren.RebuildAllDrawCalls();
+				panel.RebuildAllDrawCalls();
 			}
 			currentPage = page;
 			// The parent moves opposite to the page's local position so that page ends up centred.
@@ -309,12 +309,12 @@ public class NGUIScreen_Player : NGUIScreen_Base, IHorizontalDraggable
 	{
 		// Index of the list row holding selection, so it can be reselected after the rows are
 		// rebuilt.
-		int num = -1;
+		int selectedRow = -1;
 		for (int i = 0; i < abilitiesList.transform.childCount; i++)
 		{
 			if (NGUIManager.SelectedObject() == abilitiesList.transform.GetChild(i).gameObject)
 			{
-				num = i;
+				selectedRow = i;
 				break;
 			}
 		}
@@ -327,93 +327,93 @@ public class NGUIScreen_Player : NGUIScreen_Base, IHorizontalDraggable
 			UpdateAbilitySlotIcon(1, null, statsLogic.IsItemUnlocked(mStats, ItemID.Item_AbilitySlot2));
 			UpdateAbilitySlotIcon(2, null, statsLogic.IsItemUnlocked(mStats, ItemID.Item_AbilitySlot3));
 			abilityListLookup.Clear();
-			int num2 = 0;
+			int rowIdx = 0;
 			for (int j = 0; j < statsLogic.mAbilityDefs.Length; j++)
 			{
 				PlayerAbility playerAbility = statsLogic.mAbilityDefs[j];
-				int num3 = j;
+				int abilityIdx = j;
 				// If an upgrade replaces this ability, the upgraded definition is shown in its
 				// place.
 				int replacementAbilityIdx = statsLogic.GetReplacementAbilityIdx(playerAbility, mStats);
-				bool flag = false;
-				bool flag2 = false;
+				bool isReplaced = false;
+				bool isReplacement = false;
 				if (replacementAbilityIdx != -1)
 				{
-					flag = true;
-					num3 = replacementAbilityIdx;
-					playerAbility = statsLogic.mAbilityDefs[num3];
+					isReplaced = true;
+					abilityIdx = replacementAbilityIdx;
+					playerAbility = statsLogic.mAbilityDefs[abilityIdx];
 				}
 				else
 				{
-					flag2 = playerAbility.ReplaceItem != ItemID.Undefined;
+					isReplacement = playerAbility.ReplaceItem != ItemID.Undefined;
 				}
-				bool flag3 = statsLogic.IsItemUnlocked(mStats, playerAbility.Item);
-				string value = "LOCKED";
-				string value2 = "";
-				string value3 = "locked-ability";
-				if (statsLogic.GetItemUnlock(playerAbility.Item) != null && flag3)
+				bool isUnlocked = statsLogic.IsItemUnlocked(mStats, playerAbility.Item);
+				string title = "LOCKED";
+				string description = "";
+				string icon = "locked-ability";
+				if (statsLogic.GetItemUnlock(playerAbility.Item) != null && isUnlocked)
 				{
-					value = playerAbility.Name;
-					value2 = playerAbility.Description;
-					value3 = playerAbility.SpriteName;
+					title = playerAbility.Name;
+					description = playerAbility.Description;
+					icon = playerAbility.SpriteName;
 				}
 				// Abilities that are themselves replacements only appear through the ability they
 				// replace, so they are not listed twice.
-				if (flag || !flag2)
+				if (isReplaced || !isReplacement)
 				{
 					// An assigned ability puts its icon on its slot and gets an overlay in the
 					// list.
-					int num4 = PlayerAssignedAbilitySlot(statsLogic, mStats, num3);
-					if (num4 >= 0)
+					int assignedSlot = PlayerAssignedAbilitySlot(statsLogic, mStats, abilityIdx);
+					if (assignedSlot >= 0)
 					{
-						UpdateAbilitySlotIcon(num4, value3, true);
+						UpdateAbilitySlotIcon(assignedSlot, icon, true);
 					}
-					Hashtable hashtable = new Hashtable();
-					hashtable["name"] = value;
-					hashtable["description"] = value2;
-					hashtable["icon"] = value3;
-					hashtable["overlay"] = num4 >= 0;
-					list.Add(hashtable);
-					abilityListLookup.Add(num2, num3);
-					num2++;
+					Hashtable row = new Hashtable();
+					row["name"] = title;
+					row["description"] = description;
+					row["icon"] = icon;
+					row["overlay"] = assignedSlot >= 0;
+					list.Add(row);
+					abilityListLookup.Add(rowIdx, abilityIdx);
+					rowIdx++;
 				}
 			}
 		}
 		else
 		{
-			Hashtable hashtable2 = new Hashtable();
-			hashtable2["name"] = "Attachment 1";
-			hashtable2["description"] = "Attachment 1 description. Isn't this awesome?!";
-			hashtable2["icon"] = "battery-ability";
-			hashtable2["overlay"] = true;
-			Hashtable hashtable3 = new Hashtable();
-			hashtable3["name"] = "Attachment 2";
-			hashtable3["description"] = "Attachment 2 description. Isn't this awesome?!";
-			hashtable3["icon"] = "mag-ability";
-			hashtable3["overlay"] = false;
-			list.Add(hashtable2);
-			list.Add(hashtable3);
+			Hashtable sampleRow1 = new Hashtable();
+			sampleRow1["name"] = "Attachment 1";
+			sampleRow1["description"] = "Attachment 1 description. Isn't this awesome?!";
+			sampleRow1["icon"] = "battery-ability";
+			sampleRow1["overlay"] = true;
+			Hashtable sampleRow2 = new Hashtable();
+			sampleRow2["name"] = "Attachment 2";
+			sampleRow2["description"] = "Attachment 2 description. Isn't this awesome?!";
+			sampleRow2["icon"] = "mag-ability";
+			sampleRow2["overlay"] = false;
+			list.Add(sampleRow1);
+			list.Add(sampleRow2);
 		}
 		abilitiesList.SetListData(list);
-		if (num >= 0)
+		if (selectedRow >= 0)
 		{
-			NGUIManager.SetSelectedObject(abilitiesList.transform.GetChild(num).gameObject);
+			NGUIManager.SetSelectedObject(abilitiesList.transform.GetChild(selectedRow).gameObject);
 		}
 	}
 
 	private void UpdateAbilitySlotIcon(int slotIdx, string iconName, bool slotActive)
 	{
-		GameObject gameObject = abilitySlots[slotIdx];
-		GameObject gameObject2 = gameObject.transform.Find("icon").gameObject;
+		GameObject slot = abilitySlots[slotIdx];
+		GameObject icon = slot.transform.Find("icon").gameObject;
 		if (iconName != null)
 		{
-			gameObject2.GetComponent<UISprite>().spriteName = iconName;
+			icon.GetComponent<UISprite>().spriteName = iconName;
 		}
 		else
 		{
-			gameObject2.GetComponent<UISprite>().spriteName = "none";
+			icon.GetComponent<UISprite>().spriteName = "none";
 		}
-		gameObject.SetActive(slotActive);
+		slot.SetActive(slotActive);
 	}
 
 	private void onClickAssignAbility(GameObject obj)
@@ -428,28 +428,28 @@ public class NGUIScreen_Player : NGUIScreen_Base, IHorizontalDraggable
 		{
 			return;
 		}
-		int num = abilityListLookup[key];
+		int abilityIdx = abilityListLookup[key];
 		PlayerStats playerStats = null;
-		if ((bool)GameState.Instance())
+		if (GameState.Instance())
 		{
 			playerStats = GameState.Instance().mStatsLogic;
 			PlayerCurrentStats mStats = GameState.Instance().mStats;
-			PlayerAbility playerAbility = playerStats.mAbilityDefs[num];
+			PlayerAbility playerAbility = playerStats.mAbilityDefs[abilityIdx];
 			if (playerStats.IsItemUnlocked(mStats, playerAbility.Item))
 			{
-				int num2 = PlayerAssignedAbilitySlot(playerStats, mStats, num);
+				int assignedSlot = PlayerAssignedAbilitySlot(playerStats, mStats, abilityIdx);
 				if (UnityEngine.Debug.isDebugBuild)
 				{
-					UnityEngine.Debug.Log("assigned slot: " + num2);
+					UnityEngine.Debug.Log("assigned slot: " + assignedSlot);
 				}
 				// Clicking an assigned ability unassigns it; otherwise it is placed automatically.
-				if (num2 != -1)
+				if (assignedSlot != -1)
 				{
-					playerStats.SetAbilityActive(mStats, num, num2, false);
+					playerStats.SetAbilityActive(mStats, abilityIdx, assignedSlot, false);
 				}
 				else
 				{
-					playerStats.AutoAssignAbility(mStats, num);
+					playerStats.AutoAssignAbility(mStats, abilityIdx);
 				}
 				UpdateAbilitiesList();
 			}
@@ -521,7 +521,7 @@ public class NGUIScreen_Player : NGUIScreen_Base, IHorizontalDraggable
 
 		// Unowned selections revert to the indices held on entry before saving, so a preview never
 		// becomes the saved choice.
-		if ((bool)Game())
+		if (Game())
 		{
 			if (!PurchaseInventorySave.PlayerOwnsShip(shipIndex))
 			{
@@ -535,7 +535,7 @@ public class NGUIScreen_Player : NGUIScreen_Base, IHorizontalDraggable
 			SaveGame.SetInt("ShipIndex", shipIndex);
             Game().mStatsLogic.SaveToDisk(GameState.Instance().mStats);
             
-			if ((bool)Game().spawnManager)
+			if (Game().spawnManager)
 			{
 				Game().spawnManager.NotifyAbilitiesChanged();
 			}
