@@ -64,7 +64,6 @@ public class NGUIScreen_Store : NGUIScreen_Base
 		// GameState.GetTriCount.
 		m_TriCount.text = "tri-emoticon " + PurchaseInventorySave.GetInt("TriCount", 0).ToString("n0");
 		List<Hashtable> list = new List<Hashtable>();
-		int num = 0;
 		PurchasableItemLibrary.ItemDefinition[] mItems = GameState.Instance().mItemLibrary.m_Items.ToArray();
 		// Rows follow m_Items order, so the row index is the item index OnSelectItem parses back.
 		foreach (PurchasableItemLibrary.ItemDefinition itemDefinition in mItems)
@@ -86,18 +85,17 @@ public class NGUIScreen_Store : NGUIScreen_Base
 			{
 				// The discount is rounded up, so the price is rounded down; cost 250 at 15% loses
 				// 38 and becomes 212.
-				int num2 = RaceTheSunRemoteSettings.GetInt("VirtualItemDiscountPrecent");
-				int num3 = (int)((float)itemDefinition.m_Cost - Mathf.Ceil((float)itemDefinition.m_Cost * ((float)num2 / 100f)));
-				hashtable["item_cost"] = "tri-emoticon " + num3;
+				int discount = RaceTheSunRemoteSettings.GetInt("VirtualItemDiscountPrecent");
+				int cost = (int)(itemDefinition.m_Cost - Mathf.Ceil(itemDefinition.m_Cost * (discount / 100f)));
+				hashtable["item_cost"] = "tri-emoticon " + cost;
 				// With a discount, the struck-through full price is shown above the discounted
 				// one.
-				if (num2 > 0)
+				if (discount > 0)
 				{
-					hashtable["item_cost"] = "[s]tri-emoticon" + itemDefinition.m_Cost + "[/s]\n tri-emoticon " + num3;
+					hashtable["item_cost"] = "[s]tri-emoticon" + itemDefinition.m_Cost + "[/s]\n tri-emoticon " + cost;
 				}
 			}
 			list.Add(hashtable);
-			num++;
 		}
 		m_StoreItems.SetListData(list);
 		// Selection resets to the list each refresh, including on return from the buy dialog.
