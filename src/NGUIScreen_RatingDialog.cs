@@ -69,9 +69,8 @@ public class NGUIScreen_RatingDialog : NGUIScreen_Base
 
     public void OnSliderChange()
     {
-        float num = UIProgressBar.current.value;
         // Inverse of the normalisation in DoDialog; 0.7 over 0..10 gives 7.
-        float value = Mathf.Lerp(minValue, maxValue, num);
+        float value = Mathf.Lerp(minValue, maxValue, UIProgressBar.current.value);
         ratingLabel.text = value.ToString();
         currentValue = value;
     }
