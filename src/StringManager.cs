@@ -34,36 +34,35 @@ public class StringManager : MonoBehaviour
 	/// </summary>
 	public static void LoadStrings(SystemLanguage language)
 	{
-		string text = "Localized/" + language.ToString() + "/Strings";
-		TextAsset textAsset = (TextAsset)Resources.Load(text, typeof(TextAsset));
-		if ((bool)textAsset)
+		string path = "Localized/" + language.ToString() + "/Strings";
+		TextAsset textAsset = (TextAsset)Resources.Load(path, typeof(TextAsset));
+		if (textAsset)
 		{
 			currentLanguage = language;
-			XMLParser xMLParser = new XMLParser();
-			XMLNode xMLNode = xMLParser.Parse(textAsset.text);
-			XMLNodeList nodeList = ((XMLNode)xMLNode.GetNodeList("resources")[0]).GetNodeList("string");
+			XMLParser parser = new XMLParser();
+			XMLNode root = parser.Parse(textAsset.text);
+			XMLNodeList nodeList = ((XMLNode)root.GetNodeList("resources")[0]).GetNodeList("string");
 			stringDict = new Dictionary<string, string>(nodeList.Count);
 			foreach (XMLNode item in nodeList)
 			{
-				string text2 = (string)item["@name"];
+				string key = (string)item["@name"];
 				string value = (string)item["_text"];
 				// The first entry for a duplicate name wins; later ones are logged and dropped.
-				if (stringDict.ContainsKey(text2))
+				if (stringDict.ContainsKey(key))
 				{
-					Debug.LogError("Found the same string name twice: " + text2);
+					Debug.LogError("Found the same string name twice: " + key);
 				}
 				else
 				{
-					stringDict.Add(text2, value);
+					stringDict.Add(key, value);
 				}
 			}
 			Debug.Log(" Strings loaded: " + stringDict.Count);
-			Action onLoadStrings = OnLoadStrings;
-			onLoadStrings();
+			OnLoadStrings();
 		}
 		else
 		{
-			Debug.LogWarning("Could not find Strings file at Resources path " + text);
+			Debug.LogWarning("Could not find Strings file at Resources path " + path);
 		}
 	}
 
@@ -162,8 +161,7 @@ public class StringManager : MonoBehaviour
 				string value = ProcessString(item.Value);
 				processedStringDict.Add(item.Key, value);
 			}
-			Action onLoadStrings = OnLoadStrings;
-			onLoadStrings();
+			OnLoadStrings();
 		}
 		else
 		{
