@@ -33,16 +33,16 @@ public class HorizontalBrowserInput : MonoBehaviour {
 		float input = RTSInput.GetAxis("Horiz");
 		
 		// A stick past 0.75 in either direction counts; a positive axis calls BrowseRight.
-		bool inputLeft = input > .75f;
-		bool inputRight = input < -.75f;
+		bool inputRight = input > .75f;
+		bool inputLeft = input < -.75f;
 		if (inputLeft || inputRight)
 		{
 			if (nextInputTime < time)
 			{
 				// Holding the stick repeats a browse every 0.5 seconds of real time.
 				nextInputTime = time + 0.5f;
-				if (inputLeft) listener.BrowseRight();
-				if (inputRight) listener.BrowseLeft();
+				if (inputRight) listener.BrowseRight();
+				if (inputLeft) listener.BrowseLeft();
 			}
 		}
 		else
