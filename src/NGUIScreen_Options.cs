@@ -249,10 +249,10 @@ public class NGUIScreen_Options : NGUIScreen_Base
             int count = center.childCount;
 
             GameObject lastBtn0 = container.onUp;
-            GameObject firstBtn1 = container.onUp;
+            GameObject lastBtn1 = container.onUp;
             
             UIKeyNavigation lastBtn0Nav = (lastBtn0 != null) ? lastBtn0.GetComponent<UIKeyNavigation>() : null;
-            UIKeyNavigation firstBtn1Nav = lastBtn0Nav;
+            UIKeyNavigation lastBtn1Nav = lastBtn0Nav;
             for (int i = 0; i < count; i++)
             {
                 GameObject currBtn0 = center.GetChild(i).Find("btn_0").gameObject;
@@ -263,13 +263,13 @@ public class NGUIScreen_Options : NGUIScreen_Base
                 {
                     //up
                     currBtn0Nav.onUp = lastBtn0;
-                    currBtn1Nav.onUp = firstBtn1;
+                    currBtn1Nav.onUp = lastBtn1;
                     //down
                     if (lastBtn0Nav != null && lastBtn0Nav.onDown == null) {
                         lastBtn0Nav.onDown = currBtn0;
                     }
-                    if (firstBtn1Nav != null && firstBtn1Nav.onDown == null) {
-                        firstBtn1Nav.onDown = currBtn1;
+                    if (lastBtn1Nav != null && lastBtn1Nav.onDown == null) {
+                        lastBtn1Nav.onDown = currBtn1;
                     }
                     //last item
                     if (i == count - 1)
@@ -283,8 +283,8 @@ public class NGUIScreen_Options : NGUIScreen_Base
                 // null rather than skipping back over the gap.
                 lastBtn0Nav = currBtn0Nav;
                 lastBtn0 = (currBtn0Nav != null) ? currBtn0Nav.gameObject : null;
-                firstBtn1Nav = currBtn1Nav;
-                firstBtn1 = (currBtn1Nav != null) ? currBtn1Nav.gameObject : null;
+                lastBtn1Nav = currBtn1Nav;
+                lastBtn1 = (currBtn1Nav != null) ? currBtn1Nav.gameObject : null;
             }
         }
     }
