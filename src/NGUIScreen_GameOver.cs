@@ -703,7 +703,7 @@ public class NGUIScreen_GameOver : NGUIScreen_Base
 
         // The bonus was already added in BonusTriAdFinished, so the start value subtracts it back
         // out in order to count up to the new total.
-        int startTris = GameState.Instance().GetTriCount() - (int)value;
+        int startTris = GameState.Instance().GetTriCount() - value;
         int currentTris = GameState.Instance().GetTriCount();
         CountUpTrisOnLabel(totalTris, startTris, currentTris, 0.0f);
         totalTris.SendMessage("OnClick");
@@ -723,7 +723,7 @@ public class NGUIScreen_GameOver : NGUIScreen_Base
         // The round's tris are already in the tri count by now, so the starting value is recovered
         // by subtracting them; if nothing was collected this round the whole reward panel is
         // skipped.
-        int startTris = GameState.Instance().GetTriCount() - (int)p.roundStats.trisCollected;
+        int startTris = GameState.Instance().GetTriCount() - p.roundStats.trisCollected;
         int currentTris = GameState.Instance().GetTriCount();
         if (currentTris > startTris)
         {
@@ -824,8 +824,8 @@ public class NGUIScreen_GameOver : NGUIScreen_Base
         yield return new WaitForSeconds(0.25f);
 
         // lerp times are capped at countUpTimeMax, so that I can lock sounds to the duration of the lerp
-        float lerpTime = System.Math.Min((float)(newTriCount - m_TriCountUpCurrentValue)*0.1f, countUpTimeMax);
-        CountUpTrisOnLabel(m_RoundTrisCounter, (int)m_TriCountUpCurrentValue, (int)newTriCount, lerpTime);
+        float lerpTime = System.Math.Min((newTriCount - m_TriCountUpCurrentValue)*0.1f, countUpTimeMax);
+        CountUpTrisOnLabel(m_RoundTrisCounter, m_TriCountUpCurrentValue, newTriCount, lerpTime);
         // m_TriCountUpCurrentValue carries the running panel value between messages, so each
         // message counts only from the previous total to its own.
         m_TriCountUpCurrentValue = newTriCount;

@@ -163,7 +163,7 @@ public class RaceTheSunHUD : MonoBehaviour
         }
         else if (mGameState.mCurrentState == CurrentGameState.GS_MainMenu)
         {
-            name = ID_LaunchScreenPlayModePrefix + (int)0;
+            name = ID_LaunchScreenPlayModePrefix + 0;
         }
         else if (bPaused)
         {
