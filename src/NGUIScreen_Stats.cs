@@ -16,7 +16,7 @@ public class NGUIScreen_Stats : MonoBehaviour
 	
 	private void UpdateStatList()
 	{
-		if ((bool)GameState.Instance())
+		if (GameState.Instance())
 		{
             PlayerStats statsLogic = GameState.Instance().mStatsLogic;
             PlayerCurrentStats mStats = GameState.Instance().mStats;

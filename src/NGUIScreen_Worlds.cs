@@ -69,7 +69,7 @@ public class NGUIScreen_Worlds : NGUIScreen_Base, WorldBrowserListener
 
   public override GameObject GetDefaultSelectedButton()
   {
-    if ((bool)buttonGrid && buttonGrid.transform.childCount > 0)
+    if (buttonGrid && buttonGrid.transform.childCount > 0)
     {
       return buttonGrid.transform.GetChild(0).gameObject;
     }
