@@ -314,8 +314,8 @@ public class NGUIScreen_Worlds : NGUIScreen_Base, WorldBrowserListener
       {
         GameUtilities.SaveDefaultTexture(targetFileName);
 
-        LocalWorldData info2 = new LocalWorldData(targetFileName, "", targetFileName, GameState.USER_WORLD_DIR, false, true, false, ItemID.Undefined, false);
-        worldBrowser.AddOrUpdateWorldInfo(info2, true);
+        LocalWorldData newWorld = new LocalWorldData(targetFileName, "", targetFileName, GameState.USER_WORLD_DIR, false, true, false, ItemID.Undefined, false);
+        worldBrowser.AddOrUpdateWorldInfo(newWorld, true);
 
         // EXECUTE EDITOR MODE ON THIS NEW FILE!
         OnClick_Edit(null);
@@ -402,9 +402,9 @@ public class NGUIScreen_Worlds : NGUIScreen_Base, WorldBrowserListener
           // message appears as the dialog's validation error.
           bool saveResult = WorldSaveLoad.SaveToFile(targetFileName, GameState.USER_WORLD_DIR, worldSaveData);
           GameUtilities.SaveDefaultTexture(targetFileName);
-          LocalWorldData info2 = new LocalWorldData(targetFileName, "", targetFileName, GameState.USER_WORLD_DIR, false, true, false, ItemID.Undefined, false);
+          LocalWorldData newWorld = new LocalWorldData(targetFileName, "", targetFileName, GameState.USER_WORLD_DIR, false, true, false, ItemID.Undefined, false);
           if (saveResult)
-            worldBrowser.AddOrUpdateWorldInfo(info2, true);
+            worldBrowser.AddOrUpdateWorldInfo(newWorld, true);
 
           if (!saveResult)
           {
