@@ -43,17 +43,17 @@ public class NGUIScreen_ShareDialogSteam : NGUIScreen_Base
     /// </summary>
     private void OnTagClicked(GameObject obj)
     {
-        string text = obj.transform.Find("Name").GetComponent<UILabel>().text;
-        UIToggle component = obj.GetComponent<UIToggle>();
-        if (selectedTags.Contains(text))
+        string tagName = obj.transform.Find("Name").GetComponent<UILabel>().text;
+        UIToggle toggle = obj.GetComponent<UIToggle>();
+        if (selectedTags.Contains(tagName))
         {
-            selectedTags.Remove(text);
-            component.value = false;
+            selectedTags.Remove(tagName);
+            toggle.value = false;
         }
         else
         {
-            selectedTags.Add(text);
-            component.value = true;
+            selectedTags.Add(tagName);
+            toggle.value = true;
         }
     }
 
