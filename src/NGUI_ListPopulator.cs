@@ -47,11 +47,11 @@ public class NGUI_ListPopulator : MonoBehaviour {
 		UIKeyNavigation prevNav = prevObject ? prevObject.GetComponent<UIKeyNavigation>() : null;
 		
 		for ( int i = 0; i < children; ++i ) {
-			GameObject trans = holder.GetChild(i).gameObject;
-			UIKeyNavigation subNav = trans.GetComponent<UIKeyNavigation>();
+			GameObject child = holder.GetChild(i).gameObject;
+			UIKeyNavigation subNav = child.GetComponent<UIKeyNavigation>();
 			
 			if ( !subNav ) {
-				subNav = trans.AddComponent<UIKeyNavigation>();
+				subNav = child.AddComponent<UIKeyNavigation>();
 				subNav.constraint = UIKeyNavigation.Constraint.Explicit;
 			}
 			
