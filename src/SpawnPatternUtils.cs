@@ -66,7 +66,7 @@ public class SpawnPatternUtils : MonoBehaviour {
 	{
 		ushort insertIndex	= FindInsertIndex( p, gridIdx );
 		WorldObj newObj		= new WorldObj( gridIdx, objectValue );
-		p.spawnObjects.Insert( (int)insertIndex, newObj );
+		p.spawnObjects.Insert( insertIndex, newObj );
 	}
 
 	public static void RemoveObjectFromPattern( ChunkSpawnPattern p, WorldObj objToRemove )
@@ -142,7 +142,7 @@ public class SpawnPatternUtils : MonoBehaviour {
 					continue;
 				}
 				// Only enabled objects are counted per class.
-				if( (int)spawn.classIdx < classCount )
+				if( spawn.classIdx < classCount )
 				{ 
 					if( !spawn.disabled )
 					{
@@ -253,7 +253,7 @@ public class SpawnPatternUtils : MonoBehaviour {
 		}
 		else
 		{
-			SpawnPatternUtils.AddObjectToPattern( pattern, gridIdx, (int)classIdx );
+			SpawnPatternUtils.AddObjectToPattern( pattern, gridIdx, classIdx );
 		}
 	}
 }
