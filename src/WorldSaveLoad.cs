@@ -268,7 +268,7 @@ public class WorldSaveLoad {
 				}
 			}
 			// Walks backwards so RemoveAt does not shift entries not yet checked.
-			for (int j = (int)pattern.spawnObjects.Count - 1; j >= 0; j--) {
+			for (int j = pattern.spawnObjects.Count - 1; j >= 0; j--) {
 				if (pattern.spawnObjects[j].disabled) {
 					pattern.spawnObjects.RemoveAt(j);
 				}
@@ -385,7 +385,7 @@ public class WorldSaveLoad {
 							fullBounds.Encapsulate(r.bounds);
 						}
 					}
-					script.radius = (float)fullBounds.extents.magnitude;
+					script.radius = fullBounds.extents.magnitude;
 					if (isPlaying) {
 						script.SetupTemplate_WorldLoaded();
 						ParticleSystem[] particles = script.gameObject.GetComponentsInChildren<ParticleSystem>();
