@@ -469,7 +469,7 @@ public class WorldDefinition
                 }
             }
             {
-                SpawnObjectScriptBase soScriptBase = spawnObject.prefab.GetComponent<SpawnObjectScriptBase>() as SpawnObjectScriptBase;
+                SpawnObjectScriptBase soScriptBase = spawnObject.prefab.GetComponent<SpawnObjectScriptBase>();
                 if( !soScriptBase )
                 {
                     soScriptBase = spawnObject.prefab.AddComponent<SpawnObjectScriptBase>();
