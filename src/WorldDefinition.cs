@@ -903,8 +903,8 @@ public class WorldDefinition
     public string gameEventBytes;
 
     /// <summary>
-    /// Not serialized, so it starts empty on load. The events are presumably rebuilt from
-    /// gameEventBytes, which is only written by Unity's serializer.
+    /// The world files carry the events: XmlSerializer does not heed NonSerialized, which keeps
+    /// them only out of Unity's and binary serialization.
     /// </summary>
     [NonSerialized]
     public GameEventsCollection gameEvents = new GameEventsCollection();
