@@ -125,7 +125,7 @@ public class WorldEditor : MonoBehaviour
 	
 	FileInfo[] userWorldFiles;
 	
-	GameObject GetCurrentBuildingPrebab()
+	GameObject GetCurrentBuildingPrefab()
 	{
 		// if we've selected an event, we place a selection cube instead of a real building
 		if (currentEventID != "")
@@ -398,7 +398,7 @@ public class WorldEditor : MonoBehaviour
 		
 	void Update()
 	{
-		// don't do anything if the editor object has been destroGying
+		// don't do anything if the editor object has been destroyed
 		if (this.gameObject == null)
 		{
 			return;
@@ -637,7 +637,7 @@ public class WorldEditor : MonoBehaviour
 		{
 			GameObject.Destroy(selectionBox);
 		}
-		GameObject buildingPrefab = GetCurrentBuildingPrebab();
+		GameObject buildingPrefab = GetCurrentBuildingPrefab();
 		if (buildingPrefab)
 		{
 			selectionBox = (GameObject)GameObject.Instantiate(buildingPrefab);
