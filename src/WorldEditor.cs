@@ -149,10 +149,10 @@ public class WorldEditor : MonoBehaviour
 	{
 		if (editorLightPrefab)
 		{
-			editorLight = (Light)GameObject.Instantiate(editorLightPrefab.gameObject).GetComponent<Light>();
+			editorLight = GameObject.Instantiate(editorLightPrefab.gameObject).GetComponent<Light>();
 		}
 
-		float groundDim = (float)SpawnPatternUtils.mGridSize;
+		float groundDim = SpawnPatternUtils.mGridSize;
 		
 		theHud = RaceTheSunHUD.Instance();
 		
