@@ -1334,13 +1334,13 @@ public class WorldEditor : MonoBehaviour
 		GameEventEditor.DoGUIFloat("Strafe Friction", ref worldDef.playerDef.strafeBrakeFriction, worldDef.playerDef);
 		GameEventEditor.DoGUIFloat("Speed Increase Per Region", ref worldDef.playerDef.speedIncreasePerRegion, worldDef.playerDef);
 
-		float prevScale = worldDef.playerDef.playerScale;
-		GameEventEditor.DoGUIFloat("Player Scale", ref prevScale, worldDef);
+		float newScale = worldDef.playerDef.playerScale;
+		GameEventEditor.DoGUIFloat("Player Scale", ref newScale, worldDef);
 		// The scale goes through SetPlayerScale rather than straight into the definition, so the
 		// preview ship is resized as well.
-		if (prevScale != worldDef.playerDef.playerScale)
+		if (newScale != worldDef.playerDef.playerScale)
 		{
-			SetPlayerScale(prevScale);
+			SetPlayerScale(newScale);
 		}
 		
 		GameEventEditor.DoGUIFloat("Hover Height:", ref worldDef.playerDef.floatHeight, worldDef);
@@ -1788,7 +1788,7 @@ public class WorldEditor : MonoBehaviour
 		int curIdx = 0;
 		while(curIdx < elementCount)
 		{
-			bool clickedPaste = false;
+			bool pickedIcon = false;
 			
 			GUILayout.BeginHorizontal();
 			for (int i=0; i<maxPerLine && curIdx < elementCount; ++i, ++curIdx)
@@ -1800,7 +1800,7 @@ public class WorldEditor : MonoBehaviour
 				{
 					IconPickerPicked(curIdx);
 					iconList_Current = null;
-					clickedPaste = true;
+					pickedIcon = true;
 					// The picker list has just been cleared, so the loops are exited at once
 					// instead of reading from the null list.
 					break;
@@ -1809,7 +1809,7 @@ public class WorldEditor : MonoBehaviour
 			GUILayout.FlexibleSpace();
 			GUILayout.EndHorizontal();
 			
-			if (clickedPaste)
+			if (pickedIcon)
 			{
 				break;
 			}
