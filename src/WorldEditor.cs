@@ -2185,9 +2185,7 @@ public class WorldEditor : MonoBehaviour
 	{
 		ClearPattern();
 		
-		WorldDefinition editedWorld = worldDef;
-		
-		ChunkSpawnPattern pattern = editedWorld.patterns.mPatterns[0];
+		ChunkSpawnPattern pattern = worldDef.patterns.mPatterns[0];
 		
 		// enter pattern edit mode (creates stable existing structure for us to work with..
 		SetState(WorldEditorState.PatternEditor);
