@@ -1484,8 +1484,8 @@ public class WorldEditor : MonoBehaviour
 		}
 		
 		spawnableEditor = this.gameObject.AddComponent<SpawnableEditor>();
-		// Checked after the range test above, so this only takes effect for index 0 when the list
-		// is empty and the range test has let it through.
+		// Checked after the range test above, which already returns for any index from 0 up when
+		// the list is empty, so this adds an entry only for a negative index.
 		if(worldDef.ObjectDefinitions.Count == 0)
 		{
 			worldDef.ObjectDefinitions.Add(new SpawnObjectInfo());
