@@ -301,19 +301,19 @@ public class WorldBrowser : MonoBehaviour, IHorizontalDraggable
             return false;
         }
         string saveKeyName = GetSaveKeyForLevel(world);
-        int selected = -1;
+        int played = -1;
         if (GameUtilities.WorldIsUnlocked(world))
         {
 
-            selected = SaveGame.GetInt(saveKeyName, 0);
+            played = SaveGame.GetInt(saveKeyName, 0);
         }
 
         if (world.localFile.name == "Basic" || world.localFile.name == "Credits")
         {
-            selected = 1;
+            played = 1;
         }
 
-        return selected == 0;
+        return played == 0;
     }
 
 	/// <summary>
