@@ -9,7 +9,8 @@ public class WorldStage
 
     public bool IsPreSpawned() { return bPreSpawned; }
     /// <summary>
-    /// Fixed count of pattern selections each stage is built with.
+    /// How many patterns a stage picks at random; fewer when not enough are valid, and the
+    /// follow-up patterns of their sequences come on top.
     /// </summary>
     public static int NUM_PATTERNS_PER_STAGE = 8;
 }
