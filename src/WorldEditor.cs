@@ -125,7 +125,7 @@ public class WorldEditor : MonoBehaviour
 	
 	FileInfo[] userWorldFiles;
 	
-	GameObject GetCurrentBuildingPrebab()
+	GameObject GetCurrentBuildingPrefab()
 	{
 		// if we've selected an event, we place a selection cube instead of a real building
 		if (currentEventID != "")
@@ -149,10 +149,10 @@ public class WorldEditor : MonoBehaviour
 	{
 		if (editorLightPrefab)
 		{
-			editorLight = (Light)GameObject.Instantiate(editorLightPrefab.gameObject).GetComponent<Light>();
+			editorLight = GameObject.Instantiate(editorLightPrefab.gameObject).GetComponent<Light>();
 		}
 
-		float groundDim = (float)SpawnPatternUtils.mGridSize;
+		float groundDim = SpawnPatternUtils.mGridSize;
 		
 		theHud = RaceTheSunHUD.Instance();
 		
@@ -398,7 +398,7 @@ public class WorldEditor : MonoBehaviour
 		
 	void Update()
 	{
-		// don't do anything if the editor object has been destroGying
+		// don't do anything if the editor object has been destroyed
 		if (this.gameObject == null)
 		{
 			return;
@@ -637,7 +637,7 @@ public class WorldEditor : MonoBehaviour
 		{
 			GameObject.Destroy(selectionBox);
 		}
-		GameObject buildingPrefab = GetCurrentBuildingPrebab();
+		GameObject buildingPrefab = GetCurrentBuildingPrefab();
 		if (buildingPrefab)
 		{
 			selectionBox = (GameObject)GameObject.Instantiate(buildingPrefab);
@@ -1334,13 +1334,13 @@ public class WorldEditor : MonoBehaviour
 		GameEventEditor.DoGUIFloat("Strafe Friction", ref worldDef.playerDef.strafeBrakeFriction, worldDef.playerDef);
 		GameEventEditor.DoGUIFloat("Speed Increase Per Region", ref worldDef.playerDef.speedIncreasePerRegion, worldDef.playerDef);
 
-		float prevScale = worldDef.playerDef.playerScale;
-		GameEventEditor.DoGUIFloat("Player Scale", ref prevScale, worldDef);
+		float newScale = worldDef.playerDef.playerScale;
+		GameEventEditor.DoGUIFloat("Player Scale", ref newScale, worldDef);
 		// The scale goes through SetPlayerScale rather than straight into the definition, so the
 		// preview ship is resized as well.
-		if (prevScale != worldDef.playerDef.playerScale)
+		if (newScale != worldDef.playerDef.playerScale)
 		{
-			SetPlayerScale(prevScale);
+			SetPlayerScale(newScale);
 		}
 		
 		GameEventEditor.DoGUIFloat("Hover Height:", ref worldDef.playerDef.floatHeight, worldDef);
@@ -1484,8 +1484,8 @@ public class WorldEditor : MonoBehaviour
 		}
 		
 		spawnableEditor = this.gameObject.AddComponent<SpawnableEditor>();
-		// Checked after the range test above, so this only takes effect for index 0 when the list
-		// is empty and the range test has let it through.
+		// Checked after the range test above, which already returns for any index from 0 up when
+		// the list is empty, so this adds an entry only for a negative index.
 		if(worldDef.ObjectDefinitions.Count == 0)
 		{
 			worldDef.ObjectDefinitions.Add(new SpawnObjectInfo());
@@ -1788,7 +1788,7 @@ public class WorldEditor : MonoBehaviour
 		int curIdx = 0;
 		while(curIdx < elementCount)
 		{
-			bool clickedPaste = false;
+			bool pickedIcon = false;
 			
 			GUILayout.BeginHorizontal();
 			for (int i=0; i<maxPerLine && curIdx < elementCount; ++i, ++curIdx)
@@ -1800,7 +1800,7 @@ public class WorldEditor : MonoBehaviour
 				{
 					IconPickerPicked(curIdx);
 					iconList_Current = null;
-					clickedPaste = true;
+					pickedIcon = true;
 					// The picker list has just been cleared, so the loops are exited at once
 					// instead of reading from the null list.
 					break;
@@ -1809,7 +1809,7 @@ public class WorldEditor : MonoBehaviour
 			GUILayout.FlexibleSpace();
 			GUILayout.EndHorizontal();
 			
-			if (clickedPaste)
+			if (pickedIcon)
 			{
 				break;
 			}
@@ -2185,9 +2185,7 @@ public class WorldEditor : MonoBehaviour
 	{
 		ClearPattern();
 		
-		WorldDefinition editedWorld = worldDef;
-		
-		ChunkSpawnPattern pattern = editedWorld.patterns.mPatterns[0];
+		ChunkSpawnPattern pattern = worldDef.patterns.mPatterns[0];
 		
 		// enter pattern edit mode (creates stable existing structure for us to work with..
 		SetState(WorldEditorState.PatternEditor);
