@@ -208,18 +208,18 @@ public class WorldSpawnManager : MonoBehaviour
         int maxObjectsToDisable = 4;
         ProcessDisableStack(maxObjectsToDisable);
 
-        Vector3 CurrentVel = mPlayer.transform.position;
+        Vector3 CurrentPosition = mPlayer.transform.position;
         // Looks ahead a tenth of the desired velocity to build the rectangle that may hold
         // buildings the player can hit soon.
-        Vector3 PotentialPosition = CurrentVel + mPlayer.mDesiredVelocity * .1f;
+        Vector3 PotentialPosition = CurrentPosition + mPlayer.mDesiredVelocity * .1f;
 
         // Only need in the player's pathway basically and double the max size to include ramps 
-        float width = (PotentialPosition.x - CurrentVel.x + 2f * MAX_BUILDING_SIZE);
+        float width = (PotentialPosition.x - CurrentPosition.x + 2f * MAX_BUILDING_SIZE);
         // Rect x runs along world z and y along world x. The rectangle is padded by
         // MAX_BUILDING_SIZE on each side: with 100 and a z step of 30 its z extent is 30 + 200 =
         // 230.
-        mPotentialCollisionRect = new Rect(Mathf.Min(CurrentVel.z, PotentialPosition.z) - MAX_BUILDING_SIZE, CurrentVel.x - MAX_BUILDING_SIZE,
-                                           Mathf.Abs(PotentialPosition.z - CurrentVel.z) + 2f * MAX_BUILDING_SIZE, width);
+        mPotentialCollisionRect = new Rect(Mathf.Min(CurrentPosition.z, PotentialPosition.z) - MAX_BUILDING_SIZE, CurrentPosition.x - MAX_BUILDING_SIZE,
+                                           Mathf.Abs(PotentialPosition.z - CurrentPosition.z) + 2f * MAX_BUILDING_SIZE, width);
 
         DistanceSinceCloudSpawn += (float)mPlayer.LastFrameDist();
         DistanceSincePowerupSpawn += (float)mPlayer.LastFrameDist();
@@ -357,7 +357,7 @@ public class WorldSpawnManager : MonoBehaviour
             if (mRoundCleanupObjects[i])
             {
                 SpawnObjectScriptBase spawnObj = mRoundCleanupObjects[i].GetComponent<SpawnObjectScriptBase>();
-                bool doDestroy = false;
+                bool isPooled = false;
                 if (spawnObj && spawnObj.classIdx != -1)
                 {
                     if (spawnObj.recycled == false)
@@ -367,10 +367,10 @@ public class WorldSpawnManager : MonoBehaviour
                     }
                     // Pooled objects are never destroyed between rounds, even if they were already
                     // recycled, because the bucket still holds them.
-                    doDestroy = true;
+                    isPooled = true;
                 }
 
-                if (exitingMode || !doDestroy)
+                if (exitingMode || !isPooled)
                 {
                     Destroy(mRoundCleanupObjects[i]);
                     numDestroyed++;
