@@ -136,9 +136,9 @@ public class WorldSpawnManager : MonoBehaviour
     }
 
     // for debugging / testing only
-    public void OverrideStage(int num)
+    public void OverrideStage(int stage)
     {
-        currentStage = num;
+        currentStage = stage;
     }
 
     public int GetStageGridProgress()
@@ -1463,19 +1463,19 @@ public class WorldSpawnManager : MonoBehaviour
     /// </summary>
     int GetSpawnedChunkForSpace(int gridX, int gridY)
     {
-        int spawedIdx = -1;
+        int spawnedIdx = -1;
         for (int i = 0; i < NUM_CHUNKS; i++)
         {
             if (mChunks[i].spawned && mChunks[i].spawned)
             {
                 if (mChunks[i].gridX == gridX && mChunks[i].gridY == gridY)
                 {
-                    spawedIdx = i;
+                    spawnedIdx = i;
                     break;
                 }
             }
         }
-        return spawedIdx;
+        return spawnedIdx;
     }
 
     /// <summary>
@@ -2298,8 +2298,8 @@ public class WorldSpawnManager : MonoBehaviour
 
         for (int c = 0; c < numClasses; c++)
         {
-            int DEBUGAMOUNT = extraSpawnAmounts.ContainsKey(c) ? 20 : 0;
-            int numToSpawn = (maxClassCounts[c] * NUM_CHUNKS) + DEBUGAMOUNT;
+            int extraSpawnAmount = extraSpawnAmounts.ContainsKey(c) ? 20 : 0;
+            int numToSpawn = (maxClassCounts[c] * NUM_CHUNKS) + extraSpawnAmount;
 
             BuildingPool pool = mBuildingPoolBuckets[c];
 
