@@ -2233,8 +2233,7 @@ public class WorldSpawnManager : MonoBehaviour
 
     public void SetSpawnPatternCollection(SpawnPatternCollection collection)
     {
-        WorldDefinition world = worldDef;
-        world.patterns = collection;
+        worldDef.patterns = collection;
     }
 
     public SpawnPatternCollection GetSpawnPatternCollection()
