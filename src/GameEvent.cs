@@ -167,9 +167,9 @@ public class GameEventBase
 	{
 		// The root group hides the header, the ID field and the Add Condition button, and shows
 		// only its condition rows.
-		bool inEditor = GameState.Instance().editor.worldDef.gameEvents.rootGroup == this;
+		bool isRootGroup = GameState.Instance().editor.worldDef.gameEvents.rootGroup == this;
 
-		if (!inEditor)
+		if (!isRootGroup)
 		{
 			GameEventEditor.DrawHeaderTitle(GetHeaderTitle());
 			GUILayout.BeginHorizontal(new GUILayoutOption[] { });
@@ -204,7 +204,7 @@ public class GameEventBase
 			}
 		}
 
-		if (!inEditor)
+		if (!isRootGroup)
 		{
 			if (GUILayout.Button("Add Condition", new GUILayoutOption[] { }))
 			{
