@@ -208,7 +208,7 @@ public class GE_Shockwave : GameEventBase
 		if (u > 1.0f)
 			u = 1.0f;
 		Vector3 point = LinePointStart + u * (LinePointEnd - LinePointStart);
-		float otherdist = (point - SphereCenter).sqrMagnitude;
-		return otherdist <= SphereRadius*SphereRadius;
+		float distSquared = (point - SphereCenter).sqrMagnitude;
+		return distSquared <= SphereRadius*SphereRadius;
 	}
 }
