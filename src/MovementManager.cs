@@ -202,12 +202,12 @@ public class MovementManager : MonoBehaviour
 		return result;
 	}
 			
-	static void UpdateFacingRotation(MoveObjectParameters moveParms, Vector3 velocity, Transform movingTransforms)
+	static void UpdateFacingRotation(MoveObjectParameters moveParms, Vector3 velocity, Transform movingTransform)
 	{
 		// The speed threshold keeps direction noise at low speed from flipping the facing.
 		if (moveParms.faceMovementDirection == true && velocity.magnitude > 1.0f )
 		{
-			movingTransforms.LookAt(movingTransforms.position + (velocity * 10.0f), Vector3.up);
+			movingTransform.LookAt(movingTransform.position + (velocity * 10.0f), Vector3.up);
 		}
 	}
 
