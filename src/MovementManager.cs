@@ -71,7 +71,7 @@ public class MovementManager : MonoBehaviour
 	/// Begins moving an object toward target plus offset; a zero Interpolate_Time snaps it there at
 	/// once unless the type is Accelerate.
 	/// </summary>
-	public static MovementInstance StartMovement(SpawnObjectScriptBase moveObject, GameObject target, MoveObjectParameters movementParms)
+	public static MovementInstance StartMovement(SpawnObjectScriptBase moveObject, GameObject targetObject, MoveObjectParameters movementParms)
 	{
 		MovementInstance moveInstance = GetAndScheduleMovementInstance(moveObject);
 		moveInstance.movementParms = movementParms;
@@ -80,7 +80,6 @@ public class MovementManager : MonoBehaviour
 		Transform movingTransform = moveObject.myTransform;
 		Vector3 targetOffset = movementParms.offset.ToVector();
 		OffsetSpace offsetSpace = movementParms.targetOffsetSpace;
-		GameObject targetObject =  target;
 		Vector3 movingStartPos = movingTransform.localPosition;
 
 		Vector3 moveStartOffset = movingStartPos;
