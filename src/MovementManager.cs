@@ -71,7 +71,7 @@ public class MovementManager : MonoBehaviour
 	/// Begins moving an object toward target plus offset; a zero Interpolate_Time snaps it there at
 	/// once unless the type is Accelerate.
 	/// </summary>
-	public static MovementInstance StartMovement(SpawnObjectScriptBase moveObject, GameObject target, MoveObjectParameters movementParms)
+	public static MovementInstance StartMovement(SpawnObjectScriptBase moveObject, GameObject targetObject, MoveObjectParameters movementParms)
 	{
 		MovementInstance moveInstance = GetAndScheduleMovementInstance(moveObject);
 		moveInstance.movementParms = movementParms;
@@ -80,7 +80,6 @@ public class MovementManager : MonoBehaviour
 		Transform movingTransform = moveObject.myTransform;
 		Vector3 targetOffset = movementParms.offset.ToVector();
 		OffsetSpace offsetSpace = movementParms.targetOffsetSpace;
-		GameObject targetObject =  target;
 		Vector3 movingStartPos = movingTransform.localPosition;
 
 		Vector3 moveStartOffset = movingStartPos;
@@ -202,12 +201,12 @@ public class MovementManager : MonoBehaviour
 		return result;
 	}
 			
-	static void UpdateFacingRotation(MoveObjectParameters moveParms, Vector3 velocity, Transform movingTransforms)
+	static void UpdateFacingRotation(MoveObjectParameters moveParms, Vector3 velocity, Transform movingTransform)
 	{
 		// The speed threshold keeps direction noise at low speed from flipping the facing.
 		if (moveParms.faceMovementDirection == true && velocity.magnitude > 1.0f )
 		{
-			movingTransforms.LookAt(movingTransforms.position + (velocity * 10.0f), Vector3.up);
+			movingTransform.LookAt(movingTransform.position + (velocity * 10.0f), Vector3.up);
 		}
 	}
 

@@ -136,9 +136,9 @@ public class WorldSpawnManager : MonoBehaviour
     }
 
     // for debugging / testing only
-    public void OverrideStage(int num)
+    public void OverrideStage(int stage)
     {
-        currentStage = num;
+        currentStage = stage;
     }
 
     public int GetStageGridProgress()
@@ -208,18 +208,18 @@ public class WorldSpawnManager : MonoBehaviour
         int maxObjectsToDisable = 4;
         ProcessDisableStack(maxObjectsToDisable);
 
-        Vector3 CurrentVel = mPlayer.transform.position;
+        Vector3 CurrentPosition = mPlayer.transform.position;
         // Looks ahead a tenth of the desired velocity to build the rectangle that may hold
         // buildings the player can hit soon.
-        Vector3 PotentialPosition = CurrentVel + mPlayer.mDesiredVelocity * .1f;
+        Vector3 PotentialPosition = CurrentPosition + mPlayer.mDesiredVelocity * .1f;
 
         // Only need in the player's pathway basically and double the max size to include ramps 
-        float width = (PotentialPosition.x - CurrentVel.x + 2f * MAX_BUILDING_SIZE);
+        float width = (PotentialPosition.x - CurrentPosition.x + 2f * MAX_BUILDING_SIZE);
         // Rect x runs along world z and y along world x. The rectangle is padded by
         // MAX_BUILDING_SIZE on each side: with 100 and a z step of 30 its z extent is 30 + 200 =
         // 230.
-        mPotentialCollisionRect = new Rect(Mathf.Min(CurrentVel.z, PotentialPosition.z) - MAX_BUILDING_SIZE, CurrentVel.x - MAX_BUILDING_SIZE,
-                                           Mathf.Abs(PotentialPosition.z - CurrentVel.z) + 2f * MAX_BUILDING_SIZE, width);
+        mPotentialCollisionRect = new Rect(Mathf.Min(CurrentPosition.z, PotentialPosition.z) - MAX_BUILDING_SIZE, CurrentPosition.x - MAX_BUILDING_SIZE,
+                                           Mathf.Abs(PotentialPosition.z - CurrentPosition.z) + 2f * MAX_BUILDING_SIZE, width);
 
         DistanceSinceCloudSpawn += (float)mPlayer.LastFrameDist();
         DistanceSincePowerupSpawn += (float)mPlayer.LastFrameDist();
@@ -357,7 +357,7 @@ public class WorldSpawnManager : MonoBehaviour
             if (mRoundCleanupObjects[i])
             {
                 SpawnObjectScriptBase spawnObj = mRoundCleanupObjects[i].GetComponent<SpawnObjectScriptBase>();
-                bool doDestroy = false;
+                bool isPooled = false;
                 if (spawnObj && spawnObj.classIdx != -1)
                 {
                     if (spawnObj.recycled == false)
@@ -367,10 +367,10 @@ public class WorldSpawnManager : MonoBehaviour
                     }
                     // Pooled objects are never destroyed between rounds, even if they were already
                     // recycled, because the bucket still holds them.
-                    doDestroy = true;
+                    isPooled = true;
                 }
 
-                if (exitingMode || !doDestroy)
+                if (exitingMode || !isPooled)
                 {
                     Destroy(mRoundCleanupObjects[i]);
                     numDestroyed++;
@@ -1463,19 +1463,19 @@ public class WorldSpawnManager : MonoBehaviour
     /// </summary>
     int GetSpawnedChunkForSpace(int gridX, int gridY)
     {
-        int spawedIdx = -1;
+        int spawnedIdx = -1;
         for (int i = 0; i < NUM_CHUNKS; i++)
         {
             if (mChunks[i].spawned && mChunks[i].spawned)
             {
                 if (mChunks[i].gridX == gridX && mChunks[i].gridY == gridY)
                 {
-                    spawedIdx = i;
+                    spawnedIdx = i;
                     break;
                 }
             }
         }
-        return spawedIdx;
+        return spawnedIdx;
     }
 
     /// <summary>
@@ -2233,8 +2233,7 @@ public class WorldSpawnManager : MonoBehaviour
 
     public void SetSpawnPatternCollection(SpawnPatternCollection collection)
     {
-        WorldDefinition world = worldDef;
-        world.patterns = collection;
+        worldDef.patterns = collection;
     }
 
     public SpawnPatternCollection GetSpawnPatternCollection()
@@ -2298,8 +2297,8 @@ public class WorldSpawnManager : MonoBehaviour
 
         for (int c = 0; c < numClasses; c++)
         {
-            int DEBUGAMOUNT = extraSpawnAmounts.ContainsKey(c) ? 20 : 0;
-            int numToSpawn = (maxClassCounts[c] * NUM_CHUNKS) + DEBUGAMOUNT;
+            int extraSpawnAmount = extraSpawnAmounts.ContainsKey(c) ? 20 : 0;
+            int numToSpawn = (maxClassCounts[c] * NUM_CHUNKS) + extraSpawnAmount;
 
             BuildingPool pool = mBuildingPoolBuckets[c];
 
