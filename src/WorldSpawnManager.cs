@@ -1466,7 +1466,7 @@ public class WorldSpawnManager : MonoBehaviour
         int spawnedIdx = -1;
         for (int i = 0; i < NUM_CHUNKS; i++)
         {
-            if (mChunks[i].spawned && mChunks[i].spawned)
+            if (mChunks[i].spawned)
             {
                 if (mChunks[i].gridX == gridX && mChunks[i].gridY == gridY)
                 {
