@@ -85,15 +85,15 @@ public class SunPivot : MonoBehaviour
 		}
 		defaultSunlightColor = mSunLight.color;
 		mSunLight.color = defaultSunlightColor;
-		GameObject gameObject = GameObject.Find("Horizon");
-		if ((bool)gameObject)
+		GameObject sceneObj = GameObject.Find("Horizon");
+		if ((bool)sceneObj)
 		{
-			mHorizonObj = gameObject.GetComponent<MeshRenderer>();
+			mHorizonObj = sceneObj.GetComponent<MeshRenderer>();
 		}
-		gameObject = GameObject.Find("SunsetGlow");
-		if ((bool)gameObject)
+		sceneObj = GameObject.Find("SunsetGlow");
+		if ((bool)sceneObj)
 		{
-			mSunsetSheetObj = gameObject.GetComponent<MeshRenderer>();
+			mSunsetSheetObj = sceneObj.GetComponent<MeshRenderer>();
 		}
 		mBlurTrailRenderer = mSun.GetComponent<LineRenderer>();
 		horizonRoot = GameObject.Find("HorizonObjRoot");
@@ -122,14 +122,14 @@ public class SunPivot : MonoBehaviour
 		{
 			return;
 		}
-		// Runs on even frames only (or once when ResetRound forces it); num is measured from the
-		// last run, so it spans both frames.
+		// Runs on even frames only (or once when ResetRound forces it); deltaTime is measured from
+		// the last run, so it spans both frames.
 		if (Time.frameCount % 2 != 0 && !forceRefresh)
 		{
 			return;
 		}
 		forceRefresh = false;
-		float num = Time.time - lastUpdateTime;
+		float deltaTime = Time.time - lastUpdateTime;
 		lastUpdateTime = Time.time;
 		if (GameState.Instance().sunPivot != this)
 		{
@@ -137,19 +137,19 @@ public class SunPivot : MonoBehaviour
 		}
 		else
 		{
-			UpdateColorOverrides(num);
+			UpdateColorOverrides(deltaTime);
 			// While shielded or in a portal, overrides still advance but the sun neither moves nor
 			// relights.
 			if ((bool)mPlayer && mPlayer.InShieldOrPortalEvent)
 			{
 				return;
 			}
-			bool flag2 = GameState.Instance().mCurrentState == CurrentGameState.GS_EditMode;
-			if (GameState.Instance().mCurrentState != CurrentGameState.GS_Playing && !flag2)
+			bool inEditMode = GameState.Instance().mCurrentState == CurrentGameState.GS_EditMode;
+			if (GameState.Instance().mCurrentState != CurrentGameState.GS_Playing && !inEditMode)
 			{
 				return;
 			}
-			if (flag2)
+			if (inEditMode)
 			{
 				worldDef = GameState.Instance().editor.worldDef;
 				if (worldDef == null)
@@ -158,25 +158,24 @@ public class SunPivot : MonoBehaviour
 				}
 				float sunSliderPct = GameState.Instance().editor.sunSliderPct;
 				// In edit mode the slider maps 0..1 from the world's start angle to 95 degrees.
-				float z = Mathf.Lerp(worldDef.sunBeginRotation, 95f, sunSliderPct);
-				base.transform.rotation = Quaternion.Euler(0f, 180f + worldDef.sunRotationAroundUp, z);
+				float sliderAngle = Mathf.Lerp(worldDef.sunBeginRotation, 95f, sunSliderPct);
+				base.transform.rotation = Quaternion.Euler(0f, 180f + worldDef.sunRotationAroundUp, sliderAngle);
 			}
-			float num2 = 0f;
-			float num3 = 0f;
-			Color color = worldDef.ambientLightColorDefault.ToColor();
+			float depletedRotRate = 0f;
+			Color ambientColor = worldDef.ambientLightColorDefault.ToColor();
 			if ((bool)mPlayer)
 			{
 				base.transform.position = mPlayer.transform.position;
 				int layerMask = (1 << GameState.LAYER_CLOUDS) | (1 << GameState.LAYER_BUILDINGS);
 				RaycastHit hitInfo = default(RaycastHit);
-				Vector3 vector = mSun.transform.position - Camera.main.transform.position;
-				float maxDistance = vector.magnitude;
-				mPlayer.mRayToSun = new Ray(GameState.Instance().primaryCamera.transform.position, vector.normalized);
+				Vector3 toSun = mSun.transform.position - Camera.main.transform.position;
+				float maxDistance = toSun.magnitude;
+				mPlayer.mRayToSun = new Ray(GameState.Instance().primaryCamera.transform.position, toSun.normalized);
 				// Edit mode is always treated as shadowed; otherwise shadow means buildings or
 				// clouds block the camera-to-sun ray.
-				if ((!GameState.Instance().worldDef.ignoreShadows && Physics.Raycast(GameState.Instance().primaryCamera.transform.position, vector.normalized, out hitInfo, maxDistance, layerMask)) || GameState.Instance().mCurrentState == CurrentGameState.GS_EditMode)
+				if ((!GameState.Instance().worldDef.ignoreShadows && Physics.Raycast(GameState.Instance().primaryCamera.transform.position, toSun.normalized, out hitInfo, maxDistance, layerMask)) || GameState.Instance().mCurrentState == CurrentGameState.GS_EditMode)
 				{
-					color *= 0.5f;
+					ambientColor *= 0.5f;
 					mSunLight.intensity = worldDef.sunLightDefaultIntensity * 0.5f;
 					inShadow = true;
 					// A set sun gives zero light even outside shadow.
@@ -186,7 +185,7 @@ public class SunPivot : MonoBehaviour
 					// timed extra rate is active.
 					if (mPlayer.SolarEnergyDepleted() && extraRotRate == 0f)
 					{
-						num2 = 0.75f;
+						depletedRotRate = 0.75f;
 					}
 				}
 				else
@@ -195,24 +194,24 @@ public class SunPivot : MonoBehaviour
 					inShadow = false;
 					mLightLevel = (SunIsSet() ? 0f : 1f);
 					mPlayer.CurrentLightLevel = mLightLevel;
-					num2 = 0f;
+					depletedRotRate = 0f;
 				}
 			}
-			color = GetCurrentAmbientColor(color);
-			RenderSettings.ambientSkyColor = color;
+			ambientColor = GetCurrentAmbientColor(ambientColor);
+			RenderSettings.ambientSkyColor = ambientColor;
 			UpdateSunColor();
 			if (InRound())
 			{
-				float z2 = base.transform.rotation.eulerAngles.z;
+				float angleBefore = base.transform.rotation.eulerAngles.z;
 				if (lerpTimeLeft > 0f)
 				{
-					lerpTimeLeft = Mathf.Max(lerpTimeLeft - num, 0f);
+					lerpTimeLeft = Mathf.Max(lerpTimeLeft - deltaTime, 0f);
 					// Square root eases out: halfway through the time the sun has covered about
 					// 71% of the change.
-					float num4 = (lerpTimeTotal - lerpTimeLeft) / lerpTimeTotal;
-					num4 = Mathf.Sqrt(num4);
-					float z3 = Mathf.Lerp(lerpStartAngles, targetAngles, num4);
-					base.transform.rotation = Quaternion.Euler(0f, 180f + worldDef.sunRotationAroundUp, z3);
+					float lerpPct = (lerpTimeTotal - lerpTimeLeft) / lerpTimeTotal;
+					lerpPct = Mathf.Sqrt(lerpPct);
+					float lerpedAngle = Mathf.Lerp(lerpStartAngles, targetAngles, lerpPct);
+					base.transform.rotation = Quaternion.Euler(0f, 180f + worldDef.sunRotationAroundUp, lerpedAngle);
 				}
 				else
 				{
@@ -220,34 +219,34 @@ public class SunPivot : MonoBehaviour
 					// AddRotation adds to it.
 					targetAngles = base.transform.eulerAngles.z;
 				}
-				float num5 = worldDef.sunRotationRate + num3 + num2;
-				num5 += extraRotRate;
-				base.transform.Rotate(0f, 0f, num5 * num);
+				float rotationRate = worldDef.sunRotationRate + depletedRotRate;
+				rotationRate += extraRotRate;
+				base.transform.Rotate(0f, 0f, rotationRate * deltaTime);
 				float t = Mathf.Clamp(GameState.Instance().GetRotationPct(), 0f, 1f);
 				t *= t;
 				// Scale grows quadratically with progress: at 50% progress and factor 2 it is 1.25
 				// times the start scale.
-				float num6 = Mathf.Lerp(startScale, startScale * SunsetScaleFactor, t) / startScale;
-				mSun.transform.localScale = Vector3.one * startScale * num6;
-				if (num > 0f)
+				float sunScale = Mathf.Lerp(startScale, startScale * SunsetScaleFactor, t) / startScale;
+				mSun.transform.localScale = Vector3.one * startScale * sunScale;
+				if (deltaTime > 0f)
 				{
 					// Degrees per second, positive when the angle falls; smoothed with weight
-					// 5*num, so about 0.17 at 30 runs per second.
-					float num7 = (z2 - base.transform.rotation.eulerAngles.z) / num;
-					float num8 = 5f * num;
-					rotRateSmoothed = num7 * num8 + rotRateSmoothed * (1f - num8);
+					// 5*deltaTime, so about 0.17 at 30 runs per second.
+					float angleRate = (angleBefore - base.transform.rotation.eulerAngles.z) / deltaTime;
+					float smoothWeight = 5f * deltaTime;
+					rotRateSmoothed = angleRate * smoothWeight + rotRateSmoothed * (1f - smoothWeight);
 					if ((bool)mBlurTrailRenderer)
 					{
-						float num9 = -1f * rotRateSmoothed * mLineRendererStretchScale;
-						float y = -1f * Mathf.Sign(num9);
-						mBlurTrailRenderer.SetPosition(0, new Vector3(y, 0f, 0f));
-						mBlurTrailRenderer.SetPosition(1, new Vector3(num9, 0f, 0f));
-						float num10 = Mathf.Min(1f, Mathf.Abs(rotRateSmoothed / 2f));
-						num10 = Mathf.Sqrt(num10);
+						float trailEnd = -1f * rotRateSmoothed * mLineRendererStretchScale;
+						float trailStart = -1f * Mathf.Sign(trailEnd);
+						mBlurTrailRenderer.SetPosition(0, new Vector3(trailStart, 0f, 0f));
+						mBlurTrailRenderer.SetPosition(1, new Vector3(trailEnd, 0f, 0f));
+						float speedPct = Mathf.Min(1f, Mathf.Abs(rotRateSmoothed / 2f));
+						speedPct = Mathf.Sqrt(speedPct);
 						// Trail width follows the square root of speed, saturating at 2 degrees
 						// per second, kept between 800 and 1300.
-						float num11 = Mathf.Clamp(1300f * num10 * num6, 800f, 1300f);
-						mBlurTrailRenderer.SetWidth(num11, num11);
+						float trailWidth = Mathf.Clamp(1300f * speedPct * sunScale, 800f, 1300f);
+						mBlurTrailRenderer.SetWidth(trailWidth, trailWidth);
 					}
 				}
 				if ((bool)mPlayer)
@@ -294,54 +293,53 @@ public class SunPivot : MonoBehaviour
 		{
 			return;
 		}
-		int num = 0;
-		int num2 = 0;
+		int lowerKey = 0;
+		int upperKey = 0;
 		float z = base.transform.rotation.eulerAngles.z;
 		// Finds the pair of keys around angle z; below the first key or above the last, both
 		// indices can equal the same key or t extrapolates outside 0..1.
 		for (int i = 0; i < worldDef.skyColors.Count - 1; i++)
 		{
-			num2++;
+			upperKey++;
 			if (worldDef.skyColors[i + 1].mTime > z)
 			{
 				break;
 			}
-			num++;
+			lowerKey++;
 		}
-		float mTime = worldDef.skyColors[num].mTime;
-		float mTime2 = worldDef.skyColors[num2].mTime;
+		float lowerTime = worldDef.skyColors[lowerKey].mTime;
+		float upperTime = worldDef.skyColors[upperKey].mTime;
 		// Two keys with equal mTime give a zero divisor here.
-		float t = (z - mTime) / (mTime2 - mTime);
-		Color color = Color.Lerp(worldDef.skyColors[num].mSkyColor.ToColor(), worldDef.skyColors[num2].mSkyColor.ToColor(), t);
-		color.a = 0f;
-		color = GetCurrentSkyColor(color);
+		float t = (z - lowerTime) / (upperTime - lowerTime);
+		Color skyColor = Color.Lerp(worldDef.skyColors[lowerKey].mSkyColor.ToColor(), worldDef.skyColors[upperKey].mSkyColor.ToColor(), t);
+		skyColor.a = 0f;
+		skyColor = GetCurrentSkyColor(skyColor);
 		mSunLight.intensity = GetCurrentIntensity();
-		Color currentSunlightColor = GetCurrentSunlightColor(defaultSunlightColor);
-		mSunLight.color = currentSunlightColor;
-		RenderSettings.skybox.SetColor("_Tint", color);
-		Color fogColor = color;
+		mSunLight.color = GetCurrentSunlightColor(defaultSunlightColor);
+		RenderSettings.skybox.SetColor("_Tint", skyColor);
+		Color fogColor = skyColor;
 		fogColor.a = 1f;
 		RenderSettings.fogColor = fogColor;
 		if ((bool)mHorizonObj)
 		{
-			Color color2 = new Color(0.95f, 0.95f, 0.95f, 1f);
-			mHorizonObj.material.SetColor("_Color", fogColor * color2);
+			Color horizonTint = new Color(0.95f, 0.95f, 0.95f, 1f);
+			mHorizonObj.material.SetColor("_Color", fogColor * horizonTint);
 		}
 		else
 		{
 			Debug.LogWarning("Couldn't find horizon object.");
 		}
-		Color color3 = Color.Lerp(worldDef.skyColors[num].mSunsetColor.ToColor(), worldDef.skyColors[num2].mSunsetColor.ToColor(), t);
+		Color sunsetColor = Color.Lerp(worldDef.skyColors[lowerKey].mSunsetColor.ToColor(), worldDef.skyColors[upperKey].mSunsetColor.ToColor(), t);
 		if ((bool)mSunsetSheetObj)
 		{
 			// Zero sunset alpha disables the sheet instead of drawing an invisible one.
-			if (color3.a == 0f)
+			if (sunsetColor.a == 0f)
 			{
 				mSunsetSheetObj.enabled = false;
 				return;
 			}
 			mSunsetSheetObj.enabled = true;
-			mSunsetSheetObj.material.SetColor("_TintColor", color3);
+			mSunsetSheetObj.material.SetColor("_TintColor", sunsetColor);
 		}
 	}
 
@@ -435,16 +433,16 @@ public class SunPivot : MonoBehaviour
 	/// </summary>
 	public void AddColorOverride(LightOverride overrideParms)
 	{
-		int i = mLightAndColorOverrides.Count;
-		for (int num = mLightAndColorOverrides.Count - 1; num >= 0; num--)
+		int insertIndex = mLightAndColorOverrides.Count;
+		for (int i = mLightAndColorOverrides.Count - 1; i >= 0; i--)
 		{
-			if (mLightAndColorOverrides[num].mOverride.mPriority <= overrideParms.mPriority)
+			if (mLightAndColorOverrides[i].mOverride.mPriority <= overrideParms.mPriority)
 			{
 				break;
 			}
-			i--;
+			insertIndex--;
 		}
-		mLightAndColorOverrides.Insert(i, new LightOverrideInstance(overrideParms));
+		mLightAndColorOverrides.Insert(insertIndex, new LightOverrideInstance(overrideParms));
 	}
 
 	/// <summary>
@@ -452,11 +450,11 @@ public class SunPivot : MonoBehaviour
 	/// </summary>
 	public void RemoveColorOverride(string tag)
 	{
-		for (int num = mLightAndColorOverrides.Count - 1; num >= 0; num--)
+		for (int i = mLightAndColorOverrides.Count - 1; i >= 0; i--)
 		{
-			if (mLightAndColorOverrides[num].mOverride.mTag == tag)
+			if (mLightAndColorOverrides[i].mOverride.mTag == tag)
 			{
-				mLightAndColorOverrides.RemoveAt(num);
+				mLightAndColorOverrides.RemoveAt(i);
 				break;
 			}
 		}
@@ -469,29 +467,29 @@ public class SunPivot : MonoBehaviour
 	public void UpdateColorOverrides(float deltaTime)
 	{
 		RaceTheSunHUD raceTheSunHUD = RaceTheSunHUD.Instance();
-		for (int num = mLightAndColorOverrides.Count - 1; num >= 0; num--)
+		for (int i = mLightAndColorOverrides.Count - 1; i >= 0; i--)
 		{
-			LightOverrideInstance lightOverrideInstance = mLightAndColorOverrides[num];
-			float num2 = 1f;
+			LightOverrideInstance lightOverrideInstance = mLightAndColorOverrides[i];
+			float weight = 1f;
 			lightOverrideInstance.mTimeLeft -= deltaTime;
 			if (lightOverrideInstance.mTimeLeft < 0f - lightOverrideInstance.mOverride.mBlendOutTime)
 			{
-				mLightAndColorOverrides.RemoveAt(num);
+				mLightAndColorOverrides.RemoveAt(i);
 				continue;
 			}
 			if (lightOverrideInstance.mTimeLeft < 0f && lightOverrideInstance.mOverride.mBlendOutTime > 0f)
 			{
-				num2 = (lightOverrideInstance.mTimeLeft - (0f - lightOverrideInstance.mOverride.mBlendOutTime)) / lightOverrideInstance.mOverride.mBlendOutTime;
+				weight = (lightOverrideInstance.mTimeLeft - (0f - lightOverrideInstance.mOverride.mBlendOutTime)) / lightOverrideInstance.mOverride.mBlendOutTime;
 			}
-			float num3 = lightOverrideInstance.mOverride.mDuration - lightOverrideInstance.mTimeLeft;
-			if (lightOverrideInstance.mOverride.mBlendInTime > 0f && num3 < lightOverrideInstance.mOverride.mBlendInTime)
+			float timeActive = lightOverrideInstance.mOverride.mDuration - lightOverrideInstance.mTimeLeft;
+			if (lightOverrideInstance.mOverride.mBlendInTime > 0f && timeActive < lightOverrideInstance.mOverride.mBlendInTime)
 			{
-				float num4 = lightOverrideInstance.mOverride.mBlendInTime - num3;
-				num2 = 1f - num4 / lightOverrideInstance.mOverride.mBlendInTime;
+				float blendInLeft = lightOverrideInstance.mOverride.mBlendInTime - timeActive;
+				weight = 1f - blendInLeft / lightOverrideInstance.mOverride.mBlendInTime;
 			}
-			lightOverrideInstance.mCurrentWeight = num2;
+			lightOverrideInstance.mCurrentWeight = weight;
 			// Turns the fade overlay on whenever a visible screen colour override has weight.
-			if (num2 > 0f && lightOverrideInstance.mOverride.mScreenColor.a > 0 && !raceTheSunHUD.fadeManager.gameObject.activeSelf)
+			if (weight > 0f && lightOverrideInstance.mOverride.mScreenColor.a > 0 && !raceTheSunHUD.fadeManager.gameObject.activeSelf)
 			{
 				raceTheSunHUD.fadeManager.gameObject.SetActive(true);
 			}
@@ -567,16 +565,16 @@ public class SunPivot : MonoBehaviour
 	public float GetCurrentIntensity()
 	{
 		// Shadow halves the default, as Update sets it.
-		float num = worldDef.sunLightDefaultIntensity * (inShadow ? 0.5f : 1f);
+		float intensity = worldDef.sunLightDefaultIntensity * (inShadow ? 0.5f : 1f);
 		for (int i = 0; i < mLightAndColorOverrides.Count; i++)
 		{
 			LightOverrideInstance lightOverrideInstance = mLightAndColorOverrides[i];
 			if (lightOverrideInstance.mOverride.mOverrideSunIntensity)
 			{
 				float t = lightOverrideInstance.mOverride.mBlendWeight * lightOverrideInstance.mCurrentWeight;
-				num = Mathf.Lerp(num, lightOverrideInstance.mOverride.mSunIntensity, t);
+				intensity = Mathf.Lerp(intensity, lightOverrideInstance.mOverride.mSunIntensity, t);
 			}
 		}
-		return num;
+		return intensity;
 	}
 }
