@@ -86,18 +86,18 @@ public class SunPivot : MonoBehaviour
 		defaultSunlightColor = mSunLight.color;
 		mSunLight.color = defaultSunlightColor;
 		GameObject sceneObj = GameObject.Find("Horizon");
-		if ((bool)sceneObj)
+		if (sceneObj)
 		{
 			mHorizonObj = sceneObj.GetComponent<MeshRenderer>();
 		}
 		sceneObj = GameObject.Find("SunsetGlow");
-		if ((bool)sceneObj)
+		if (sceneObj)
 		{
 			mSunsetSheetObj = sceneObj.GetComponent<MeshRenderer>();
 		}
 		mBlurTrailRenderer = mSun.GetComponent<LineRenderer>();
 		horizonRoot = GameObject.Find("HorizonObjRoot");
-		mHorizonRootObjOffset = horizonRoot.transform.position - base.transform.position;
+		mHorizonRootObjOffset = horizonRoot.transform.position - transform.position;
 		startScale = mSun.transform.localScale.x;
 	}
 
@@ -113,7 +113,7 @@ public class SunPivot : MonoBehaviour
 
 	public bool SunIsSet()
 	{
-		return base.transform.eulerAngles.z >= GameState.Instance().mMaxSunAngle;
+		return transform.eulerAngles.z >= GameState.Instance().mMaxSunAngle;
 	}
 
 	private void Update()
@@ -140,7 +140,7 @@ public class SunPivot : MonoBehaviour
 			UpdateColorOverrides(deltaTime);
 			// While shielded or in a portal, overrides still advance but the sun neither moves nor
 			// relights.
-			if ((bool)mPlayer && mPlayer.InShieldOrPortalEvent)
+			if (mPlayer && mPlayer.InShieldOrPortalEvent)
 			{
 				return;
 			}
@@ -159,13 +159,13 @@ public class SunPivot : MonoBehaviour
 				float sunSliderPct = GameState.Instance().editor.sunSliderPct;
 				// In edit mode the slider maps 0..1 from the world's start angle to 95 degrees.
 				float sliderAngle = Mathf.Lerp(worldDef.sunBeginRotation, 95f, sunSliderPct);
-				base.transform.rotation = Quaternion.Euler(0f, 180f + worldDef.sunRotationAroundUp, sliderAngle);
+				transform.rotation = Quaternion.Euler(0f, 180f + worldDef.sunRotationAroundUp, sliderAngle);
 			}
 			float depletedRotRate = 0f;
 			Color ambientColor = worldDef.ambientLightColorDefault.ToColor();
-			if ((bool)mPlayer)
+			if (mPlayer)
 			{
-				base.transform.position = mPlayer.transform.position;
+				transform.position = mPlayer.transform.position;
 				int layerMask = (1 << GameState.LAYER_CLOUDS) | (1 << GameState.LAYER_BUILDINGS);
 				RaycastHit hitInfo = default(RaycastHit);
 				Vector3 toSun = mSun.transform.position - Camera.main.transform.position;
@@ -202,7 +202,7 @@ public class SunPivot : MonoBehaviour
 			UpdateSunColor();
 			if (InRound())
 			{
-				float angleBefore = base.transform.rotation.eulerAngles.z;
+				float angleBefore = transform.rotation.eulerAngles.z;
 				if (lerpTimeLeft > 0f)
 				{
 					lerpTimeLeft = Mathf.Max(lerpTimeLeft - deltaTime, 0f);
@@ -211,17 +211,17 @@ public class SunPivot : MonoBehaviour
 					float lerpPct = (lerpTimeTotal - lerpTimeLeft) / lerpTimeTotal;
 					lerpPct = Mathf.Sqrt(lerpPct);
 					float lerpedAngle = Mathf.Lerp(lerpStartAngles, targetAngles, lerpPct);
-					base.transform.rotation = Quaternion.Euler(0f, 180f + worldDef.sunRotationAroundUp, lerpedAngle);
+					transform.rotation = Quaternion.Euler(0f, 180f + worldDef.sunRotationAroundUp, lerpedAngle);
 				}
 				else
 				{
 					// With no lerp running, targetAngles follows the current angle so the next
 					// AddRotation adds to it.
-					targetAngles = base.transform.eulerAngles.z;
+					targetAngles = transform.eulerAngles.z;
 				}
 				float rotationRate = worldDef.sunRotationRate + depletedRotRate;
 				rotationRate += extraRotRate;
-				base.transform.Rotate(0f, 0f, rotationRate * deltaTime);
+				transform.Rotate(0f, 0f, rotationRate * deltaTime);
 				float t = Mathf.Clamp(GameState.Instance().GetRotationPct(), 0f, 1f);
 				t *= t;
 				// Scale grows quadratically with progress: at 50% progress and factor 2 it is 1.25
@@ -232,10 +232,10 @@ public class SunPivot : MonoBehaviour
 				{
 					// Degrees per second, positive when the angle falls; smoothed with weight
 					// 5*deltaTime, so about 0.17 at 30 runs per second.
-					float angleRate = (angleBefore - base.transform.rotation.eulerAngles.z) / deltaTime;
+					float angleRate = (angleBefore - transform.rotation.eulerAngles.z) / deltaTime;
 					float smoothWeight = 5f * deltaTime;
 					rotRateSmoothed = angleRate * smoothWeight + rotRateSmoothed * (1f - smoothWeight);
-					if ((bool)mBlurTrailRenderer)
+					if (mBlurTrailRenderer)
 					{
 						float trailEnd = -1f * rotRateSmoothed * mLineRendererStretchScale;
 						float trailStart = -1f * Mathf.Sign(trailEnd);
@@ -249,9 +249,9 @@ public class SunPivot : MonoBehaviour
 						mBlurTrailRenderer.SetWidth(trailWidth, trailWidth);
 					}
 				}
-				if ((bool)mPlayer)
+				if (mPlayer)
 				{
-					mPlayer.MusicGenerator().NotifySunAngle(base.transform.rotation.eulerAngles.z);
+					mPlayer.MusicGenerator().NotifySunAngle(transform.rotation.eulerAngles.z);
 				}
 			}
 			if (Debug.isDebugBuild)
@@ -295,7 +295,7 @@ public class SunPivot : MonoBehaviour
 		}
 		int lowerKey = 0;
 		int upperKey = 0;
-		float z = base.transform.rotation.eulerAngles.z;
+		float z = transform.rotation.eulerAngles.z;
 		// Finds the pair of keys around angle z; below the first key or above the last, both
 		// indices can equal the same key or t extrapolates outside 0..1.
 		for (int i = 0; i < worldDef.skyColors.Count - 1; i++)
@@ -320,7 +320,7 @@ public class SunPivot : MonoBehaviour
 		Color fogColor = skyColor;
 		fogColor.a = 1f;
 		RenderSettings.fogColor = fogColor;
-		if ((bool)mHorizonObj)
+		if (mHorizonObj)
 		{
 			Color horizonTint = new Color(0.95f, 0.95f, 0.95f, 1f);
 			mHorizonObj.material.SetColor("_Color", fogColor * horizonTint);
@@ -330,7 +330,7 @@ public class SunPivot : MonoBehaviour
 			Debug.LogWarning("Couldn't find horizon object.");
 		}
 		Color sunsetColor = Color.Lerp(worldDef.skyColors[lowerKey].mSunsetColor.ToColor(), worldDef.skyColors[upperKey].mSunsetColor.ToColor(), t);
-		if ((bool)mSunsetSheetObj)
+		if (mSunsetSheetObj)
 		{
 			// Zero sunset alpha disables the sheet instead of drawing an invisible one.
 			if (sunsetColor.a == 0f)
@@ -346,7 +346,7 @@ public class SunPivot : MonoBehaviour
 	public void ResetRound(WorldDefinition world)
 	{
 		worldDef = world;
-		if ((bool)worldDef.skyMaterial.material)
+		if (worldDef.skyMaterial.material)
 		{
 			RenderSettings.skybox = worldDef.skyMaterial.material;
 		}
@@ -377,7 +377,7 @@ public class SunPivot : MonoBehaviour
 	public void ResetTime()
 	{
 		mBeginRotation = worldDef.sunBeginRotation;
-		base.transform.eulerAngles = new Vector3(0f, 180f + worldDef.sunRotationAroundUp, mBeginRotation);
+		transform.eulerAngles = new Vector3(0f, 180f + worldDef.sunRotationAroundUp, mBeginRotation);
 		targetAngles = mBeginRotation;
 		lerpTimeLeft = 0f;
 	}
@@ -406,15 +406,15 @@ public class SunPivot : MonoBehaviour
 	/// </summary>
 	public void AddRotation(float deltaDegrees, float time)
 	{
-		lerpStartAngles = base.transform.rotation.eulerAngles.z;
+		lerpStartAngles = transform.rotation.eulerAngles.z;
 		targetAngles += deltaDegrees;
 		lerpTimeLeft = time;
 		lerpTimeTotal = time;
-		if (deltaDegrees > 0f && (bool)sunDropAudio)
+		if (deltaDegrees > 0f && sunDropAudio)
 		{
 			mPlayer.MusicGenerator().PlayOneShotFX(sunDropAudio, Camera.main.GetComponent<AudioSource>(), 1f);
 		}
-		if (deltaDegrees < 0f && (bool)sunRiseAudio)
+		if (deltaDegrees < 0f && sunRiseAudio)
 		{
 			mPlayer.MusicGenerator().PlayOneShotFX(sunRiseAudio, Camera.main.GetComponent<AudioSource>(), 1f);
 		}
@@ -472,14 +472,14 @@ public class SunPivot : MonoBehaviour
 			LightOverrideInstance lightOverrideInstance = mLightAndColorOverrides[i];
 			float weight = 1f;
 			lightOverrideInstance.mTimeLeft -= deltaTime;
-			if (lightOverrideInstance.mTimeLeft < 0f - lightOverrideInstance.mOverride.mBlendOutTime)
+			if (lightOverrideInstance.mTimeLeft < -lightOverrideInstance.mOverride.mBlendOutTime)
 			{
 				mLightAndColorOverrides.RemoveAt(i);
 				continue;
 			}
 			if (lightOverrideInstance.mTimeLeft < 0f && lightOverrideInstance.mOverride.mBlendOutTime > 0f)
 			{
-				weight = (lightOverrideInstance.mTimeLeft - (0f - lightOverrideInstance.mOverride.mBlendOutTime)) / lightOverrideInstance.mOverride.mBlendOutTime;
+				weight = (lightOverrideInstance.mTimeLeft + lightOverrideInstance.mOverride.mBlendOutTime) / lightOverrideInstance.mOverride.mBlendOutTime;
 			}
 			float timeActive = lightOverrideInstance.mOverride.mDuration - lightOverrideInstance.mTimeLeft;
 			if (lightOverrideInstance.mOverride.mBlendInTime > 0f && timeActive < lightOverrideInstance.mOverride.mBlendInTime)
