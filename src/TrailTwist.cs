@@ -24,7 +24,7 @@ public class TrailTwist : MonoBehaviour
 
 	private void OnEnable()
 	{
-		// Writing component.mesh makes a per-object mesh copy, so the shared source mesh stays
+		// Writing meshFilter.mesh makes a per-object mesh copy, so the shared source mesh stays
 		// untouched.
 		origVertPos = new Vector3[twistObjects.Length][];
 		newVertPos = new Vector3[twistObjects.Length][];
@@ -32,19 +32,19 @@ public class TrailTwist : MonoBehaviour
 		origWidth = new float[twistObjects.Length];
 		for (int i = 0; i < twistObjects.Length; i++)
 		{
-			MeshFilter component = twistObjects[i].GetComponent<MeshFilter>();
-			if (component != null)
+			MeshFilter meshFilter = twistObjects[i].GetComponent<MeshFilter>();
+			if (meshFilter != null)
 			{
-				newMeshes[i] = component;
-				Vector3[] vertices = component.sharedMesh.vertices;
-				origWidth[i] = component.sharedMesh.bounds.extents.x * 2f;
+				newMeshes[i] = meshFilter;
+				Vector3[] vertices = meshFilter.sharedMesh.vertices;
+				origWidth[i] = meshFilter.sharedMesh.bounds.extents.x * 2f;
 				origVertPos[i] = new Vector3[vertices.Length];
 				newVertPos[i] = new Vector3[vertices.Length];
 				for (int j = 0; j < vertices.Length; j++)
 				{
 					origVertPos[i][j] = vertices[j];
 				}
-				component.mesh.vertices = origVertPos[i];
+				meshFilter.mesh.vertices = origVertPos[i];
 			}
 		}
 	}
@@ -52,7 +52,7 @@ public class TrailTwist : MonoBehaviour
 	private void Update()
 	{
 		// Recomputes only when the value changes and a root exists.
-		if (twistValue != lastTwistVal && (bool)rootTransform)
+		if (twistValue != lastTwistVal && rootTransform)
 		{
 			lastTwistVal = twistValue;
 			SetTwist(twistValue);
@@ -71,18 +71,18 @@ public class TrailTwist : MonoBehaviour
 			}
 			MeshFilter meshFilter = newMeshes[i];
 			Transform trailTwistObj = twistObjects[i].transform;
-			float num = origWidth[i];
+			float width = origWidth[i];
 			for (int j = 0; j < origVertPos[i].Length; j++)
 			{
-				Vector3 vector = origVertPos[i][j];
+				Vector3 origVert = origVertPos[i][j];
 				// Vertex x divided by the mesh width: a vertex at x = 0.5 on a 2-wide mesh turns
 				// by a quarter of twistVal.
-				float num2 = vector.x / num;
+				float twistPct = origVert.x / width;
 				// Rotates in root space so all trails twist about one common axis, then converts
 				// back to local space.
-				Vector3 vector2 = rootTransform.InverseTransformPoint(trailTwistObj.TransformPoint(vector));
-				Quaternion quaternion = Quaternion.AngleAxis(twistVal * num2, Vector3.forward);
-				newVertPos[i][j] = quaternion * vector2;
+				Vector3 rootSpaceVert = rootTransform.InverseTransformPoint(trailTwistObj.TransformPoint(origVert));
+				Quaternion twistRotation = Quaternion.AngleAxis(twistVal * twistPct, Vector3.forward);
+				newVertPos[i][j] = twistRotation * rootSpaceVert;
 				newVertPos[i][j] = trailTwistObj.InverseTransformPoint(rootTransform.TransformPoint(newVertPos[i][j]));
 			}
 			meshFilter.mesh.vertices = newVertPos[i];
