@@ -15,10 +15,10 @@ public class JobManager : MonoBehaviour
         {
             // The bool conversion is Unity's object check, which also treats a destroyed component
             // as missing.
-            if (!(bool)_instance)
+            if (!_instance)
             {
                 _instance = (JobManager)UnityEngine.Object.FindObjectOfType(typeof(JobManager));
-                if (!(bool)_instance)
+                if (!_instance)
                 {
                     GameObject obj = new GameObject("JobManager");
                     _instance = obj.AddComponent<JobManager>();
