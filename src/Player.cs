@@ -1450,7 +1450,7 @@ public class Player : MonoBehaviour {
 
 	private void UpdatePlayerDesiredVelocity()
 	{
-		float slowdownScalar = 0;
+		float steerInput = 0;
 		
 		float playerAccel = accel;
 
@@ -1497,27 +1497,27 @@ public class Player : MonoBehaviour {
          
 		if (usingMobile)
 		{
-			slowdownScalar = GetMobileSteeringInput();
+			steerInput = GetMobileSteeringInput();
 	
             // Desktop input is still read on mobile whenever there is no touch steering, so a
             // connected controller keeps working.
-            if (slowdownScalar != 0)
+            if (steerInput != 0)
                 useDesktopInput = false;
 		}
 
 		
 		if (useDesktopInput)
 		{
-			slowdownScalar = RTSInput.GetAxis("Horiz");
+			steerInput = RTSInput.GetAxis("Horiz");
 			// Dividing by 0.95 before clamping lets an analog stick that stops short of its end
 			// still reach full lock.
-			slowdownScalar = Mathf.Clamp(slowdownScalar/0.95f, -1f, 1f);
+			steerInput = Mathf.Clamp(steerInput/0.95f, -1f, 1f);
 			
-			if (slowdownScalar > 0.05) roundStats.bCurrentRegionTurnedRight = true;
-			if (slowdownScalar < -0.05) roundStats.bCurrentRegionTurnedLeft = true;
+			if (steerInput > 0.05) roundStats.bCurrentRegionTurnedRight = true;
+			if (steerInput < -0.05) roundStats.bCurrentRegionTurnedLeft = true;
 			// Any fractional axis value is taken as evidence of an analog gamepad; keyboard input
 			// gives only 0 or ±1.
-			if (!usedGamepad && slowdownScalar != 0 && Mathf.Abs(slowdownScalar) < 1f) {
+			if (!usedGamepad && steerInput != 0 && Mathf.Abs(steerInput) < 1f) {
 				usedGamepad = true;
 			}
 
@@ -1525,13 +1525,13 @@ public class Player : MonoBehaviour {
 
 				float vrSteeringValue = 0;
 				if (VRControls.GetVRSteering(out vrSteeringValue)) {
-					slowdownScalar = vrSteeringValue;
+					steerInput = vrSteeringValue;
 				}
 			}
 		}
 
 		if(overrideSteeringAxis != 0) {
-			slowdownScalar = overrideSteeringAxis;
+			steerInput = overrideSteeringAxis;
 		}
 		
 		// The strafe speed is normalised against the max, with the sign flipped so it lines up
@@ -1541,11 +1541,11 @@ public class Player : MonoBehaviour {
 		// A barrel roll starts when the steering input opposes the current sideways drift by a
 		// wide margin. For example, drifting at -0.9 of max strafe speed while steering full +1
 		// gives a difference of 1.9, which is above 1.8.
-		if ((!doingBarrelRoll) && shipSign != Mathf.Sign(slowdownScalar) && Mathf.Abs(shipVert - slowdownScalar) > 1.8f)
+		if ((!doingBarrelRoll) && shipSign != Mathf.Sign(steerInput) && Mathf.Abs(shipVert - steerInput) > 1.8f)
 		{
 			doingBarrelRoll = true;
 			barrelRollPct = 0;
-			barrelRollDirection = -Mathf.Sign(slowdownScalar);
+			barrelRollDirection = -Mathf.Sign(steerInput);
 			
 			roundStats.barrelRollsThisRegion++;
 			
@@ -1557,12 +1557,12 @@ public class Player : MonoBehaviour {
 		
 		// Steering is ignored during the intro and the first 10 units of a round.
 		if (Distance() < 10 || bDoingIntro) {
-			slowdownScalar = 0;
+			steerInput = 0;
 		}
 		
 		// Brake friction is removed in proportion to how hard the player steers, so it applies
 		// fully only with no input and not at all at full lock.
-		float rangePct = (1-Mathf.Min(Mathf.Abs(slowdownScalar), 1f));
+		float rangePct = (1-Mathf.Min(Mathf.Abs(steerInput), 1f));
 		maxStrafeBrakeFriction *= rangePct;
 		
 		forwardSpeed += playerAccel * deltaTime;
@@ -1576,7 +1576,7 @@ public class Player : MonoBehaviour {
 		
 		rightSpeed *= (1-(deltaTime * maxStrafeBrakeFriction));
 		
-		mTurnAccel = slowdownScalar;
+		mTurnAccel = steerInput;
 		if (StatsLogic().IsAbilityActive(Stats(), ItemID.Ability_TurningJets)) {
 			mTurnAccel *= mTurningJetsMod;
 		}
