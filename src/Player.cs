@@ -1158,7 +1158,7 @@ public class Player : MonoBehaviour {
 
 			UpdateWingtipFX(0, roll > maxRoll*0.9f && !isInAir && !doingBarrelRoll);
 
-			if ((bool)mCamera && !bDoingIntro) {
+			if (mCamera && !bDoingIntro) {
 				
 				float gryoWheelTarget = clamp180((estVelocity.z / playerDef.maxStrafeSpeed) * 5) + -mGryoWheel;
 				
@@ -1892,13 +1892,13 @@ public class Player : MonoBehaviour {
 				if (Vector3.Dot(impactNormal, mDesiredVelocity.normalized) > minDotForFrontHit
 					|| stuckFactor > 0.2f) {
 
-					int ingnoreLayers = 1 << GameState.LAYER_BUILDINGS;
+					int wallCheckLayers = 1 << GameState.LAYER_BUILDINGS;
 					Vector3 startOffset = new Vector3(0, character.height * 0.5f, 0);
 					Vector3 forwardOrigin = myT.position + new Vector3(-2, 0, 0);
 
                     RaycastHit wallCheckHitInfo;
-					if (Physics.Raycast(forwardOrigin, myT.forward, out wallCheckHitInfo, 8f, ingnoreLayers)
-						|| Physics.Raycast(forwardOrigin + startOffset, myT.forward, out wallCheckHitInfo, 8f, ingnoreLayers)) {
+					if (Physics.Raycast(forwardOrigin, myT.forward, out wallCheckHitInfo, 8f, wallCheckLayers)
+						|| Physics.Raycast(forwardOrigin + startOffset, myT.forward, out wallCheckHitInfo, 8f, wallCheckLayers)) {
 
 						if (!bNoDeath && !inShieldCoroutine) {
 							if (NumShieldPowerups > 0)
@@ -2756,7 +2756,7 @@ public class Player : MonoBehaviour {
     }
     
 	private void UpdatePowerMeter(float deltaTime) {
-		Color white = Color.white;
+		Color meterColor = Color.white;
 		
 		Color glowColor = mTrails[0].mNormalGlowColor;
 		
@@ -2822,7 +2822,7 @@ public class Player : MonoBehaviour {
 		
 		if (SolarEnergyDepleted()) {
 			glowColor = Color.black;
-			white = meterBlinkColor;
+			meterColor = meterBlinkColor;
 			
 			if (!wasDepleted && mMeterSound) {
 				SetPlayerMessage("[Solar Energy Depleted!]", -1, 10, true);
@@ -2834,7 +2834,7 @@ public class Player : MonoBehaviour {
 			StopCoroutine("BlinkMeter");
 		}
 		
-		mMeterMesh.gameObject.GetComponent<Renderer>().material.color = white;
+		mMeterMesh.gameObject.GetComponent<Renderer>().material.color = meterColor;
 		
 		if (shipGlowMaterial) {
 			shipGlowMaterial.SetColor("_TintColor", glowColor);
