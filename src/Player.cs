@@ -2381,11 +2381,10 @@ public class Player : MonoBehaviour {
 
 		// the three daily collectible types follow each other in the powerup type list
 		int typeIndex = (int)type;
-		// Powerup type values 6, 7 and 8 map to collectible slots 0, 1 and 2. This depends on the
-		// enum order, so reordering PowerupType moves or breaks this mapping.
-		if (typeIndex >= 6 && typeIndex <= 8) {
+		// Powerup types PT_DailyCollectible1, 2 and 3 map to collectible slots 0, 1 and 2.
+		if (typeIndex >= (int)Powerup.PowerupType.PT_DailyCollectible1 && typeIndex <= (int)Powerup.PowerupType.PT_DailyCollectible3) {
 			GameState.Instance().spawnManager.NotifyCollectibleGrabbed();
-			int collectibleIndex = typeIndex - 6;
+			int collectibleIndex = typeIndex - (int)Powerup.PowerupType.PT_DailyCollectible1;
 			roundStats.foundCollectibles[collectibleIndex] = true;
 			SetPlayerMessage("Daily Collectible Found!", 5f, 10, true);
 		}
