@@ -93,10 +93,10 @@ public class FloatingScoreText : MonoBehaviour
 	private float CalculatePositionOffset(Player player)
 	{
 		long scoreDiff = score - player.Score();
-		float offset = player.mPointsPerDistance * player.StatsLogic().GetScoreMultiplier(player.Stats()) * player.roundStats.multiplier;
+		float pointsPerUnit = player.mPointsPerDistance * player.StatsLogic().GetScoreMultiplier(player.Stats()) * player.roundStats.multiplier;
 
 
-		return scoreDiff / offset;
+		return scoreDiff / pointsPerUnit;
 	}
 
     /// <summary>
