@@ -20,9 +20,9 @@ public class DailyCollectibles
 	private static string SAVEKEY_PREFIX = "dailyReward_";
 	private static string SAVEKEY_DATE = "dailyRewardDateIndex";
 	/// <summary>
-	/// Sized 3 to match NUM_COLLECTIBLES. GetCollectibleCountForToday also loops over exactly 3.
+	/// One collected flag per daily collectible, by index.
 	/// </summary>
-	private static bool[] m_CollectedRewards = new bool[3];
+	private static bool[] m_CollectedRewards = new bool[NUM_COLLECTIBLES];
 
     /// <summary>
     /// The index is ignored; every collectible pays the same amount.
@@ -93,7 +93,7 @@ public class DailyCollectibles
     public static int GetCollectibleCountForToday()
     {
         int numCollected = 0;
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < NUM_COLLECTIBLES; i++)
         {
             if (GetRewardCollected(i))
             {
@@ -110,7 +110,7 @@ public class DailyCollectibles
 		
 		int numCollectibles = GetCollectibleCountForToday();
 		// No reminder before the first find or once all three are found.
-		if (numCollectibles == 0 || numCollectibles >= 3)
+		if (numCollectibles == 0 || numCollectibles >= NUM_COLLECTIBLES)
 		{
 			return;
 		}

@@ -1273,8 +1273,8 @@ public class GameState : MonoBehaviour
 
 
 			roundStats.roundStartTime = Time.time;
-            roundStats.foundCollectibles = new bool[3];
-            roundStats.spawnedCollectibles = new bool[3];
+            roundStats.foundCollectibles = new bool[DailyCollectibles.NUM_COLLECTIBLES];
+            roundStats.spawnedCollectibles = new bool[DailyCollectibles.NUM_COLLECTIBLES];
             
 			// A life is spent per fresh round unless the remote setting grants unlimited lives.
 			if (RaceTheSunRemoteSettings.GetInt("SpecialUnlimitedLives") != 1)
