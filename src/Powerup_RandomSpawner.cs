@@ -48,7 +48,7 @@ public class Powerup_RandomSpawner : SpawnObjectScriptBase
 		m_RegionCurrentSpawnIndex = 0;
 		// Reseeding per region makes the collectible slot (5 to 19 by GameRandom) the same for
 		// everyone on the same date.
-		GameRandom.Init(GameState.Instance().GetDateSeed() + (int) newRegion);
+		GameRandom.Init(GameState.Instance().GetDateSeed() + newRegion);
 
 		m_RegionCollectibleSpawnIndex = GameRandom.Range(5, 20);
 	}
@@ -162,7 +162,7 @@ public class Powerup_RandomSpawner : SpawnObjectScriptBase
 	{
 		GameObject powerupPrefab = spawnManager.m_DailyCollectiblePrefabs[regionIdx - COLLECTIBLE_REGION_START];
 		// The index is taken from the enum offset, not the prefab array.
-		prefabIndex = (int)Powerup.PowerupType.PT_DailyCollectible1 + (int)regionIdx;
+		prefabIndex = (int)Powerup.PowerupType.PT_DailyCollectible1 + regionIdx;
 		
 		Debug.Log("prefab index:" + prefabIndex);
 		return (GameObject)Instantiate(powerupPrefab, position + new Vector3(0, 30, 0), Quaternion.identity);
