@@ -480,8 +480,8 @@ public class PlayerStats : MonoBehaviour
             int defaultValue = FindValidObjectiveIndex(stats, i);
             
             //Index of objective we used to track seed, now track progress
-            SaveGame.SerializeItem(ref stats.mCurrentObjectives[i], string.Concat(STATNAME_OBJECTIVE_SLOT, (object)i), save, defaultValue);
-            SaveGame.SerializeItem(ref stats.mCurrentObjectiveTotals[i], string.Concat(STATNAME_OBJECTIVE_PROGRESS, (object)i), save, 0L);
+            SaveGame.SerializeItem(ref stats.mCurrentObjectives[i], STATNAME_OBJECTIVE_SLOT + i, save, defaultValue);
+            SaveGame.SerializeItem(ref stats.mCurrentObjectiveTotals[i], STATNAME_OBJECTIVE_PROGRESS + i, save, 0L);
 
             // ignoreAssigned is true because the objective sits in the slot being checked and
             // would otherwise count as a duplicate of itself.
