@@ -167,7 +167,7 @@ public class SunPivot : MonoBehaviour
 			{
 				transform.position = mPlayer.transform.position;
 				int layerMask = (1 << GameState.LAYER_CLOUDS) | (1 << GameState.LAYER_BUILDINGS);
-				RaycastHit hitInfo = default(RaycastHit);
+				RaycastHit hitInfo;
 				Vector3 toSun = mSun.transform.position - Camera.main.transform.position;
 				float maxDistance = toSun.magnitude;
 				mPlayer.mRayToSun = new Ray(GameState.Instance().primaryCamera.transform.position, toSun.normalized);
