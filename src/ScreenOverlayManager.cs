@@ -115,8 +115,7 @@ public class ScreenOverlayManager : MonoBehaviour
 		while(t < blendTime)
 		{
 			t += Time.unscaledDeltaTime;
-			float d = Mathf.SmoothStep(start, target, t/blendTime);
-			m_OverlayScript.intensity = d;
+			m_OverlayScript.intensity = Mathf.SmoothStep(start, target, t/blendTime);
 			yield return null;
 		}
 		m_OverlayScript.intensity = target;
