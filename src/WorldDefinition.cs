@@ -469,7 +469,7 @@ public class WorldDefinition
                 }
             }
             {
-                SpawnObjectScriptBase soScriptBase = spawnObject.prefab.GetComponent<SpawnObjectScriptBase>() as SpawnObjectScriptBase;
+                SpawnObjectScriptBase soScriptBase = spawnObject.prefab.GetComponent<SpawnObjectScriptBase>();
                 if( !soScriptBase )
                 {
                     soScriptBase = spawnObject.prefab.AddComponent<SpawnObjectScriptBase>();
@@ -903,8 +903,8 @@ public class WorldDefinition
     public string gameEventBytes;
 
     /// <summary>
-    /// Not serialized, so it starts empty on load. The events are presumably rebuilt from
-    /// gameEventBytes, which is only written by Unity's serializer.
+    /// The world files carry the events: XmlSerializer does not heed NonSerialized, which keeps
+    /// them only out of Unity's and binary serialization.
     /// </summary>
     [NonSerialized]
     public GameEventsCollection gameEvents = new GameEventsCollection();
